@@ -1,0 +1,12 @@
+namespace TalviMex.Control
+{
+    /// <summary>
+    /// The kind of pointer drag action.
+    /// </summary>
+    public enum MouseEventType
+    {
+        Rotate,
+        Scroll,
+        Scale
+    }
+}

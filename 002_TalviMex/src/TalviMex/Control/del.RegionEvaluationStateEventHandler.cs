@@ -1,0 +1,12 @@
+using System.Windows.Forms;
+using TalviMex.Manager;
+
+namespace TalviMex.Control
+{
+    public delegate void SmoothLocationChangedEventHandler();
+
+    /// <summary>
+    /// The flag gives the new evaluation state of the region.
+    /// </summary>
+    public delegate void RegionEvaluationStateEventHandler(RegionEvaluable sender, bool state);
+}

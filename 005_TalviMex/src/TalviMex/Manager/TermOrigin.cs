@@ -1,0 +1,17 @@
+namespace TalviMex.Manager
+{
+    /// <summary>
+    /// Defines term origin enum
+    /// </summary>
+    public enum TermOrigin : byte
+    {
+        /// <summary> Origin not defined </summary>
+        Undefined,
+        /// <summary> From base implementation </summary>
+        BuiltIn,
+        /// <summary> From referenced assembly implementation </summary>
+        Plugin,
+        /// <summary> Defined by user </summary>
+        UserDefined
+    }
+}

@@ -1,0 +1,23 @@
+namespace NuLib
+{
+	/// <summary>
+	/// Kinds of postfix tokens.
+	/// </summary>
+	public enum EquType
+	{
+		Function=0,   //функция
+        Operand,  //операнд
+        Operator,  //оператор
+        Bracket     //скобка
+	}
+	
+	/// <summary>
+	/// Marks a value as negative infinity, finite, or positive infinity.
+	/// </summary>
+	public enum InfType
+	{
+		_inf,
+        val,
+        inf
+    }
+}

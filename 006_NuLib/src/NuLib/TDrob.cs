@@ -1,0 +1,270 @@
+using System;
+using System.Text;
+using torronex;
+
+namespace NuLib
+{
+    /// <summary>
+    /// An exact fraction. After construction the denominator is positive and the pair is reduced,
+    /// and a zero numerator always has denominator 1.
+    /// </summary>
+    public class TDrob
+    {
+        public TDouble num;
+        public TDouble den;
+
+        public TDrob(TDouble num, TDouble den)
+        {
+            if (den.D == 0)
+            {
+                throw new Exception(torronex.Error.DivisionByZero);
+            }
+            else
+            {
+                if (num.D == 0)
+                {
+                    den = (TDouble)1.0;
+                }
+                else
+                {
+                    MakeSimple(ref num, ref den);
+                }
+                this.num = num;
+                this.den = den;
+            }
+        }
+        public TDrob(double D)
+        {
+            // The value is written out with 99 fixed decimals and trailing zeros are stripped.
+            // Removing the separator then turns the digits into the numerator, and 10 to the
+            // number of decimals becomes the denominator. For example, 0.25 gives 25/100 and
+            // reduces to 1/4.
+            string R = D.ToString("f99").TrimEnd('0').TrimEnd(',', '.');
+            num = (TDouble)Convert.ToDouble(R.Replace(",", "").Replace(".", ""));
+            if (R.Split(',', '.').Length == 2) //десятичная часть присутствует
+                den = (TDouble)Math.Pow(10, R.Split(',', '.')[1].Length);
+            else
+                den = (TDouble)1;
+            MakeSimple(ref num, ref den);
+        }
+        private void MakeSimple(ref TDouble num, ref TDouble den)
+        {
+            // The sign is moved to the numerator first, so the positive denominator invariant
+            // holds before reduction.
+            if (den.D < 0)
+            {
+                num = new TDouble(-num.D);
+                den = new TDouble(-den.D);
+            }
+            // The Euclidean loop leaves the greatest common divisor in a + b, because one of the
+            // two is then zero. For example, 12/18 gives 6 and reduces to 2/3. The step is skipped
+            // when either part is 1.
+            if ((den.D != 1) && (num.D != 1))
+            {
+                double a = Math.Abs(num.D), b = Math.Abs(den.D);
+                while ((a != 0) && (b != 0))
+                    if (a > b)
+                        a %= b;
+                    else
+                        b %= a;
+                // This edits the D field of shared TDouble instances in place, so the arguments
+                // passed in by the caller change as well.
+                num.D /= a + b;
+                den.D /= a + b;
+            }
+        }
+        public TDrob(double num, double den)
+            : this(new TDouble(num), new TDouble(den))
+        {
+        }
+        public TDrob(TDrob value)
+            : this(value.num, value.den)
+        {
+        }
+
+        public static implicit operator TDrob(double value)
+        {
+            return new TDrob((TDouble)value, (TDouble)1);
+        }
+        public static implicit operator TDrob(TDouble value)
+        {
+            return new TDrob((TDouble)value, (TDouble)1);
+        }
+        public static implicit operator TDrob(TNumber value)
+        {
+            if (value.obj is TDouble)
+            {
+                return (TDrob)(TDouble)value.obj;
+            }
+            if (value.obj is TDrob)
+            {
+                return (TDrob)value.obj;
+            }
+            throw new Exception(torronex.Error.TypeConversionError);
+        }
+
+        public static TNumber operator +(TDrob c1, TDrob c2)
+        {
+            return new TNumber((c1.num.D * c2.den.D + c2.num.D * c1.den.D), (c1.den.D * c2.den.D));
+        }
+        public static TNumber operator -(TDrob c1, TDrob c2)
+        {
+            return new TNumber(c1.num.D * c2.den.D - c2.num.D * c1.den.D, c1.den.D * c2.den.D);
+        }
+        public static TNumber operator *(TDrob c1, TDrob c2)
+        {
+            // Each numerator is cancelled against the other factor's denominator before
+            // multiplying, which keeps the intermediate products smaller. For example, 2/3 * 9/4
+            // reduces to 1/2 and 3/1, giving 3/2.
+            TDrob Q1 = new TDrob(c1.num.D, c2.den.D),
+                  Q2 = new TDrob(c2.num.D, c1.den.D);
+            return new TNumber(Q1.num.D * Q2.num.D, Q1.den.D * Q2.den.D);
+        }
+        public static TNumber operator /(TDrob c1, TDrob c2)
+        {
+            TDrob Q1 = new TDrob(c1.num.D, c2.num.D),
+                  Q2 = new TDrob(c2.den.D, c1.den.D);
+            return new TNumber(Q1.num.D * Q2.num.D, Q2.den.D * Q1.den.D);
+        }
+
+        public static bool operator >(TDrob c1, TDrob c2)
+        {
+            // Ordering goes through the double quotient and can lose precision. Equality below
+            // compares the parts directly, which is valid only because both operands are already
+            // reduced.
+            return (c1.ToDouble(false) > c2.ToDouble(false));
+        }
+        public static bool operator <(TDrob c1, TDrob c2)
+        {
+            return (c1.ToDouble(false) < c2.ToDouble(false));
+        }
+        public static bool operator ==(TDrob c1, TDrob c2)
+        {
+            return (c1.num.D == c2.num.D && c1.den.D == c2.den.D);
+        }
+        public static bool operator !=(TDrob c1, TDrob c2)
+        {
+            return (!(c1 == c2));
+        }
+        public override bool Equals(object obj)
+        {
+            return base.Equals(obj);
+        }
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
+        }
+
+        public TNumber Power(TDrob value)
+        {
+            return new TComplex((TComplex)this).Power((TNumber)new TComplex((TComplex)value));
+        }
+
+        public double ToDouble(bool control)
+        {
+            if (control == false)
+            {
+                return (num.D / den.D);
+            }
+            else
+            {
+                return ToDouble();
+            }
+        }
+        public double ToDouble()
+        {
+            return new TDouble((num.D / den.D)).ToDouble();
+        }
+        public EquImage[] ToEI()
+        {
+            return new String2ArrayOfEquImage().Convert(this.ToString());
+        }
+        public string ToString(TDouble D)
+        {
+            // The value is formatted as scientific notation with num_ISO mantissa digits. If the
+            // exponent lies within the display width, a rounded plain number is returned;
+            // otherwise the result is the mantissa times a power of 10. A negative exponent gets
+            // one place less of range than a non-negative one.
+            string[] Elems = D.D.ToString("E" + LangSelection.num_ISO).Split('E');
+            string Mantissa = MathMethods.LongNumber(Elems[0]);
+            string Exponenta = Convert.ToInt32(Elems[1]).ToString();
+            if (Mantissa == "0")
+            {
+                return "0";
+            }
+            else if (
+                    ((Math.Abs(Convert.ToInt32(Exponenta)) < LangSelection.num_ISO) && Convert.ToInt32(Exponenta) < 0) ||
+                    ((Math.Abs(Convert.ToInt32(Exponenta)) < LangSelection.num_ISO + 1) && (Convert.ToInt32(Exponenta) >= 0))
+                   )
+            {
+                return MathMethods.LongNumber(Math.Round(D.D, LangSelection.num_ISO));
+            }
+            else
+            {
+                return Mantissa + "*{10}^{" + Exponenta + "}";
+            }
+        }
+        public override string ToString()
+        {
+            // Zero and whole numbers with denominator 1 are printed as plain numbers, never as
+            // fractions.
+            if (this.num.D == 0 || (Math.Round(this.num.D) == this.num.D && this.den.D == 1))
+            {
+                return ToString(this.num);
+            }
+            else
+            {
+                bool SameFractionToDecimal = false;
+                bool FractionInTwoString = false;
+                if (LangSelection.fraction_ISO == FractionType.DecimalOrAutomatically)
+                {
+                    // In automatic mode the fraction is kept when both parts are short. Otherwise
+                    // a decimal form is tried, and it is used only when its rounded fraction has a
+                    // short part.
+                    if (this.num.D.ToString().Length < LangSelection.num_ISO && this.den.D.ToString().Length < LangSelection.num_ISO)
+                        FractionInTwoString = true;
+                    else
+                    {
+                        TDrob Temp = (TDrob)new TNumber(Math.Round(this.num.D / this.den.D, LangSelection.num_ISO + 2)); //+ 2 для того, чтобы учесть запятую и скобочку в строке
+                        if (Temp.num.D.ToString().Length < LangSelection.num_ISO || Temp.den.D.ToString().Length < LangSelection.num_ISO)
+                            SameFractionToDecimal = true;
+                    }
+                }
+                if (FractionInTwoString)
+                {
+                    return (this.num.D < 0 ? "-" : "") + "{" + ToString(this.num).TrimStart('-') + "}/{" + ToString(this.den) + "}";
+                }
+                else if (LangSelection.fraction_ISO == FractionType.Decimal_f || SameFractionToDecimal)
+                {
+                    TNumber Temp2 = (TNumber)new TDrob(Math.Round(this.num.D / this.den.D, LangSelection.num_ISO));
+                    if (Temp2.obj is TDrob)
+                    {
+                        TDrob ResTemp = (TDrob)Temp2.obj;
+                        if (den.D != 1)
+                        {
+                            // If rounding gives a fraction with longer parts than the original,
+                            // the original fraction is shown instead.
+                            if (ResTemp.num.D.ToString().Length > num.D.ToString().Length
+                                || ResTemp.den.D.ToString().Length > den.D.ToString().Length)
+                                return (this.num.D < 0 ? "-" : "") + "{" + ToString(this.num).TrimStart('-') + "}/{" + ToString(this.den) + "}";
+                        }
+                        return (ResTemp.num.D < 0 ? "-" : "") + "{" + ToString(ResTemp.num).TrimStart('-') + "}/{" + ToString(ResTemp.den) + "}";
+                    }
+                    else if (Temp2.obj is TDouble)
+                    {
+                        TDouble ResTemp = (TDouble)Temp2.obj;
+                        return ToString(ResTemp);
+                    }
+                    else
+                    {
+                        throw new Exception(torronex.Error.TypeConversionError);
+                    }
+                }
+                else
+                {
+                    return ToString((TDouble)(this.num.D / this.den.D));
+                }
+            }
+        }
+    }
+}

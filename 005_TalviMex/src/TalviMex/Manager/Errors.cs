@@ -194,6 +194,11 @@ namespace TalviMex.Manager
         /// <summary> Неверный пароль (Wrong password) (91)</summary>
         PasswordDoesNotMatch,
         /// <summary> Значение выходного параметра не определено (The value of the output parameter is not defined) (92)</summary>
-        ProcedureOutputValueIsUndefined
+        ProcedureOutputValueIsUndefined,
+        // Names the symbolic part (009) uses for the errors above.
+        DivisionBy0 = DivisionByZero,
+        DivideByZero = DivisionByZero,
+        Indeterminatenness = Uncertainty,
+        SyntaxError = CanNotParse
     }
 }

@@ -7,7 +7,6 @@ using System.Xml;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using TalviMex.Drawing;
 using System.Diagnostics;
 using TalviMex;
 namespace TalviMex.Manager
@@ -42,7 +41,19 @@ namespace TalviMex.Manager
         public static string SessionHost = "Session Host";
         //fields
         public static int DecimalPlaces = 4;
+        /// <summary> Digits after the decimal symbol that a long number is written with </summary>
+        public const int MaxDigitsAfterComa = 15;
         public static int ExponentialThreshold = 5;
+        /// <summary>
+        /// Operator and bracket symbols the symbolic part (009) reads by index. The places it reads
+        /// are 2 power, 4/5 closing invisible/visible bracket, 6 product, 12 sum, 22 string flag,
+        /// 29/30 opening visible/invisible bracket, 31 division, 35 factorial and 37 minus.
+        /// </summary>
+        public static readonly string[] Operations = {
+            "=", "≠", "^", "<", Brackets.RightInvisible, Brackets.RightVisible, "*", ">", "≤", "≥",
+            "and", "or", "+", "not", "nand", "nor", "÷", "→", "d", "ntko",
+            "C", "P", Symbols.StringChar, "«", "»", "≡", "|", "&", "~", Brackets.LeftVisible,
+            Brackets.LeftInvisible, "/", "←", "±", "%", "!", "†", "-" };
         public static int FontHeight = 10;
         public static int IntegralAccuracy = 100;
         public static int SolveFromPoint = -20;
@@ -79,9 +90,11 @@ namespace TalviMex.Manager
 		public static bool IsSmoothMoving = true;
 		public static bool IsWebApplication = false;
         public static OptimizationType DefinitionOptimization = OptimizationType.Symbolic;
+        /// <summary> Unit of angles, written to and read from the worksheet's calculation settings </summary>
+        public static AnglesType AnglesTypeMath = AnglesType.Radians;
         public static System.Collections.Generic.List<PluginInfo> Plugins = new System.Collections.Generic.List<PluginInfo>();
         //extended fields
-        static Control c = new Control();
+        static System.Windows.Forms.Control c = new System.Windows.Forms.Control();
 		static int sbWnd = 0;
 		static Guid cur_namingType = new Guid();	
 		static char argsep = ArgumentsSeparatorSystem;
@@ -315,6 +328,30 @@ namespace TalviMex.Manager
             res.Add(inf);
         }
 
+
+        /// <summary>
+        /// Function naming as a worksheet stores it: 0 the euro names, 1 the world names
+        /// </summary>
+        public static int FunctionsType { get { return NamingType == namingWorld ? 1 : 0; } }
+        /// <summary> Built-in function names under the euro naming, in the order of BuiltInFunctions </summary>
+        public static string[] TypeEURO { get { return GetFunctionNames(namingEuro); } }
+        /// <summary> Built-in function names under the world naming, in the order of BuiltInFunctions </summary>
+        public static string[] TypeWORLD { get { return GetFunctionNames(namingWorld); } }
+
+        static string[] GetFunctionNames(Guid naming)
+        {
+            TermInfo[] infos = BuiltInFunctions;
+            string[] res = new string[infos.Length];
+            for (int i = 0; i < infos.Length; i++)
+            {
+                // The shared info is switched to the naming to read its name, then switched back.
+                Guid gid = infos[i].NameGuid;
+                infos[i].NameGuid = naming;
+                res[i] = infos[i].Text;
+                infos[i].NameGuid = gid;
+            }
+            return res;
+        }
 
         public static TermInfo[] BuiltInFunctions
         {
@@ -952,7 +989,7 @@ namespace TalviMex.Manager
    		{
 			try
 			{
-                FileInfo[] FI = new DirectoryInfo(path + "Resources" + Path.DirectorySeparatorChar).GetFiles("sl*.sml");
+                FileInfo[] FI = new DirectoryInfo(path + "Resources" + Path.DirectorySeparatorChar + "lang" + Path.DirectorySeparatorChar).GetFiles("sl*.sml");
                 if (Debug)
                     AppendToLog("in " + path + "Resources" + Path.DirectorySeparatorChar, "LoadAvailableLanguages");
 				Stack st = new Stack();
@@ -962,7 +999,7 @@ namespace TalviMex.Manager
 						// Each file is loaded quickly only to read its code and name. A file that
 						// fails is skipped silently and gets no entry. After the loop,
 						// CurLang3Letter and CurLangFull hold the last file parsed.
-						ParseLanguage(FI[i].Name.Substring(5, 3), false, path);
+						ParseLanguage(FI[i].Name.Substring(2, 3), false, path);
 						st.Push(CurLang3Letter + "/" + CurLangFull);
                     }
                     catch {}

@@ -12,6 +12,12 @@ namespace TalviMex.Manager
         /// <summary> From referenced assembly implementation </summary>
         Plugin,
         /// <summary> Defined by user </summary>
-        UserDefined
+        UserDefined,
+        // Names the symbolic part (009) uses for the same origins: what the program itself
+        // provides or builds, and the names the user writes.
+        Predefined = BuiltIn,
+        System = BuiltIn,
+        Automatic = BuiltIn,
+        Variable = UserDefined
     }
 }

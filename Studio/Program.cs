@@ -19,6 +19,8 @@ namespace TalviMex
         /// </summary>
         public static void Start()
         {
+            // The older screen settings measure the display through this control.
+            torronex.LangSelection.detector = new System.Windows.Forms.Control();
             GlobalParams.LoadAvailableLanguages();
             GlobalParams.SetLanguage(System.Globalization.CultureInfo.CurrentUICulture.ThreeLetterISOLanguageName);
             GlobalParams.InitUnits();

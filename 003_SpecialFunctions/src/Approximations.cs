@@ -4,6 +4,7 @@ using TalviMex.Math.Symbolic;
 using TalviMex.Math.Numeric;
 using TalviMex.Manager;
 using TalviMex.Math;
+using Converter = TalviMex.Math.Symbolic.Converter;
 
 namespace SpecialFunctions
 {
@@ -238,6 +239,109 @@ namespace SpecialFunctions
 
 			store.RemoveRange(count, store.Count - count);
 			return Result;
+		}
+
+		/// <summary>
+		/// Solves a system of equations by Newton's method: a vector of equations
+		/// for a vector of unknowns.
+		/// </summary>
+		internal static TNumber NumericSolve(Term[][] args, ref Store store)
+		{
+			MMatrix equations;
+			MItem[] variables;
+			bool singleEqu;
+			MMatrix jacob = GetJacobMatrix(args, out equations, out variables, out singleEqu, ref store);
+			int len = variables.Length;
+
+			// Every unknown starts from 1: at 0 the derivatives of squares and cosines of the
+			// unknowns vanish, which leaves the Jacobian singular.
+			double[] x = new double[len];
+			for(int i = 0; i < len; i++)
+			{
+				x[i] = 1.0;
+			}
+			double PrecisionFix = System.Math.Pow(10, -GlobalParams.DecimalPlaces);
+
+			for(int k = 0; k < 100; k++)
+			{
+				// Columns 0..len-1 hold the Jacobian and column len the equations, all at x.
+				double[,] a = new double[len, len + 1];
+				for(int j = 0; j <= len; j++)
+				{
+					MMatrix column = new MMatrix(false, false, len, 1);
+					for(int i = 0; i < len; i++)
+					{
+						column[i, 0] = Subs(new MItem(j < len ? jacob[i, j] : equations[i, 0]),
+							variables, x);
+					}
+					double[] values = ToDoubleArray(column, len, store);
+					for(int i = 0; i < len; i++)
+					{
+						a[i, j] = values[i];
+					}
+				}
+
+				// Gaussian elimination with partial pivoting gives the step d of J·d = F.
+				for(int p = 0; p < len; p++)
+				{
+					int max = p;
+					for(int i = p + 1; i < len; i++)
+					{
+						if(System.Math.Abs(a[i, p]) > System.Math.Abs(a[max, p]))
+						{
+							max = i;
+						}
+					}
+					if(a[max, p] == 0.0)
+					{
+						throw new EvaluationException(Errors.CanNotSolve);
+					}
+					for(int j = p; j <= len; j++)
+					{
+						double t = a[p, j];
+						a[p, j] = a[max, j];
+						a[max, j] = t;
+					}
+					for(int i = p + 1; i < len; i++)
+					{
+						double m = a[i, p] / a[p, p];
+						for(int j = p; j <= len; j++)
+						{
+							a[i, j] -= m * a[p, j];
+						}
+					}
+				}
+				double[] d = new double[len];
+				bool done = true;
+				for(int i = len - 1; i >= 0; i--)
+				{
+					double sum = a[i, len];
+					for(int j = i + 1; j < len; j++)
+					{
+						sum -= a[i, j] * d[j];
+					}
+					d[i] = sum / a[i, i];
+					if(!(System.Math.Abs(d[i]) < PrecisionFix))
+					{
+						done = false;
+					}
+				}
+
+				// Newton step: x - J^-1·F.
+				x = SubstructDoubleArray(x, d);
+
+				// The roots come back as a column vector in the order of the unknowns.
+				if(done)
+				{
+					TNumber[,] ret = new TNumber[len, 1];
+					for(int i = 0; i < len; i++)
+					{
+						ret[i, 0] = (TNumber)x[i];
+					}
+					return (TNumber)(BaseEntry)new TMatrix(ret);
+				}
+			}
+			throw new EvaluationException(Errors.CanNotSolve);
 		}
 		
 		/// <summary>

@@ -6,8 +6,6 @@ using System.Drawing.Imaging;
 using TalviMex;
 using TalviMex.Manager;
 using TalviMex.Math;
-using TalviMex.Math.Manager;
-using TalviMex.Math.UnitConversion;
 using TalviMex.Control;
 
 namespace ImageFileType
@@ -88,10 +86,10 @@ namespace ImageFileType
         void IPlugin.Initialize()
         {
             dependences = new AssemblyInfo[]{
-                new AssemblyInfo("TalviMex Studio",new Version(0,90),new Guid(0xa37cba83,0xb69c,0x4c71,0x99,0x92,0x55,0xff,0x66,0x67,0x63,0xbd))
+                new AssemblyInfo("TalviMex Studio",new Version(0,90),new Guid(0x2a2c1842,0xe921,0x404c,0x8a,0x25,0x2d,0xdf,0x13,0xb8,0xfc,0x5c))
             };
             fileTypesHandled = new FileType[]{
-                     new FileType("Image files", new string[]{".png",".bmp",".gif",".jpg"}, FileBehavior.SaveHandle)
+                     new FileType("Image files", new string[]{".png",".bmp",".gif",".jpg"}, FileBehavior.Save)
             };
         }
         #endregion

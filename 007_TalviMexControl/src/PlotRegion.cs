@@ -12,15 +12,6 @@ using System.IO;
 
 namespace TalviMex.Control
 {
-    /// <summary>
-    /// The int values of these members are stored in animationType and compared as numbers: Plot2D
-    /// is 0 and Plot3D is 1. Reordering the members changes which animation is selected; -1 in
-    /// animationType means stopped.
-    /// </summary>
-    public enum MouseEventType { Rotate, Scroll, Scale }
-    public enum PlotType { Plot2D, Plot3D }
-    public enum RenderType { Points, Lines }
-
     public partial class Implementer : IPluginCustomRegion, IPlugin, IDisposable
     {
         private AssemblyInfo[] dependence;
@@ -54,9 +45,10 @@ namespace TalviMex.Control
             Renderer renderer = region.GetCanvas();
             GifCreater gifCreater = new GifCreater(e.DialogPath);
             gifCreater.imgPerFrame = region.animationType;
-            // A stopped animation, or one with no cutting-plane angles, produces a single still
-            // image. imgPerFrame is then forced to -1.
-            if (region.animationType == -1 || (region.CuttingPlanesAngleA.Length == 0 && region.CuttingPlanesAngleB.Length == 0))
+            // A stopped animation, one with no cutting-plane angles, or a PNG file produces a single
+            // still image of the plot as shown. imgPerFrame is then forced to -1.
+            if (region.animationType == -1 || (region.CuttingPlanesAngleA.Length == 0 && region.CuttingPlanesAngleB.Length == 0)
+                || string.Equals(Path.GetExtension(e.DialogPath), ".png", StringComparison.OrdinalIgnoreCase))
             {
                 gifCreater.images = new Image[] { region.DrawToBitmap() };
                 gifCreater.imgPerFrame = -1;
@@ -119,7 +111,7 @@ namespace TalviMex.Control
             // selected regions are ignored.
             smCoord.Checked = ((PlotRegion)arg.CurrentRegions[0]).ShowAttributes;
             reflect.Checked = ((PlotRegion)arg.CurrentRegions[0]).Reflection;
-            saveCur.SaveFileFilter = "GIF (*.Gif)|*.Gif";
+            saveCur.SaveFileFilter = "GIF (*.Gif)|*.Gif|Portable network graphic(*.png)|*.png";
 
             // These are the fixed delay choices offered. The entry equal to the current delayTime
             // is checked, and all are disabled while the animation is stopped.
@@ -167,8 +159,9 @@ namespace TalviMex.Control
             autorotation.ShortcutKey = Keys.LButton | Keys.RButton | Keys.MButton | Keys.Space | Keys.Alt;
             autoScroll.ShortcutKey = Keys.LButton | Keys.MButton | Keys.Space | Keys.Alt;
             stop.Checked = ((PlotRegion)arg.CurrentRegions[0]).animationType == -1;
-            animation2D.Checked = ((PlotRegion)arg.CurrentRegions[0]).animationType == 1;
-            animation3D.Checked = ((PlotRegion)arg.CurrentRegions[0]).animationType == 0;
+            // Each mode item is checked for the value its own handler sets.
+            animation2D.Checked = ((PlotRegion)arg.CurrentRegions[0]).animationType == (int)PlotType.Plot2D;
+            animation3D.Checked = ((PlotRegion)arg.CurrentRegions[0]).animationType == (int)PlotType.Plot3D;
 
             animationSpeed.AppendChild(new MenuButton("-"));
             animationSpeed.AppendChild(autorotation);
@@ -264,6 +257,13 @@ namespace TalviMex.Control
             pr.SetDefaultCoordSys(false);
             pr.SetDefaultCoordSys();
             e.CurrentRegion = pr;
+        }
+        /// <summary>
+        /// The number a speed button shows as its label (the labels are plain integers).
+        /// </summary>
+        private static int GetNumber(string text)
+        {
+            return int.Parse(text);
         }
         private void ShowAttributes(MenuButtonArgs e)
         {

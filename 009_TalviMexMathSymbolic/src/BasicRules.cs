@@ -129,6 +129,8 @@ namespace TalviMex.Math.Symbolic
             left = Manager.Converter.CorrectExpressionString(left, GlobalParams.DecimalSymbolStandard, GlobalParams.DecimalSymbol,
                 GlobalParams.ArgumentsSeparatorStandard, GlobalParams.ArgumentsSeparator);
             Term[] terms = Manager.Converter.ToTerms(left);
+            // A rule whose text is a hidden string the stand-in TextResources does not give is left out.
+            if (terms.Length == 0) return;
             for (int i = 0; i < terms.Length; i++)
                 TermInfo.ChangeTermNamingType(terms[i], Guid.Empty, GlobalParams.NamingType);
             var parsed = Converter.ToMItem(terms);
@@ -138,6 +140,7 @@ namespace TalviMex.Math.Symbolic
             right = Manager.Converter.CorrectExpressionString(right, GlobalParams.DecimalSymbolStandard, GlobalParams.DecimalSymbol,
                 GlobalParams.ArgumentsSeparatorStandard, GlobalParams.ArgumentsSeparator);
             terms = Manager.Converter.ToTerms(right);
+            if (terms.Length == 0) return;
             for (int i = 0; i < terms.Length; i++)
                 TermInfo.ChangeTermNamingType(terms[i], Guid.Empty, GlobalParams.NamingType);
             var elaborated = Converter.ToMItem(terms);

@@ -15,7 +15,7 @@ namespace TalviMex.Math.Symbolic
         /// </summary>
         /// <param name="value">The input string.</param>
         /// <returns>The symbolic term.</returns>
-        public static MItem ToMItem(string value) => MItemConversion.bt(value);
+        public static MItem ToMItem(string value) => new MItemConversion().bt(value);
 
         /// <summary>
         /// Converts a regular term array to a symbolic term.

@@ -1023,7 +1023,7 @@ namespace TalviMex.Math.Symbolic
 		/// </summary>
 		public Term[] ToTerms()
 		{
-			return Converter.ToTerms(ToString());
+			return Manager.Converter.ToTerms(ToString());
 		}
 
 		public override string ToString()
@@ -1033,11 +1033,13 @@ namespace TalviMex.Math.Symbolic
 
 		private static string AddInverse(string text, bool inverse, TermType type)
 		{
+			// An inverted item is written as 1 over it, the 1 that a product with no numerator
+			// writes too.
 			if (inverse)
 				if (type == TermType.Operation)
-					return GlobalParams.Operations[31] + AddInverse(text, MItemBrackets.Invisible);
+					return Constants.Exps[0].Text + GlobalParams.Operations[31] + AddInverse(text, MItemBrackets.Invisible);
 				else
-					return GlobalParams.Operations[31] + text;
+					return Constants.Exps[0].Text + GlobalParams.Operations[31] + text;
 			return text;
 		}
 

@@ -99,9 +99,9 @@ namespace TalviMex.Control
 
         void IPlugin.Initialize()
         {
-            // Version 0.90 and this Guid identify the plugin as a dependency, so changing them
-            // changes what the host matches.
-            hostassemblies_ = new AssemblyInfo[] { new AssemblyInfo("TextRegion", new Version(0, 90), new Guid("730ccd2b-e971-4b69-8514-422aaac3add4")) };
+            // Version 0.90 and this Guid (GlobalParams.Info's) name the host program as the
+            // dependency, so changing them changes what the host matches.
+            hostassemblies_ = new AssemblyInfo[] { new AssemblyInfo("TextRegion", new Version(0, 90), new Guid("2a2c1842-e921-404c-8a25-2ddf13b8fc5c")) };
             MenuButton item = new MenuButton(
                 GlobalParams.StringsGUI[(int)StringsGUI.StringID.textregion_MenuItem],
                  new ButtonAction(this.createPlainText)

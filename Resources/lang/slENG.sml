@@ -1,6 +1,6 @@
 ENG
 English
-169865307520
+169965307910
 //541
 Item 0
 Item 1
@@ -86,7 +86,7 @@ Item 80
 Picture
 Blank
 From file
-Item 84
+Text
 Item 85
 Item 86
 Item 87
@@ -659,7 +659,7 @@ Built-in function
 Built-in function
 Built-in function
 Built-in function zeta
-//97
+//94
 Empty operands
 Empty operators
 Function is not defined
@@ -753,10 +753,7 @@ Password cannot be empty
 Entered passwords do not match
 Wrong password
 The value of the output parameter is not defined
-Division by0
-Divide by zero
-Indeterminatenness
-Syntax error
+Variable is not defined
 //1
 Contents
 //126

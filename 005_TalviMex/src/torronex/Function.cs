@@ -13,18 +13,49 @@ namespace torronex
 		/// </summary>
 		static private string GetFunctionName( int inc )
 		{
-			if ( LangSelection.FunctionName.GetLength( 0 ) > inc )
-				return LangSelection.FunctionName[inc];
+			if ( Names.GetLength( 0 ) > inc )
+				return Names[inc];
 			return "function"+inc.ToString();
+		}
+		static private readonly object namesLock = new object();
+		/// <summary>
+		/// The current language's function names. Nothing loads them at run time, so while there
+		/// are none the table is made from the names of this class's properties in lower case,
+		/// each at the index its property reads.
+		/// </summary>
+		static private string[] Names
+		{
+			get
+			{
+				lock ( namesLock )
+				{
+					if ( LangSelection.FunctionName == null )
+					{
+						// While the table is empty each property returns "function" and its
+						// index, which tells where its name goes.
+						LangSelection.FunctionName = new string[0];
+						string[] names = new string[0];
+						foreach ( System.Reflection.PropertyInfo p in typeof( Function ).GetProperties( System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public ) )
+						{
+							int i = int.Parse( ( (string)p.GetValue( null, null ) ).Substring( 8 ) );
+							if ( names.Length <= i )
+								Array.Resize( ref names, i + 1 );
+							names[i] = p.Name.ToLowerInvariant();
+						}
+						LangSelection.FunctionName = names;
+					}
+					return LangSelection.FunctionName;
+				}
+			}
 		}
 		/// <summary>
 		/// Matching is exact and case-sensitive against the current language's names.
 		/// </summary>
 		static public bool Contains( string name )
 		{
-			for ( int i = 0 ; i < LangSelection.FunctionName.Length ; i++ )
+			for ( int i = 0 ; i < Names.Length ; i++ )
 				{
-					if ( name == LangSelection.FunctionName[i] ) return true;
+					if ( name == Names[i] ) return true;
 				}
 			return false;
 		}
@@ -709,6 +740,27 @@ namespace torronex
 			get
 			{
 				return GetFunctionName(96);
+			}
+		}
+		static public string Approx
+		{
+			get
+			{
+				return GetFunctionName(97);
+			}
+		}
+		static public string Evaluate
+		{
+			get
+			{
+				return GetFunctionName(98);
+			}
+		}
+		static public string Simplify
+		{
+			get
+			{
+				return GetFunctionName(99);
 			}
 		}
 	}

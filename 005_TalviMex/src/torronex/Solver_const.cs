@@ -107,7 +107,9 @@ namespace torronex
     public enum SysSettings
     {
         None = 0,
-        UnRepeatable
+        UnRepeatable,
+        // Name NuLib's TSystem uses for showing every branch, repeated ones too.
+        Hide = None
     }
 
     public enum AnswerType
@@ -116,7 +118,12 @@ namespace torronex
         Real,
         Imaginary,
         Single,
-        Standart
+        Standart,
+        // Names NuLib's TComplex uses: the principal root only, the first real root, real roots, imaginary roots.
+        arg = Single,
+        auto = Standart,
+        re = Real,
+        im = Imaginary
     }
 
     public enum FractionType
@@ -130,7 +137,10 @@ namespace torronex
     public enum CornerType
     {
         Rad,
-        Deg
+        Deg,
+        // Names NuLib's number types use for degrees.
+        Grad = Deg,
+        grad = Deg
     }
 
 	/// <summary>

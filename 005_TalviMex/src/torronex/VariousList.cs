@@ -15,6 +15,8 @@ namespace torronex
 		private Collection<VariousItem> items;
 
 		public event EventHandler	SelectedIndexChanged;
+		/// <summary>Raised when a row is double-clicked (the host takes the selected item).</summary>
+		public event EventHandler	DoubleClickOccured;
 
 		private int itemHeight;
 		private Bitmap _bmp = null;
@@ -81,8 +83,10 @@ namespace torronex
 
 				// Keeps the selected row visible. Scrolls up when it sits above the first visible
 				// row, and down when its top would fall at or below the bottom edge. With Height
-				// 100 and rows of 20, selecting index 7 sets Value to 7 - 5 + 1 = 3.
-				if (selectedIndex - this.vScrollBar.Value < 0)
+				// 100 and rows of 20, selecting index 7 sets Value to 7 - 5 + 1 = 3. With -1 (nothing
+				// selected) the scroll stays where it is.
+				if (selectedIndex < 0) { }
+				else if (selectedIndex - this.vScrollBar.Value < 0)
 					this.vScrollBar.Value = selectedIndex;
 				else if ((this.selectedIndex - this.vScrollBar.Value) * this.itemHeight >= this.Height)
 					this.vScrollBar.Value = this.selectedIndex - (this.Height / this.itemHeight) + 1;
@@ -172,6 +176,14 @@ namespace torronex
 			base.OnMouseUp(e);
 		}
 
+		protected override void OnDoubleClick(EventArgs e)
+		{
+			if (this.DoubleClickOccured != null)
+				this.DoubleClickOccured(this, e);
+
+			base.OnDoubleClick(e);
+		}
+
 		protected override void OnKeyDown(KeyEventArgs e)
 		{
 			base.OnKeyDown(e);
@@ -211,6 +223,25 @@ namespace torronex
 					this.SelectedIndex = nextSelectedIndex;
 				}
 			}
+		}
+
+		/// <summary>
+		/// Index of the first visible row.
+		/// </summary>
+		public int GetCurrentScrollBarValue()
+		{
+			return this.vScrollBar.Value;
+		}
+
+		/// <summary>
+		/// Scrolls so that the item at index is the first visible row, as far as the list allows.
+		/// A negative index leaves the scroll unchanged.
+		/// </summary>
+		public void MakeFirst(int index)
+		{
+			if (index < 0) return;
+			int max = System.Math.Max(0, this.vScrollBar.Maximum - this.vScrollBar.LargeChange + 1);
+			this.vScrollBar.Value = System.Math.Min(index, max);
 		}
 
 		/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using TalviMex.Math.Numeric;
 
 namespace NuLib
 {
@@ -9,11 +10,11 @@ namespace NuLib
 		}
 		public static Random random = new Random();
 
-		private static TDrob CP = 0.0;
+		private static TFraction CP = 0.0;
 		private static TComplex EI = 0.0;
 		private static TComplex CPR = 0.0;
 
-		public static TDrob cp
+		public static TFraction cp
 		{
 			get
 			{
@@ -21,7 +22,7 @@ namespace NuLib
 				// on first access and cached.
 				if(CP==0.0)
 				{
-					CP=new TDrob(
+					CP=new TFraction(
 						new TDouble(1.3751020e+06),
 						new TDouble(7.8787541e+07)
 						);
@@ -36,8 +37,8 @@ namespace NuLib
 				if(EI==0.0)
 				{
 					EI=new TComplex(
-						new TDrob(new TDouble(4.7798400e+06),new TDouble(8.8466030e+06)),
-						new TDrob(new TDouble(2.1580550e+06),new TDouble(2.5646220e+06))
+						new TFraction(new TDouble(4.7798400e+06),new TDouble(8.8466030e+06)),
+						new TFraction(new TDouble(2.1580550e+06),new TDouble(2.5646220e+06))
 						);
 				}
 				return EI;
@@ -51,8 +52,8 @@ namespace NuLib
 				if(CPR==0.0)
 				{
 					CPR=new TComplex(
-						new TDrob(new TDouble(8.57374503e+08), new TDouble(1.4964008e+07)),
-						new TDrob(new TDouble(0.0),new TDouble(1.0))
+						new TFraction(new TDouble(8.57374503e+08), new TDouble(1.4964008e+07)),
+						new TFraction(new TDouble(0.0),new TDouble(1.0))
 						);
 				}
 				return CPR;

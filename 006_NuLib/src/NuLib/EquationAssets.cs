@@ -1,4 +1,5 @@
 using System;
+using TalviMex.Math.Numeric;
 using System.Collections;
 using torronex;
 

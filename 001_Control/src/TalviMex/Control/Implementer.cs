@@ -134,10 +134,11 @@ namespace TalviMex.Control
 
         void IPlugin.Initialize()
         {
-            // The host application at version 0.90 or later is required, identified by this GUID.
+            // The host application at version 0.90 or later is required, identified by its GUID
+            // (GlobalParams.Info).
             dependences = new AssemblyInfo[]
                 {
-                    new AssemblyInfo("TalviMex Studio", new Version(0, 90), new Guid("a37cba83-b69c-4c71-9992-55ff666763bd"))
+                    new AssemblyInfo("TalviMex Studio", new Version(0, 90), new Guid("2a2c1842-e921-404c-8a25-2ddf13b8fc5c"))
                 };
 
             MenuButton InsertMenu = new MenuButton(GlobalParams.StringsGUI[81]);

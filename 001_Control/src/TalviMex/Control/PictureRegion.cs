@@ -7,7 +7,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Xml;
 using TalviMex.Manager;
-using TalviMex.Xaml;
 
 namespace TalviMex.Control
 {
@@ -101,19 +100,19 @@ namespace TalviMex.Control
             {
                 if (e.X > Size.Width - GlobalParams.ScreenFactorAccept(16))
                     if(e.Y > Size.Height - GlobalParams.ScreenFactorAccept(16))
-                        return CursorType.Selection;
+                        return CursorType.SizeNWSE;
             }
             if (!FixedLayout)
             {
                 if (e.X > Size.Width / 2 - GlobalParams.ScreenFactorAccept(12) && e.X < Size.Width / 2 - GlobalParams.ScreenFactorAccept(4))
                     if (e.Y > Size.Height - GlobalParams.ScreenFactorAccept(16))
-                        return CursorType.SelectionHor;
+                        return CursorType.SizeV;
             }
             if (!FixedLayout)
             {
                 if (e.X > Size.Width - GlobalParams.ScreenFactorAccept(16))
                     if (e.Y > Size.Height / 2 - GlobalParams.ScreenFactorAccept(12) && e.Y < Size.Height / 2 - GlobalParams.ScreenFactorAccept(4))
-                        return CursorType.SelectionVert;
+                        return CursorType.SizeH;
             }
             return base.GetCursorType(e);
         }

@@ -7,7 +7,7 @@ namespace TalviMex.Control
     /// <summary>
     /// Page ellement deviding line.
     /// </summary>
-    public class AreaControl : CommonControl
+    public partial class AreaControl : CommonControl
     {
         /// <summary>
         /// Informations about UnReDo record for AreaControl class.

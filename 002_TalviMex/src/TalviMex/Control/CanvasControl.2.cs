@@ -1106,7 +1106,7 @@ namespace TalviMex.Control
                 control.OnPaint(args);
             } catch ( Exception ex )
             {
-                MessageBox.Show( Error.canvas_unknown + "\n" + ex.Message + "\n" + Error.canvas_rebooting );
+                MessageBox.Show( EvaluationException.GetErrorText(Errors.ControlCanNotBeDisplayed) + "\n" + ex.Message + "\n" + EvaluationException.GetErrorText(Errors.RestorationStarted) );
                 this.controls.RemoveAt( this.controls.IndexOf( control ) );
                 current = -1;
                 Invalidate();

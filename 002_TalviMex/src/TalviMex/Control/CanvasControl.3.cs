@@ -6,7 +6,6 @@ using Microsoft.Win32;
 
 using TalviMex.Manager;
 using TalviMex.Math;
-using TalviMex.Math.Commands;
 using TalviMex.Math.Numeric;
 
 namespace TalviMex.Control {
@@ -121,13 +120,13 @@ namespace TalviMex.Control {
                 {
                     if (this.selected_controls[i] is MathControl)
                     {
-                        return ((MathControl)this.selected_controls[i]).Optimize;
+                        return (CtrlsOptimizationState)((MathControl)this.selected_controls[i]).Optimize;
                     }
                 }
             }
             else if (this.current != -1 && this.controls[this.current] is MathControl)
             {
-                return ((MathControl)this.controls[this.current]).Optimize;
+                return (CtrlsOptimizationState)((MathControl)this.controls[this.current]).Optimize;
             }
             return CtrlsOptimizationState.NotSupported;
         }

@@ -6,6 +6,7 @@ using System.IO;
 using TalviMex.Manager;
 using TalviMex.Math;
 using TalviMex.Math.Numeric;
+using Expression = TalviMex.Manager.Expression;
 
 namespace TalviMex.Control
 {
@@ -122,7 +123,7 @@ namespace TalviMex.Control
             }
             // The whole batch is recorded as a single deletion, so one undo restores all of it.
             // The -1 index means no particular position.
-            UndoRedoManager(controlcopies, UnReDoType.del, -1);
+            UndoRedoManager(controlcopies, UnReDoType.ControlRemove, -1);
             // The list is re-sorted so that the order of controls stays the order used by
             // evaluation and navigation.
             controls.Sort();
@@ -284,7 +285,7 @@ namespace TalviMex.Control
             {
                 string errortext 
                   = TalviMex.Manager.EvaluationException.GetErrorText(
-                                                      Error.FilenameNotFound);
+                                                      Errors.CanNotFindFile);
                 var info = TalviMex.Manager.GlobalParams.Info;
 
                 errortext += fileName;
@@ -340,7 +341,7 @@ namespace TalviMex.Control
                 sender.referer = "focused";
                 ControlStatusChanged(
                     sender,
-                    UnReDoType.none,
+                    UnReDoType.None,
                     sender.Focused.ToString());
             }
         }
@@ -447,7 +448,7 @@ namespace TalviMex.Control
             get
             {
                 if (staticDynamicAssistanceListItems == null
-                    || staticDynamicAssistanceListItemsHash != Plugins.GetPluginsHash()
+                    || staticDynamicAssistanceListItemsHash != PluginsManager.GetPluginsHash()
                    )
                 {
                     List<DynamicAssistanceItem> res = new List<DynamicAssistanceItem>();
@@ -455,7 +456,7 @@ namespace TalviMex.Control
                     // Add-in terms are added first. Because DynamicAssistansListItemAdd skips
                     // entries already present, an add-in term wins over a built-in term equal to
                     // it.
-                    foreach (PluginInfo pi in GlobalParams.plugins)
+                    foreach (PluginInfo pi in GlobalParams.Plugins)
                     {
                         if (!pi.Enabled || !(pi.Plugin is IPluginHandleEvaluation))
                         {
@@ -471,24 +472,24 @@ namespace TalviMex.Control
 
                             DynamicAssistansListItemAdd(ref res, new DynamicAssistanceItem
                                                                     (
-                                                                    oti.GetName(),
-                                                                    TermOrigin.FromPlugin,
-                                                                    oti.GetName() + oti.Description,
-                                                                    oti.ArgumentsCount
+                                                                    oti.Text,
+                                                                    TermOrigin.Plugin,
+                                                                    oti.Text + oti.Description,
+                                                                    oti.ChildCount
                                                                     )
                                                             , ref staticDynamicAssistanceListItemsWidth, true);
                         }
                     }
 
-                    for (int i = 0; i < GlobalParams.FunctionVisibility.Length; i++)
+                    foreach (TermInfo fti in GlobalParams.BuiltInFunctions)
                     {
-                        // A negative visibility value hides the built-in function from completion.
-                        if (GlobalParams.FunctionVisibility[i] >= 0)
+                        // A hidden built-in function is left out of completion.
+                        if (fti.Visible)
                         {
-                            DynamicAssistansListItemAdd(ref res, new DynamicAssistanceItem(GlobalParams.StringsFunctions[i]
-                                                                    , TermOrigin.EstablishedFunction
-                                                                    , GlobalParams.StringsFunctions[i] + GlobalParams.StringsFunctionsDescription[i]
-                                                                    , GlobalParams.FunctionChildCounts[i]
+                            DynamicAssistansListItemAdd(ref res, new DynamicAssistanceItem(fti.Text
+                                                                    , TermOrigin.BuiltIn
+                                                                    , fti.Text + fti.Description
+                                                                    , fti.ChildCount
                                                                   )
                                 , ref staticDynamicAssistanceListItemsWidth, true);
                         }
@@ -505,7 +506,7 @@ namespace TalviMex.Control
                     for (int i = 0; i < articles.GetLength(0); i++)
                     {
                         DynamicAssistansListItemAdd(ref res, new DynamicAssistanceItem((string)articles[i, 0]
-                                                                , TermOrigin.EstablishedFunction
+                                                                , TermOrigin.BuiltIn
                                                                 , (Term[])null
                                                                 , (Term[])articles[i, 2]
                                                                 , GlobalParams.StringsToolTip[ (int)articles[i, 1] ]
@@ -513,27 +514,27 @@ namespace TalviMex.Control
                             , ref staticDynamicAssistanceListItemsWidth, true);
                     }
 
-                    foreach (KeyValuePair<string, UnitDefinition> item in GlobalParams.Units)
+                    foreach (KeyValuePair<string, UnitDefinition> item in GlobalParams.BuiltInUnitsLinear)
                     {
                         // Units with a relation are shown with that relation as their value. Base
                         // units have no relation and get a zero-argument entry instead.
                         DynamicAssistansListItemAdd(ref res, item.Value.Relation == null
                             ? new DynamicAssistanceItem(item.Key
-                                , TermOrigin.EstablishedFunction
+                                , TermOrigin.BuiltIn
                                 , item.Value.Description + " (" + GlobalParams.StringsGUI[(int)item.Value.Type] + ")"
                                 , 0
                               )
-                            : new DynamicAssistanceItem(item.Key, TermOrigin.EstablishedFunction, null, item.Value.Relation
+                            : new DynamicAssistanceItem(item.Key, TermOrigin.BuiltIn, null, item.Value.Relation
                                 , item.Value.Description + " (" + GlobalParams.StringsGUI[(int)item.Value.Type] + ")"
                               )
                             , ref staticDynamicAssistanceListItemsWidth, true);
 
                     }
 
-                    foreach (KeyValuePair<string, UnitDefinition> item in GlobalParams.UnitsSpecial)
+                    foreach (KeyValuePair<string, UnitDefinition> item in GlobalParams.BuiltInUnitsNonLinear)
                     {
                         DynamicAssistansListItemAdd(ref res, new DynamicAssistanceItem(item.Key
-                                , TermOrigin.EstablishedFunction
+                                , TermOrigin.BuiltIn
                                 , item.Value.Description + " (" + GlobalParams.StringsGUI[(int)item.Value.Type] + ")"
                                 , 0
                               )
@@ -545,7 +546,7 @@ namespace TalviMex.Control
                     // have neighbouring duplicates removed.
                     res.Sort();
                     staticDynamicAssistanceListItems = res.ToArray();
-                    staticDynamicAssistanceListItemsHash = Plugins.GetPluginsHash();
+                    staticDynamicAssistanceListItemsHash = PluginsManager.GetPluginsHash();
                 }
                 return staticDynamicAssistanceListItems;
             }
@@ -658,7 +659,7 @@ namespace TalviMex.Control
                         }
                     }
                 }
-                Manager.Store StWithRecursion = ev.GetPreviouslyDefinedParams(fromConIndex);
+                TalviMex.Math.Store StWithRecursion = ev.GetPreviouslyDefinedParams(fromConIndex);
 
                 List<DynamicAssistanceItem> assistItems = new List<DynamicAssistanceItem>();
 
@@ -668,7 +669,7 @@ namespace TalviMex.Control
                 {
                     DynamicAssistansListItemAdd(ref assistItems
                                     , new DynamicAssistanceItem(answerVariables[i]
-                                            , TermOrigin.GlobalDefinition
+                                            , TermOrigin.UserDefined
                                             , string.Empty
                                             , 0
                                           )
@@ -682,7 +683,7 @@ namespace TalviMex.Control
                 {
                     DynamicAssistansListItemAdd(ref assistItems
                                     , new DynamicAssistanceItem(StWithRecursion.Shared[i].Name
-                                            , TermOrigin.GlobalDefinition
+                                            , TermOrigin.UserDefined
                                             , StWithRecursion.Shared[i].Variables
                                             , StWithRecursion.Shared[i].Answer
                                           )

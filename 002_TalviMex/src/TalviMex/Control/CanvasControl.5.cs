@@ -12,11 +12,9 @@ using System.Xml;
 using System.Resources;
 
 using TalviMex.Manager;
-using TalviMex.GrpMath;
 using TalviMex.Math;
 using TalviMex.Math.Numeric;
-using TalviMex.Edit;
-using TalviMex.Utils;
+using Expression = TalviMex.Manager.Expression;
 #endregion
 
 namespace TalviMex.Control
@@ -163,12 +161,12 @@ namespace TalviMex.Control
                             writer.WriteStartElement("math");
                             // Default writes no fraction-type attribute. Any value not listed in
                             // the switch writes none either.
-                            if (((MathControl)current).fraction_type != FractionsType.Default)
+                            if (((MathControl)current).fraction_type != FractionsType.Undefined)
                             switch (((MathControl)current).fraction_type)
                             {
                                 case FractionsType.Auto: writer.WriteAttributeString("fraction-type", "auto"); break;
                                 case FractionsType.Fraction: writer.WriteAttributeString("fraction-type", "fraction"); break;
-                                case FractionsType.None: writer.WriteAttributeString("fraction-type", "none"); break;
+                                case FractionsType.Decimal: writer.WriteAttributeString("fraction-type", "none"); break;
                             }
                             // evaluate is only written when it is false, so a missing attribute
                             // means true.
@@ -178,7 +176,7 @@ namespace TalviMex.Control
                             writer.WriteAttributeString("optimize", ((int)((MathControl)current).Optimize).ToString());
                             // The error is stored as the numeric value of CalcErrors and is only
                             // written when an error is present.
-                            if (current.errorId != CalcErrors.error_absent) writer.WriteAttributeString("error", ((int)current.errorId).ToString());
+                            if (current.errorId != Errors.NoError) writer.WriteAttributeString("error", ((int)current.errorId).ToString());
                             #endregion
                         }
                         else
@@ -207,7 +205,7 @@ namespace TalviMex.Control
                             writer.WriteAttributeString("transpose_z", ((PlotControl)current).ren.transpose_z.ToString().Replace(GlobalParams.DecimalSymbolSystem, GlobalParams.DecimalSymbolStandard));
                             if (!((PlotControl)current).Evaluate)
                                 writer.WriteAttributeString("evaluate", ((PlotControl)current).Evaluate.ToString().ToLower());
-                            if (current.errorId != CalcErrors.error_absent) writer.WriteAttributeString("error", ((int)current.errorId).ToString());
+                            if (current.errorId != Errors.NoError) writer.WriteAttributeString("error", ((int)current.errorId).ToString());
                             #endregion
                         }
                         #region input | contract | result
@@ -427,7 +425,7 @@ namespace TalviMex.Control
                 DeleteRedCross();
             }
             // History records current, which only refers to this control when makeCurrent is set.
-            if (addToHistory) UndoRedoManager(control, UnReDoType.Add, current);
+            if (addToHistory) UndoRedoManager(control, UnReDoType.ControlAdd, current);
             if (makeCurrent) control.Focused = true;
             return result;
         }
@@ -439,7 +437,7 @@ namespace TalviMex.Control
             if (fileName == "" || !File.Exists(fileName)) 
             {
                 if (outside) 
-                    System.Windows.Forms.MessageBox.Show(EvaluationException.GetErrorText(Error.FileSave) + fileName, GlobalParams.Info.Title);
+                    System.Windows.Forms.MessageBox.Show(EvaluationException.GetErrorText(Errors.CanNotFindFile) + fileName, GlobalParams.Info.Title);
                 return false; 
             }
             // selfFile is set before the file is read, so it keeps the new name even when loading

@@ -276,13 +276,13 @@ namespace TalviMex.Control
                                                 if (version > GlobalParams.Info.Version) // новая версия
                                                 {
                                                     warnings.Add(string.Format(
-                                                        EvaluationException.GetErrorText(Manager.Error.V_1), fileName, name, version.ToString())); // exeVersion
+                                                        EvaluationException.GetErrorText(Errors.FileRequiresNewerProgram), fileName, name, version.ToString())); // exeVersion
                                                 }
                                             }
                                             else
                                             {
                                                 bool assemblyFound = false;
-                                                foreach (PluginInfo plugin_info in GlobalParams.plugins)
+                                                foreach (PluginInfo plugin_info in GlobalParams.Plugins)
                                                 {
                                                     if (guid == plugin_info.Info.PublicGuid)  // сборка найдена
                                                     {
@@ -290,7 +290,7 @@ namespace TalviMex.Control
                                                         if (version > plugin_info.Info.Version)
                                                         {
                                                             warnings.Add(string.Format(
-                                                                EvaluationException.GetErrorText(Manager.Error.V_2), fileName, name, version.ToString())); // pluginVersion
+                                                                EvaluationException.GetErrorText(Errors.FileRequiresNewerPlugin), fileName, name, version.ToString())); // pluginVersion
                                                         }
                                                         break;
                                                     }
@@ -300,7 +300,7 @@ namespace TalviMex.Control
                                                 if (!assemblyFound)
                                                 {
                                                     warnings.Add(string.Format(
-                                                        EvaluationException.GetErrorText(Manager.Error.V_3), fileName, name, version.ToString(), guid.ToString()));
+                                                        EvaluationException.GetErrorText(Errors.FileRequiresForPlugin), fileName, name, version.ToString(), guid.ToString()));
                                                 }
                                             }
                                         }
@@ -315,12 +315,12 @@ namespace TalviMex.Control
                                 // user decides once per file.
                                 if (warnings.Count > 0)
                                 {
-                                    string message = string.Format(EvaluationException.GetErrorText(Manager.Error.V_4), fileName) + "\n";
+                                    string message = string.Format(EvaluationException.GetErrorText(Errors.AlertsOccuredOnFileOpen), fileName) + "\n";
                                     for (int i = 0; i < warnings.Count; ++i)
                                     {
                                         message += "\t" + warnings[i] + "\n";
                                     }
-                                    message += string.Format(EvaluationException.GetErrorText(Manager.Error.V_5), fileName);
+                                    message += string.Format(EvaluationException.GetErrorText(Errors.FileCanBeOpenedWithErrors), fileName);
                                     // The default button is No, so pressing Enter cancels the
                                     // load.
                                     if (MessageBox.Show(message, GlobalParams.Info.Title + " " +GlobalParams.Info.Version.ToString(), 
@@ -458,7 +458,7 @@ namespace TalviMex.Control
                                 PlotType plotType = PlotType.Plot2D; 
                                 RenderType renderType = RenderType.Points;
 
-                                FractionsType fraction_type = FractionsType.None;
+                                FractionsType fraction_type = FractionsType.Undefined;
 
                                 if (!isMath)
                                 {
@@ -514,7 +514,7 @@ namespace TalviMex.Control
                                     switch (reader.GetAttribute("fraction-type"))
                                     {
                                         // "none" maps to Decimal. A missing or unknown attribute
-                                        // leaves FractionsType.None.
+                                        // leaves FractionsType.Undefined.
                                         case "none":
                                             fraction_type = FractionsType.Decimal;
                                             break;
@@ -578,7 +578,7 @@ namespace TalviMex.Control
                                         m.Optimize = (OptimizationType)Convert.ToInt32(s_optimize);
                                         if (s_error != "-1")
                                         {
-                                            m.errorId = (Manager.Error)Convert.ToInt32(s_error);
+                                            m.errorId = (Errors)Convert.ToInt32(s_error);
                                             m.ErrorText = EvaluationException.GetErrorText(m.errorId);
                                         }
 
@@ -607,7 +607,7 @@ namespace TalviMex.Control
                                         p.Evaluate = Convert.ToBoolean(s_evaluate);
                                         if (s_error != "-1")
                                         {
-                                            p.errorId = (Manager.Error)Convert.ToInt32(s_error);
+                                            p.errorId = (Errors)Convert.ToInt32(s_error);
                                             p.ErrorText = EvaluationException.GetErrorText(p.errorId);
                                         }
                                         p.Size = new Size(width, height);

@@ -34,6 +34,7 @@ public sealed partial class CanvasControl : Control {
     public delegate void ELHISTORYGUI(CommonControl sender);
     private delegate void ELLINKCLICKGUI(CommonControl sender);
     private delegate void ELREPAINTERGUI(CommonControl sender, Rectangle e);
+    private delegate void ERRORDISPLAYGUI(string text, Point Location, bool IsNew);
 
     private static string staticDynamicAssistanceListItemsHash = string.Empty;
     private static int staticDynamicAssistanceListItemsWidth = 0;
@@ -225,8 +226,8 @@ public sealed partial class CanvasControl : Control {
             // An aborted evaluation thread is shown as an unavailable operation, not by its own
             // message.
             if (e is ThreadAbortException) {
-                mSender.ErrorText = EvaluationException.GetErrorText(Error.UnavailableOperation);
-                mSender.errorId = Error.UnavailableOperation;
+                mSender.ErrorText = EvaluationException.GetErrorText(Errors.ProcessingInterruptedByUser);
+                mSender.errorId = Errors.ProcessingInterruptedByUser;
 
                 if (mSender.Focused)
                     DoErrorDisplay(mSender.ErrorText, new Point(mSender.Location.X + 2, mSender.Bottom), true);
@@ -256,17 +257,17 @@ public sealed partial class CanvasControl : Control {
                             // argument count, or with -1 meaning any count, keeps it from being
                             // treated as unknown.
                             if (b) {
-                                foreach (PluginInfo pi in GlobalParams.plugins) {
+                                foreach (PluginInfo pi in GlobalParams.Plugins) {
                                     if (pi.Enabled && pi.Plugin is IPluginHandleEvaluation) {
                                         IPluginHandleEvaluation ip = (IPluginHandleEvaluation)pi.Plugin;
                                         for (int i=ip.TermsHandled.Length-1; i>=0;i--) { 
-                                            if (ei[ei.Length - 1].Type == TermType.Function && ip.TermsHandled[i].GetName(GlobalParams.FunctionNameGuid)==ei[ei.Length - 1].Text) {
-                                                if (ip.TermsHandled[i].ArgumentsCount==ei[ei.Length - 1].ChildCount || ip.TermsHandled[i].ArgumentsCount==-1) {
+                                            if (ei[ei.Length - 1].Type == TermType.Function && ip.TermsHandled[i].Text==ei[ei.Length - 1].Text) {
+                                                if (ip.TermsHandled[i].ChildCount==ei[ei.Length - 1].ChildCount || ip.TermsHandled[i].ChildCount==-1) {
                                                     b=false; break;
                                                 }
                                             }
                                             
-                                            if (ei[ei.Length - 1].Type == TermType.Operand && ip.TermsHandled[i].GetName(GlobalParams.FunctionNameGuid)==ei[ei.Length - 1].Text && ip.TermsHandled[i].ArgumentsCount==ei[ei.Length - 1].ChildCount) {
+                                            if (ei[ei.Length - 1].Type == TermType.Operand && ip.TermsHandled[i].Text==ei[ei.Length - 1].Text && ip.TermsHandled[i].ChildCount==ei[ei.Length - 1].ChildCount) {
                                                 b=false; break;
                                             }
 
@@ -336,7 +337,7 @@ public sealed partial class CanvasControl : Control {
     private void DoErrorDisplay(string text, Point Location, bool IsNew) {
 
         if (this.InvokeRequired) {
-            CalculationErrorEventHandler del = new CalculationErrorEventHandler(DoErrorDisplay);
+            ERRORDISPLAYGUI del = new ERRORDISPLAYGUI(DoErrorDisplay);
             this.Invoke(del, new object[] { text, Location, IsNew });
             return;
         }

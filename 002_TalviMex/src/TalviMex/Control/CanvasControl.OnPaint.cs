@@ -5,8 +5,6 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
 using TalviMex.Manager;
-using TalviMex.Control.Manager;
-using TalviMex.Control.MathControl;
 
 namespace TalviMex.Control
 {
@@ -666,7 +664,6 @@ namespace TalviMex.Control
 			}
 			this.UndoRedoManager(sender, UnReDoType.Control, current);
 		}
-		string hash;
 		private void StartLocationChanging()
 		{
 			hash = GetCanvasControlsHash();
@@ -698,7 +695,7 @@ namespace TalviMex.Control
 		/// <param name="forced">If status is not changed, funcion will not take any actions</param>
 		private void PageStatusManager(bool forced)
 		{
-			if (this.PageStatusEvent != null)
+			if (this.onPageStatusChanged != null)
 			{
 				CanvasStatus pgStat = this.GetPageStatus();
 
@@ -715,7 +712,7 @@ namespace TalviMex.Control
 				else
 				{
 					fullPageStatus = pgStat;
-					this.PageStatusEvent(this, pgStat);
+					this.onPageStatusChanged(this, pgStat);
 				}
 			}
 		}
@@ -728,9 +725,9 @@ namespace TalviMex.Control
 		/// <param name="value">Changed value for control</param>
 		private void ControlStatusChanged(CommonControl sender,UnReDoType type, string value)
 		{
-			if (this.controlStatus != null)
+			if (this.onPageControlMajorChange != null)
 			{
-				this.controlStatus(sender, type, value);
+				this.onPageControlMajorChange(sender, type, value);
 			}
 		}
 

@@ -6,9 +6,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
-using TalviMex.Matrix;
 
-using MathControls;
 namespace TalviMex.Control
 {
     public sealed partial class CanvasControl : System.Windows.Forms.Control
@@ -61,7 +59,7 @@ namespace TalviMex.Control
         public System.Collections.Hashtable canvasInfo;
 
         private int v1FontHeight;
-        private TalviMex.Manager.VariousList vl;
+        private VariousList vl;
         private ErrorControl vlDesc;
 
         private System.Drawing.Point mousePlace = new Point(0, 0);
@@ -162,7 +160,7 @@ namespace TalviMex.Control
         }
 
         private int selStatus = 0;
-        public CanvasEditStatus pageState = CanvasEditStatus.ready;
+        public CanvasEditStatus pageState = CanvasEditStatus.Editable;
 
         private ErrorControl currentError = null;
 
@@ -192,7 +190,7 @@ namespace TalviMex.Control
         Brush whiteBrush = new SolidBrush(Color.White);
         private ClipboardStatus clipboardStatus = ClipboardStatus.Empty;
         private UnReDoStatus unReDoStatus = UnReDoStatus.NoHistory;
-        CanvasStatus fullPageStatus = CanvasStatus.Closed;
+        CanvasStatus fullPageStatus = null;
 
         private int UnReDoMaximum;
         private int unReDoPoint;
@@ -320,7 +318,7 @@ namespace TalviMex.Control
 
           v1FontHeight = 14;
 
-          vl = new TalviMex.Manager.VariousList();
+          vl = new VariousList();
           vl.ItemHeight = TalviMex.Manager.GlobalParams.ScreenFactorAccept(16);
           vl.Font = new Font(this.Font.Name, v1FontHeight, FontStyle.Regular);
           vl.Visible = false;
@@ -404,7 +402,7 @@ namespace TalviMex.Control
                     // place.
                     if (vlDesc.Image == null)
                     {
-                        vlDesc.Text = TalviMex.Manager.EvaluationException.GetErrorText(TalviMex.Manager.Error.EErrorCommandBasement);
+                        vlDesc.Text = TalviMex.Manager.EvaluationException.GetErrorText(TalviMex.Manager.Errors.ControlCanNotBeDisplayed);
                     }
                     else
                     {
@@ -547,7 +545,7 @@ namespace TalviMex.Control
             else if (e.KeyCode == Keys.Up)		Insert("UP");
             else if (e.KeyCode == Keys.Down)	Insert("DOWN");
             else if (e.KeyCode == Keys.Delete)	Insert("DELETE");
-            else if (TalviMex.Manager.GlobalParams.Platform == TalviMex.Manager.PlatformType.PocketPC)
+            else if (TalviMex.Manager.GlobalParams.Platform == TalviMex.Manager.PlatformType.PPC)
             {
                 // On release, "+" is inserted only if the key was not used for selecting.
                 // selStatus then always goes back to 0.
@@ -586,8 +584,8 @@ namespace TalviMex.Control
                 if (this.vl.Visible) Insert("ENTER");
                 else ShowDynamicAssistance(null);
             }
-            else if (e.Control && e.KeyValue == 220) Insert(TalviMex.Manager.Function.Nthroot + "(");
-            else if (e.KeyData == (Keys.LButton | Keys.ShiftKey | Keys.Space | Keys.Control)) Insert(TalviMex.Manager.Function.Transpose + "(");
+            else if (e.Control && e.KeyValue == 220) Insert(Function.Nthroot + "(");
+            else if (e.KeyData == (Keys.LButton | Keys.ShiftKey | Keys.Space | Keys.Control)) Insert(Function.Transpose + "(");
             else if (e.KeyData == (Keys.LButton | Keys.RButton | Keys.ShiftKey | Keys.Space | Keys.Control)) Insert("≠");
             else if (e.KeyData == (Keys.Back | Keys.ShiftKey | Keys.Space | Keys.Control)) Insert("†");
             else if (e.KeyData == (Keys.LButton | Keys.Back | Keys.ShiftKey | Keys.Space | Keys.Control)) Insert("≤");
@@ -609,7 +607,7 @@ namespace TalviMex.Control
             else if (e.KeyData == Keys.Next) Insert("PAGEDOWN");
             else if (e.KeyData == Keys.Home) Insert("HOME");
             else if (e.KeyData == Keys.End) Insert("END");
-            else if (TalviMex.Manager.GlobalParams.Platform == TalviMex.Manager.PlatformType.PocketPC)
+            else if (TalviMex.Manager.GlobalParams.Platform == TalviMex.Manager.PlatformType.PPC)
             {
                 // This key works like a modifier. Pressing it sets selStatus to 1, and an arrow
                 // pressed meanwhile turns into a selection and raises selStatus to 2.
@@ -630,7 +628,7 @@ namespace TalviMex.Control
         /// <param name="e"></param>
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
-            if (TalviMex.Manager.GlobalParams.Platform == TalviMex.Manager.PlatformType.PocketPC && e.KeyChar == (char)27)
+            if (TalviMex.Manager.GlobalParams.Platform == TalviMex.Manager.PlatformType.PPC && e.KeyChar == (char)27)
             {
                 this.Insert("\b");
                 e.Handled = true;
@@ -642,7 +640,7 @@ namespace TalviMex.Control
             {
                 // On PocketPC, Enter pressed while the selection key is down also marks the key as
                 // used.
-                if (TalviMex.Manager.GlobalParams.Platform == TalviMex.Manager.PlatformType.PocketPC && e.KeyChar == '\r' && selStatus > 0)
+                if (TalviMex.Manager.GlobalParams.Platform == TalviMex.Manager.PlatformType.PPC && e.KeyChar == '\r' && selStatus > 0)
                     this.selStatus = 2;
                 Insert(e.KeyChar.ToString());
             }
@@ -707,7 +705,7 @@ namespace TalviMex.Control
 
                                 // A plot is not rescaled while the page is busy. The event is
                                 // swallowed rather than turned into a scroll.
-                                if (pageState != CanvasEditStatus.ready)
+                                if (pageState != CanvasEditStatus.Editable)
                                     return;
 
                                 // A 3D plot is never zoomed along a single axis. With Shift or

@@ -22,7 +22,7 @@ namespace TalviMex.Control
     /// <summary>
     /// This is the base class that should service all the controls
     /// </summary>
-    public class CommonControl : IComparable<CommonControl>
+    public partial class CommonControl : IComparable<CommonControl>
     {
 
         #region public variables
@@ -44,7 +44,7 @@ namespace TalviMex.Control
 
         private Size size;
         ///<summary>control dimension</summary>
-        public Size Size
+        public virtual Size Size
         {
             get { return size; }
             // Size changes are not recorded in undo history.
@@ -209,14 +209,14 @@ namespace TalviMex.Control
             get { return errorText; }
             set
             {
-                // An empty or null text also resets errorId to the (Error)(-1) value that the
+                // An empty or null text also resets errorId to the (Errors)(-1) value that the
                 // constructors use.
                 if (string.IsNullOrEmpty(value))
-                    errorId = (Error)(-1);
+                    errorId = (Errors)(-1);
                 errorText = value;
             }
         }
-        public Error errorId;
+        public Errors errorId;
         #endregion
 
         #region Undo/Redo
@@ -235,7 +235,7 @@ namespace TalviMex.Control
 
             border = false;
             size = new Size(5, 5);
-            errorId = (Error)(-1);
+            errorId = (Errors)(-1);
             IsChildControl = false;
 
             // default values...
@@ -396,7 +396,7 @@ namespace TalviMex.Control
             // 40 ms it is 0.75.
             double percent = (DateTime.Now - lctStart).TotalMilliseconds / lctSpan.TotalMilliseconds;
             if (percent < 1) percent = 1;
-            percent = 1 - Math.Pow(0.5, percent);
+            percent = 1 - System.Math.Pow(0.5, percent);
             
             // Each tick covers that fraction of the remaining distance, truncated to int. For
             // example, moving X from 0 to 100 gives 50, then 75, then 87, and so on.
@@ -406,8 +406,8 @@ namespace TalviMex.Control
 
             // The move snaps to the target once within 2 pixels, because truncation alone could
             // leave the position a pixel short for many ticks.
-            if (Math.Abs(location.X - resultLocation.X) < 2) location.X = resultLocation.X;
-            if (Math.Abs(location.Y - resultLocation.Y) < 2) location.Y = resultLocation.Y;
+            if (System.Math.Abs(location.X - resultLocation.X) < 2) location.X = resultLocation.X;
+            if (System.Math.Abs(location.Y - resultLocation.Y) < 2) location.Y = resultLocation.Y;
 
             realLocation = location;
 
@@ -686,6 +686,15 @@ namespace TalviMex.Control
         public virtual void OnMouseMove(MouseEventArgs e) { }
         public virtual void OnMouseUp(MouseEventArgs e) { }
         public virtual void OnPaint(PaintEventArgs e) { }
+
+        /// <summary>
+        /// A copy of the control (used when regions are duplicated); each kind of control returns
+        /// a copy of its own type.
+        /// </summary>
+        public virtual CommonControl Clone()
+        {
+            return new CommonControl(this);
+        }
 
         #endregion
 

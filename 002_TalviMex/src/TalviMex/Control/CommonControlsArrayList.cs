@@ -1,4 +1,5 @@
 using TalviMex.Manager;
+using torronex;
 
 namespace TalviMex.Control
 {

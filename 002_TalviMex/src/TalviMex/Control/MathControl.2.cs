@@ -111,7 +111,7 @@ namespace TalviMex.Control
             Drw.Brush br = brush[brushNo];
             // The text and unit colour hints apply only with the default font colour and system
             // window colours, so custom schemes are not overridden.
-            if (curFontClr == 0 && (mem[memNo].Type == TermType.Number || mem[memNo].Type == TermType.Variable) &&
+            if (curFontClr == 0 && (mem[memNo].Type == TermType.Number || mem[memNo].Type == TermType.Function) &&
                     this.TextColor.ToArgb() == Drw.SystemColors.WindowText.ToArgb() &&
                     this.BackColor.ToArgb() == Drw.SystemColors.Window.ToArgb())
             {
@@ -393,11 +393,11 @@ namespace TalviMex.Control
         private int FindParent2(int value, Term insert)
         {
             int i = FindParent(value);
-            if (i == value || mem[i].Type == TermType.Number || mem[i].Type == TermType.CommonFunction || mem[i].Type == TermType.Variable)
+            if (i == value || mem[i].Type == TermType.Number || mem[i].Type == TermType.CommonFunction || mem[i].Type == TermType.Function)
             {
-                // A variable caret goes after its last character. For a unit name it moves one
+                // A function caret goes after its name. For a unit name it moves one
                 // position further.
-                if (mem[value].Type == TermType.Variable) { watch[1] = mem[value].Text.Length; if (mem[value].IsUnit) watch[1]++; }
+                if (mem[value].Type == TermType.Function) { watch[1] = mem[value].Text.Length; if (mem[value].IsUnit) watch[1]++; }
                 watch[0] = value;
                 return value;
             }
@@ -462,7 +462,7 @@ namespace TalviMex.Control
                 return;
             PrePainter();
             if (mem != null && mem.Length == terms.Length)
-                if ((terms[index].Type == TermType.Number || terms[index].Type == TermType.Variable) &&
+                if ((terms[index].Type == TermType.Number || terms[index].Type == TermType.Function) &&
                     terms[index].Text != "#" && !Char.IsDigit(terms[index].Text[0]) &&
                     !IsTextName(terms[index].Text, watch[1]))
                     ShowAvailableTermsList();

@@ -1,6 +1,5 @@
 using System;
 using TalviMex.Manager;
-using TalviMex.Resources;
 
 namespace TalviMex.Control {
     /// <summary>
@@ -12,7 +11,7 @@ namespace TalviMex.Control {
         /// <summary>
         /// Возвращает присутствующий в массиве термов тип вычислений.
         /// </summary>
-        private CalculateType GetCalculateType() {
+        internal CalculateType GetCalculateType() {
             int index = 0;
             if (Expression.IndexOf(Terms, new Term[] { new Term("=", TermType.Operator, 2), new Term("—", TermType.Operator, 2) }, ref index) != -1) {
                 switch (index) {

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using TalviMex.Manager;
-using TalviMex.Resources;
 
 namespace TalviMex.Control
 {
@@ -33,13 +32,13 @@ namespace TalviMex.Control
 			for (Inc = 0; Inc < terms.Length; Inc++)
 			{
                 // добавлем поддержку плагинов
-				if (GlobalParams.plugins.Count != 0)
+				if (GlobalParams.Plugins.Count != 0)
 				{
 					// When an enabled drawing plugin accepts this term in PrepareDrawing, the rest
 					// of the loop is skipped, so that term's sizing must be handled by the plugin.
 					bool hasHandle = false;
                     // перебираем загруженные плагины
-					foreach (PluginInfo plugin in GlobalParams.plugins)
+					foreach (PluginInfo plugin in GlobalParams.Plugins)
 					{
                         // если плагин включен, отображается в любом контроле MathControl и умеет отрисовывать знак, соответствующий данному терму
 						if (plugin.Enabled && plugin.Plugin is IPluginControlDrawing && ((IPluginControlDrawing)plugin.Plugin).PrepareDrawing(this))
@@ -104,10 +103,10 @@ namespace TalviMex.Control
                         // center 12 and height 12 + max(8, 8) = 20.
                         if (terms[Inc].Text == "+" || terms[Inc].Text == "-" || terms[Inc].Text == "%" || terms[Inc].Text == "±" || terms[Inc].Text == "$" || terms[Inc].Text == "=" || terms[Inc].Text == "≡" || terms[Inc].Text == "≠" || terms[Inc].Text == "¤" || terms[Inc].Text == "&" || terms[Inc].Text == "|" || terms[Inc].Text == "<" || terms[Inc].Text == ">" || terms[Inc].Text == "≤" || terms[Inc].Text == "≥" || terms[Inc].Text == "†")
                         {
-                            int center = Math.Max(finish[finishNum - 2].Center, finish[finishNum - 1].Center);
+                            int center = System.Math.Max(finish[finishNum - 2].Center, finish[finishNum - 1].Center);
                             int width = finish[finishNum - 2].Size.Width + finish[finishNum - 1].Size.Width + 9;
-                            int height = Math.Max(finish[finishNum - 2].Center, finish[finishNum - 1].Center) +
-                                Math.Max(finish[finishNum - 2].Size.Height - finish[finishNum - 2].Center, finish[finishNum - 1].Size.Height - finish[finishNum - 1].Center);
+                            int height = System.Math.Max(finish[finishNum - 2].Center, finish[finishNum - 1].Center) +
+                                System.Math.Max(finish[finishNum - 2].Size.Height - finish[finishNum - 2].Center, finish[finishNum - 1].Size.Height - finish[finishNum - 1].Center);
 
                             Point[] points = new Point[2];
                             points[0] = new Point(0, center - finish[finishNum - 2].Center);
@@ -122,10 +121,10 @@ namespace TalviMex.Control
                             bool isRightPartUnit = mem[Inc - 1].IsUnit;
                             int distance = isRightPartUnit || terms[Inc].Text == "@" ? 0 : 3;
 
-                            int center = Math.Max(finish[finishNum - 2].Center, finish[finishNum - 1].Center);
+                            int center = System.Math.Max(finish[finishNum - 2].Center, finish[finishNum - 1].Center);
                             int width = finish[finishNum - 2].Size.Width + finish[finishNum - 1].Size.Width + distance;
-                            int height = Math.Max(finish[finishNum - 2].Center, finish[finishNum - 1].Center) +
-                                Math.Max(finish[finishNum - 2].Size.Height - finish[finishNum - 2].Center, finish[finishNum - 1].Size.Height - finish[finishNum - 1].Center);
+                            int height = System.Math.Max(finish[finishNum - 2].Center, finish[finishNum - 1].Center) +
+                                System.Math.Max(finish[finishNum - 2].Size.Height - finish[finishNum - 2].Center, finish[finishNum - 1].Size.Height - finish[finishNum - 1].Center);
 
                             Point[] points = new Point[2];
                             points[0] = new Point(0, center - finish[finishNum - 2].Center);
@@ -140,15 +139,15 @@ namespace TalviMex.Control
                             // A fraction is as wide as its wider part plus 2 px on each side. The
                             // denominator sits 1 px below the numerator to leave room for the bar,
                             // and the returned center is the bar's y position.
-                            int width = Math.Max(finish[finishNum - 2].Size.Width, finish[finishNum - 1].Size.Width) + 4;
+                            int width = System.Math.Max(finish[finishNum - 2].Size.Width, finish[finishNum - 1].Size.Width) + 4;
                             int height = finish[finishNum - 2].Size.Height + finish[finishNum - 1].Size.Height + 1;
 
                             Point[] points = new Point[2];
                             // Each part is centered on the wider one. For example, widths 30 and
                             // 10 put the numerator at x = 2 and the denominator at x = 2 + 15 - 5
                             // = 12.
-                            points[0] = new Point(2 + Math.Max(finish[finishNum - 2].Size.Width, finish[finishNum - 1].Size.Width) / 2 - finish[finishNum - 2].Size.Width / 2, 0);//крч, выставляет дроби по центру, сделано грамотно!!
-                            points[1] = new Point(2 + Math.Max(finish[finishNum - 2].Size.Width, finish[finishNum - 1].Size.Width) / 2 - finish[finishNum - 1].Size.Width / 2, finish[finishNum - 2].Size.Height + 1);
+                            points[0] = new Point(2 + System.Math.Max(finish[finishNum - 2].Size.Width, finish[finishNum - 1].Size.Width) / 2 - finish[finishNum - 2].Size.Width / 2, 0);//крч, выставляет дроби по центру, сделано грамотно!!
+                            points[1] = new Point(2 + System.Math.Max(finish[finishNum - 2].Size.Width, finish[finishNum - 1].Size.Width) / 2 - finish[finishNum - 1].Size.Width / 2, finish[finishNum - 2].Size.Height + 1);
 							DrawWizard(width, height, points, Inc, finish[finishNum - 2].Size.Height);
 
                             // The quotient counts as a unit only when both parts are units. pm
@@ -173,10 +172,10 @@ namespace TalviMex.Control
                         else if (terms[Inc].Text == ":" || terms[Inc].Text == "—" || terms[Inc].Text == "←")
                         {
                             // Same layout as the sign operators above, but with an 11 px gap.
-                            int center = Math.Max(finish[finishNum - 2].Center, finish[finishNum - 1].Center);
+                            int center = System.Math.Max(finish[finishNum - 2].Center, finish[finishNum - 1].Center);
                             int width = finish[finishNum - 2].Size.Width + finish[finishNum - 1].Size.Width + 11;
-                            int height = Math.Max(finish[finishNum - 2].Center, finish[finishNum - 1].Center) +
-                                Math.Max(finish[finishNum - 2].Size.Height - finish[finishNum - 2].Center, finish[finishNum - 1].Size.Height - finish[finishNum - 1].Center);
+                            int height = System.Math.Max(finish[finishNum - 2].Center, finish[finishNum - 1].Center) +
+                                System.Math.Max(finish[finishNum - 2].Size.Height - finish[finishNum - 2].Center, finish[finishNum - 1].Size.Height - finish[finishNum - 1].Center);
 
                             Point[] points = new Point[2];
                             points[0] = new Point(0, center - finish[finishNum - 2].Center);
@@ -230,14 +229,14 @@ namespace TalviMex.Control
 						// Here finishNum - 2 is the radicand and finishNum - 1 is the degree. The
 						// degree is raised so its bottom sits 2 px below the radicand's midline,
 						// and the box grows when the degree sticks out above the radical.
-						int height = Math.Max(finish[finishNum - 2].Size.Height + 2, finish[finishNum - 2].Size.Height + finish[finishNum - 1].Size.Height - finish[finishNum - 2].Size.Height/2 - 2);
+						int height = System.Math.Max(finish[finishNum - 2].Size.Height + 2, finish[finishNum - 2].Size.Height + finish[finishNum - 1].Size.Height - finish[finishNum - 2].Size.Height/2 - 2);
                         int width = finish[finishNum - 2].Size.Width + finish[finishNum - 1].Size.Width + 8;
 
                         Point[] points = new Point[2];
 						points[0] = new Point(finish[finishNum - 1].Size.Width + 5, height - finish[finishNum - 2].Size.Height);
 						points[1] = new Point(0, height - finish[finishNum - 2].Size.Height/2 - finish[finishNum - 1].Size.Height + 2);
 						DrawWizard(width, height, points, Inc,
-							Math.Max(finish[finishNum - 2].Center + 2, finish[finishNum - 1].Size.Height - finish[finishNum - 2].Size.Height / 2 + finish[finishNum - 2].Center - 2));
+							System.Math.Max(finish[finishNum - 2].Center + 2, finish[finishNum - 1].Size.Height - finish[finishNum - 2].Size.Height / 2 + finish[finishNum - 2].Center - 2));
 						
                     }
                     else if (terms[Inc].Text == Function.Log && terms[Inc].ChildCount == 2)
@@ -245,7 +244,7 @@ namespace TalviMex.Control
                         // The "log" text is measured with the current font. The base (finishNum -
                         // 1) goes right after it and is lowered to the argument's center, and the
                         // argument follows the base with a 4 px gap.
-                        int height = Math.Max(finish[finishNum - 1].Size.Height + finish[finishNum - 2].Center, finish[finishNum - 2].Size.Height + 2);
+                        int height = System.Math.Max(finish[finishNum - 1].Size.Height + finish[finishNum - 2].Center, finish[finishNum - 2].Size.Height + 2);
                         int lwidth = (int)g.MeasureString(terms[Inc].Text, Font).Width;
                         int width = finish[finishNum - 2].Size.Width + finish[finishNum - 1].Size.Width + lwidth + 8;
 
@@ -267,28 +266,28 @@ namespace TalviMex.Control
                         // Height assumes the subscript row fits under "lim": the larger top half,
                         // plus the expression's lower part or the subscript row's depth below the
                         // text midline, minus 3 px of overlap.
-                        int height = Math.Max(finish[finishNum - 3].Center, textHeight/2) + 
-									Math.Max(finish[finishNum - 3].Size.Height - finish[finishNum - 3].Center,
-													Math.Max(finish[finishNum - 2].Center,finish[finishNum - 1].Center) + 
-													Math.Max(finish[finishNum - 2].Size.Height - finish[finishNum - 2].Center,finish[finishNum - 1].Size.Height - finish[finishNum - 1].Center) + textHeight/2 - 3);  //высота, если считать что, достаточно пространства под Lim!!!!
+                        int height = System.Math.Max(finish[finishNum - 3].Center, textHeight/2) + 
+									System.Math.Max(finish[finishNum - 3].Size.Height - finish[finishNum - 3].Center,
+													System.Math.Max(finish[finishNum - 2].Center,finish[finishNum - 1].Center) + 
+													System.Math.Max(finish[finishNum - 2].Size.Height - finish[finishNum - 2].Center,finish[finishNum - 1].Size.Height - finish[finishNum - 1].Center) + textHeight/2 - 3);  //высота, если считать что, достаточно пространства под Lim!!!!
 						
 						int lim_p3_w = width + finish[finishNum - 3].Size.Width;
                         
 						int lim_p3_h = finish[finishNum - 3].Center;// высота до "наклонной" черты
 						
-						int sub_lim_L_w = Math.Max(width, textWidth);// =ширина под lim
+						int sub_lim_L_w = System.Math.Max(width, textWidth);// =ширина под lim
 						
 						int sub_lim_L_h = 0; //высота под lim
 						
 						// width/2 - width/2 is always 0, so the variable starts at the left edge.
 						int forbid_max_center = Convert.ToInt16(width/2 - width/2);
 							
-						int lim_p3_3_h = lim_p3_h - 3 + textHeight/2 + Math.Max(finish[finishNum - 2].Center, finish[finishNum - 1].Center)
+						int lim_p3_3_h = lim_p3_h - 3 + textHeight/2 + System.Math.Max(finish[finishNum - 2].Center, finish[finishNum - 1].Center)
 											- finish[finishNum - 2].Center; //расстояние до элемента (посредине) по вертикали
 						
 						int p2_p3_p1_w = forbid_max_center + finish[finishNum - 2].Size.Width + forbidden_ident;
 						
-						int p2_p3_p1_h = lim_p3_h - 3 + textHeight/2 + Math.Max(finish[finishNum - 2].Center, finish[finishNum - 1].Center)
+						int p2_p3_p1_h = lim_p3_h - 3 + textHeight/2 + System.Math.Max(finish[finishNum - 2].Center, finish[finishNum - 1].Center)
 											- finish[finishNum - 1].Center;
 						
 						Point[] points = new Point[3];
@@ -320,7 +319,7 @@ namespace TalviMex.Control
 							// continue skips the common function layout below.
 							if (terms[Inc].ChildCount == 3)
                             {
-                                int height = Math.Max(Math.Max(finish[finishNum - 1].Size.Height + finish[finishNum - 3].Center, finish[finishNum - 2].Size.Height + finish[finishNum - 3].Center), finish[finishNum - 3].Size.Height + 2);
+                                int height = System.Math.Max(System.Math.Max(finish[finishNum - 1].Size.Height + finish[finishNum - 3].Center, finish[finishNum - 2].Size.Height + finish[finishNum - 3].Center), finish[finishNum - 3].Size.Height + 2);
                                 int lwidth = (int)g.MeasureString("M", Font).Width;
                                 int width = finish[finishNum - 3].Size.Width + finish[finishNum - 2].Size.Width + finish[finishNum - 1].Size.Width + lwidth + 9;
 
@@ -337,7 +336,7 @@ namespace TalviMex.Control
                         {
                             // The two indexes are drawn subscript-style, overlapping the first
                             // child by 8 px. With two children there is one index.
-                            int height = Math.Max(finish[finishNum - 1].Size.Height, finish[finishNum - 2].Size.Height) + finish[finishNum - 3].Size.Height - 8;
+                            int height = System.Math.Max(finish[finishNum - 1].Size.Height, finish[finishNum - 2].Size.Height) + finish[finishNum - 3].Size.Height - 8;
                             int width = finish[finishNum - 3].Size.Width + finish[finishNum - 2].Size.Width + finish[finishNum - 1].Size.Width + 4;
 
                             Point[] points = new Point[3];
@@ -402,8 +401,8 @@ namespace TalviMex.Control
                                         // terms. Cell (k, j) is at offset j + k * column inside
                                         // that block.
                                         Size s = finish[finishNum - 2 - count + j + k * column].Size;
-                                        heights[k] = Math.Max(heights[k], s.Height);
-                                        widths[j] = Math.Max(widths[j], s.Width);
+                                        heights[k] = System.Math.Max(heights[k], s.Height);
+                                        widths[j] = System.Math.Max(widths[j], s.Width);
                                     }
 
                                 for (int k = 0; k < row; k++)
@@ -482,10 +481,10 @@ namespace TalviMex.Control
 
                         for (int j = 1; j < terms[Inc].ChildCount; j++)
                         {
-							center = Math.Max(center,
+							center = System.Math.Max(center,
 								finish[finishNum - (terms[Inc].ChildCount - j)].Center);
 
-							height = Math.Max(height,
+							height = System.Math.Max(height,
 								finish[finishNum - (terms[Inc].ChildCount - j)].Size.Height -
 									finish[finishNum - (terms[Inc].ChildCount - j)].Center);
                         }
@@ -506,7 +505,7 @@ namespace TalviMex.Control
 
 						// The total height is the shared center plus the larger of the deepest
 						// argument plus 2 and the name's extent below its midline.
-						DrawWizard(width, center + Math.Max(height + 2, (int)size.Height - textHeight / 2), points, Inc, center + 1);
+						DrawWizard(width, center + System.Math.Max(height + 2, (int)size.Height - textHeight / 2), points, Inc, center + 1);
                         mem[Inc].IsCommonFunction = true;
                         // FunctionTextBounds records where the name text is drawn, centered on the
                         // argument line.

@@ -5,9 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using TalviMex.Manager;
 using TalviMex.Math;
-using TalviMex.Math.Matrix;
-using TalviMex.Time;
-using TalviMex.Resources;
 
 namespace TalviMex.Control
 {
@@ -24,7 +21,7 @@ namespace TalviMex.Control
         bool isClicked = false;
         bool evaluate = true;
         bool inEvaluation = false;
-        OptimizationType optimize = GlobalParams.IsDefinitionsOptimized;
+        OptimizationType optimize = GlobalParams.DefinitionOptimization;
         System.Windows.Forms.Timer inEvaluationTimer;
 
         System.Drawing.Point lastCheck;
@@ -47,7 +44,7 @@ namespace TalviMex.Control
         public int curFontClr;
         public int finishNum;
         public int error;
-        public TalviMex.Manager.Definition[] values;
+        public Definition[] values;
         public List<AssemblyInfo> dependences;
         public List<int> termsToRename;
         public FractionsType fraction_type;

@@ -68,11 +68,11 @@ namespace TalviMex.Control
                     return;
                 }
                 else if (!IsTextName(terms[watch[0]].Text, watch[1]) && value == "\\")
-                    value = TalviMex.Manager.Function.Sqrt + "(";
+                    value = Function.Sqrt + "(";
                 else if (!IsTextName(terms[watch[0]].Text, watch[1]) && value == "[")
-                    value = TalviMex.Manager.Function.El + "(";
+                    value = Function.El + "(";
                 else if (!IsTextName(terms[watch[0]].Text, watch[1]) && value == "]")
-                    value = TalviMex.Manager.Function.Line + "(";
+                    value = Function.Line + "(";
                 else if (value == "LEFT" || value == "CLEFT" || value == "SLEFT" || value == "UP")
                 {
                     #region Left Selecters & Up
@@ -131,7 +131,7 @@ namespace TalviMex.Control
                             for (int i = this.mem[this.watch[0]].pm[this.mem[this.watch[0]].pm.Length - 1]; i >= 0; i--)
                             {
                                 firstel = FindParent(i);
-                                if (firstel - i > 2 || (!(this.terms[firstel].Text == TalviMex.Manager.Function.Mat) && !(this.terms[firstel].Text == TalviMex.Manager.Function.Sys) && !(this.terms[firstel].Text == TalviMex.Manager.Function.Line)))
+                                if (firstel - i > 2 || (!(this.terms[firstel].Text == Function.Mat) && !(this.terms[firstel].Text == Function.Sys) && !(this.terms[firstel].Text == Function.Line)))
                                 {
                                     this.watch[0] = i;
                                     // The caret position depends on type: last character for
@@ -325,7 +325,7 @@ namespace TalviMex.Control
                             this.watch[0] = parent + 1;
                             this.watch[1] = -1;
                         }
-                        else if (parent - (rword + 1) == 0 || (parent - (rword + 1) <= 2 && (terms[parent].Text == TalviMex.Manager.Function.Mat || terms[parent].Text == TalviMex.Manager.Function.Sys || terms[parent].Text == TalviMex.Manager.Function.Line)))
+                        else if (parent - (rword + 1) == 0 || (parent - (rword + 1) <= 2 && (terms[parent].Text == Function.Mat || terms[parent].Text == Function.Sys || terms[parent].Text == Function.Line)))
                         {
                             this.watch[0] = parent;
                             if (this.terms[this.watch[0]].Type == TermType.Function) this.watch[1] = this.terms[this.watch[0]].Text.Length;
@@ -862,38 +862,38 @@ namespace TalviMex.Control
 
                             string functionname = value.TrimEnd(GlobalParams.ArgumentsSeparator).TrimEnd("(".ToCharArray());
 
-                            if (functionname == TalviMex.Manager.Function.El ||
-                                functionname == TalviMex.Manager.Function.WFile ||
-                                functionname == TalviMex.Manager.Function.Mod ||
-                                functionname == TalviMex.Manager.Function.Nthroot ||
-                                functionname == TalviMex.Manager.Function.While ||
-                                functionname == TalviMex.Manager.Function.Log ||
-                                functionname == TalviMex.Manager.Function.Perc ||
-                                functionname == TalviMex.Manager.Function.Col ||
-                                functionname == TalviMex.Manager.Function.Row ||
-                                functionname == TalviMex.Manager.Function.Diff ||
-                                functionname == TalviMex.Manager.Function.Xy2pol ||
-                                functionname == TalviMex.Manager.Function.Pol2xy ||
-                                functionname == TalviMex.Manager.Function.Round ||
-                                functionname == TalviMex.Manager.Function.Solve ||
-                                functionname == TalviMex.Manager.Function.Range)
+                            if (functionname == Function.El ||
+                                functionname == Function.WFile ||
+                                functionname == Function.Mod ||
+                                functionname == Function.Nthroot ||
+                                functionname == Function.While ||
+                                functionname == Function.Log ||
+                                functionname == Function.Perc ||
+                                functionname == Function.Col ||
+                                functionname == Function.Row ||
+                                functionname == Function.Diff ||
+                                functionname == Function.Xy2pol ||
+                                functionname == Function.Pol2xy ||
+                                functionname == Function.Round ||
+                                functionname == Function.Solve ||
+                                functionname == Function.Range)
                                 par = 2;
-                            else if (functionname == TalviMex.Manager.Function.Lim ||
-                                functionname == TalviMex.Manager.Function.For ||
-                                functionname == TalviMex.Manager.Function.Alg ||
-                                functionname == TalviMex.Manager.Function.Minor ||
-                                functionname == TalviMex.Manager.Function.Vminor ||
-                                functionname == TalviMex.Manager.Function.If)
+                            else if (functionname == Function.Lim ||
+                                functionname == Function.For ||
+                                functionname == Function.Alg ||
+                                functionname == Function.Minor ||
+                                functionname == Function.Vminor ||
+                                functionname == Function.If)
                                 par = 3;
-                            else if (functionname == TalviMex.Manager.Function.Sys ||
-                                functionname == TalviMex.Manager.Function.Line ||
-                                functionname == TalviMex.Manager.Function.Int ||
-                                functionname == TalviMex.Manager.Function.Sum ||
-                                functionname == TalviMex.Manager.Function.Product)
+                            else if (functionname == Function.Sys ||
+                                functionname == Function.Line ||
+                                functionname == Function.Int ||
+                                functionname == Function.Sum ||
+                                functionname == Function.Product)
                                 par = 4;
-                            else if (functionname == TalviMex.Manager.Function.Submatrix)
+                            else if (functionname == Function.Submatrix)
                                 par = 5;
-                            else if (functionname == TalviMex.Manager.Function.Mat)
+                            else if (functionname == Function.Mat)
                                 par = 6;
 
                             // This overrides the table when separators are present: for example
@@ -1318,17 +1318,17 @@ namespace TalviMex.Control
 
                         // The last two placeholders are the size operands. Mat is given 2×2 here,
                         // while Sys and Line get 2 by 1.
-                        if (termempty.Text == TalviMex.Manager.Function.Mat)
+                        if (termempty.Text == Function.Mat)
                         {
                             temp[x - 2].Text = "2";
                             temp[x - 1].Text = "2";
                         }
-                        else if (termempty.Text == TalviMex.Manager.Function.Sys)
+                        else if (termempty.Text == Function.Sys)
                         {
                             temp[x - 2].Text = "2";
                             temp[x - 1].Text = "1";
                         }
-                        else if (termempty.Text == TalviMex.Manager.Function.Line)
+                        else if (termempty.Text == Function.Line)
                         {
                             temp[x - 2].Text = "2";
                             temp[x - 1].Text = "1";
@@ -1370,17 +1370,17 @@ namespace TalviMex.Control
                         for (fix = 0; fix < termempty.ChildCount - 1; fix++)
                             temp[x++] = new Term(hashterm);
 
-                        if (termempty.Text == TalviMex.Manager.Function.Mat)
+                        if (termempty.Text == Function.Mat)
                         {
                             temp[x - 2].Text = "2";
                             temp[x - 1].Text = "2";
                         }
-                        else if (termempty.Text == TalviMex.Manager.Function.Sys)
+                        else if (termempty.Text == Function.Sys)
                         {
                             temp[x - 2].Text = "2";
                             temp[x - 1].Text = "1";
                         }
-                        else if (termempty.Text == TalviMex.Manager.Function.Line)
+                        else if (termempty.Text == Function.Line)
                         {
                             temp[x - 2].Text = "2";
                             temp[x - 1].Text = "1";
@@ -1453,10 +1453,10 @@ namespace TalviMex.Control
                             // A unary operator in these argument positions, such as the variable
                             // of Diff, the index of Sum/Product, the integrand of Int, or the base
                             // of '^', gets its own bracket so it does not leak into the parent.
-                            if (((terms[parent].Text == TalviMex.Manager.Function.Diff && ((terms[parent].ChildCount == 1 || terms[parent].ChildCount == 2 || terms[parent].ChildCount == 3) && this.watch[0] == mem[parent].pm[0]))
-                                || (terms[parent].Text == TalviMex.Manager.Function.Sum && (terms[parent].ChildCount == 4) && this.watch[0] == mem[parent].pm[0])
-                                || (terms[parent].Text == TalviMex.Manager.Function.Product && (terms[parent].ChildCount == 4) && this.watch[0] == mem[parent].pm[0])
-                                || (terms[parent].Text == TalviMex.Manager.Function.Int && ((terms[parent].ChildCount == 4 || terms[parent].ChildCount == 2) && this.watch[0] == mem[parent].pm[1]))
+                            if (((terms[parent].Text == Function.Diff && ((terms[parent].ChildCount == 1 || terms[parent].ChildCount == 2 || terms[parent].ChildCount == 3) && this.watch[0] == mem[parent].pm[0]))
+                                || (terms[parent].Text == Function.Sum && (terms[parent].ChildCount == 4) && this.watch[0] == mem[parent].pm[0])
+                                || (terms[parent].Text == Function.Product && (terms[parent].ChildCount == 4) && this.watch[0] == mem[parent].pm[0])
+                                || (terms[parent].Text == Function.Int && ((terms[parent].ChildCount == 4 || terms[parent].ChildCount == 2) && this.watch[0] == mem[parent].pm[1]))
                                 || (terms[parent].Text == "^" && this.watch[0] == mem[parent].pm[0])))
                                 fixer = 1;
                             else if (this.terms[parent].Type == TermType.Operator && MathMethods.Priority(termempty.Text) < MathMethods.Priority(this.terms[parent].Text) && MathMethods.Priority(this.terms[parent].Text) <= 8
@@ -1560,10 +1560,10 @@ namespace TalviMex.Control
                                 watch[1] -= 1;
 
                             int parent = FindParent(this.watch[0]), fixer = 0;
-                            if (((terms[parent].Text == TalviMex.Manager.Function.Diff && ((terms[parent].ChildCount == 1 || terms[parent].ChildCount == 2 || terms[parent].ChildCount == 3) && this.watch[0] == mem[parent].pm[0]))
-                                || (terms[parent].Text == TalviMex.Manager.Function.Sum && (terms[parent].ChildCount == 4) && this.watch[0] == mem[parent].pm[0])
-                                || (terms[parent].Text == TalviMex.Manager.Function.Product && (terms[parent].ChildCount == 4) && this.watch[0] == mem[parent].pm[0])
-                                || (terms[parent].Text == TalviMex.Manager.Function.Int && ((terms[parent].ChildCount == 4 || terms[parent].ChildCount == 2) && this.watch[0] == mem[parent].pm[1]))
+                            if (((terms[parent].Text == Function.Diff && ((terms[parent].ChildCount == 1 || terms[parent].ChildCount == 2 || terms[parent].ChildCount == 3) && this.watch[0] == mem[parent].pm[0]))
+                                || (terms[parent].Text == Function.Sum && (terms[parent].ChildCount == 4) && this.watch[0] == mem[parent].pm[0])
+                                || (terms[parent].Text == Function.Product && (terms[parent].ChildCount == 4) && this.watch[0] == mem[parent].pm[0])
+                                || (terms[parent].Text == Function.Int && ((terms[parent].ChildCount == 4 || terms[parent].ChildCount == 2) && this.watch[0] == mem[parent].pm[1]))
                                 || (terms[parent].Text == "^" && this.watch[0] == mem[parent].pm[0])))
                                 fixer = 1;
                             else if (this.terms[parent].Type == TermType.Operator && MathMethods.Priority(termempty.Text) < MathMethods.Priority(this.terms[parent].Text) && MathMethods.Priority(this.terms[parent].Text) <= 8

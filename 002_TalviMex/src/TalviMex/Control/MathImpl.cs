@@ -39,8 +39,9 @@ namespace TalviMex.Control
             return new MathRegion();
         }
 
-        MenuButton[] IPluginCustomRegion.GetContextMenuItems(RegionBase region)
+        MenuButton[] IPluginCustomRegion.GetContextMenuItems(MenuContext context)
         {
+            RegionBase region = context.CurrentRegions[0];
             MenuButton buttonDecimalPlaces = new MenuButton(GlobalParams.StringsGUI[44]);
             MenuButton buttonExponential = new MenuButton(GlobalParams.StringsGUI[539]);
             MenuButton buttonFractions = new MenuButton(GlobalParams.StringsGUI[51]);

@@ -24,5 +24,20 @@ namespace TalviMex.Control
         /// Gets/sets the current file path for save and open operations
         /// </summary>
         public string DialogPath { get; set; } 
+
+        /// <summary>
+        /// Gets the text of the clicked menu item
+        /// </summary>
+        public string MenuItemText { get { return MenuButton == null ? null : MenuButton.Text; } }
+
+        /// <summary>
+        /// Gets the text of the clicked menu item
+        /// </summary>
+        public string Text { get { return MenuItemText; } }
+
+        /// <summary>
+        /// Gets whether the clicked menu item was checked before the click
+        /// </summary>
+        public bool MenuItemChecked { get { return MenuButton != null && MenuButton.Checked; } }
     }
 }

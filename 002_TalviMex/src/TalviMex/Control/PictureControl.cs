@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.IO;
 using NuLib;
 using TalviMex.Manager;
-using SyLib;
 namespace TalviMex.Control {
 	public class PictureControl : CommonControl {
 		private struct LineToDraw {
@@ -49,7 +48,7 @@ namespace TalviMex.Control {
 			e.Graphics.DrawImage (this.BackGroundImage, e.ClipRectangle.X, e.ClipRectangle.Y);
 
 			// Resize handles are drawn only when focused and not on PocketPC.
-			if (Focused && GlobalParams.Platform != PlatformType.PocketPC) {
+			if (Focused && GlobalParams.Platform != PlatformType.PPC) {
 				e.Graphics.FillRectangle (brush [0],
 					e.ClipRectangle.X + this.Size.Width - GlobalParams.ScreenFactorAccept (13),
 					e.ClipRectangle.Y + this.Size.Height - GlobalParams.ScreenFactorAccept (13),

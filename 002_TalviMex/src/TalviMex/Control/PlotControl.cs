@@ -255,7 +255,7 @@ using TalviMex.Math.Numeric;
     {
             // This grows the control to fit the editor when the formula changes size. The width is
             // the larger of the renderer plus margin and the editor.
-            Size = new Size(Math.Max(ren.Size.Width + 10, math.Size.Width), math.Location.Y + math.Size.Height);
+            Size = new Size(System.Math.Max(ren.Size.Width + 10, math.Size.Width), math.Location.Y + math.Size.Height);
         base.Resize();
     }
 
@@ -327,7 +327,7 @@ using TalviMex.Math.Numeric;
 	RePainter();
 }
 
-internal Vertex2D[][] Calculate2DPointsMat(Term[] newIMG, TalviMex.Manager.Store store, int Width, int Height, double dx, double dy, double startX, double startY)
+internal Vertex2D[][] Calculate2DPointsMat(Term[] newIMG, TalviMex.Math.Store store, int Width, int Height, double dx, double dy, double startX, double startY)
 {
 	Vertex2D[][] arrV = new Vertex2D[1][];
 	try
@@ -352,7 +352,7 @@ internal Vertex2D[][] Calculate2DPointsMat(Term[] newIMG, TalviMex.Manager.Store
 
 	return arrV;
 }
-internal Vertex2D[][] Calculate2DPoints(Term[] newIMG, TalviMex.Manager.Store store, int Width, int Height, double dx, double dy, double startX, double startY)
+internal Vertex2D[][] Calculate2DPoints(Term[] newIMG, TalviMex.Math.Store store, int Width, int Height, double dx, double dy, double startX, double startY)
 {
 	Vertex2D[][] ret;
 	
@@ -458,7 +458,7 @@ internal Vertex2D[][] Calculate2DPoints(Term[] newIMG, TalviMex.Manager.Store st
 					// A jump of more than the plot height between neighbouring columns is taken as
 					// a pole, so the point is dropped instead of drawing a near-vertical line.
 					// tan(x) near π/2 is one such case.
-					if(Math.Abs(jold[kk] - jnew[kk]) > Height)
+					if(System.Math.Abs(jold[kk] - jnew[kk]) > Height)
 					{
 						jold[kk] = double.NaN;	
 					}
@@ -494,7 +494,7 @@ internal Vertex2D[][] Calculate2DPoints(Term[] newIMG, TalviMex.Manager.Store st
 	}
 	return ret;
 }
-internal Vertex2D[][] FunctionLoader2D(TalviMex.Manager.Store store)
+internal Vertex2D[][] FunctionLoader2D(TalviMex.Math.Store store)
 {
 	int Width = ren.Size.Width;
 	int Height = ren.Size.Height;
@@ -597,7 +597,7 @@ internal Vertex2D[][] FunctionLoader2D(TalviMex.Manager.Store store)
 }
 
 
-internal Vertex3D[][,] Calculate3DPointsMat(Term[] newIMG, TalviMex.Manager.Store store)
+internal Vertex3D[][,] Calculate3DPointsMat(Term[] newIMG, TalviMex.Math.Store store)
 {
 	Vertex3D[][,] arrV = new Vertex3D[1][,];
 	
@@ -632,13 +632,13 @@ internal Vertex3D[][,] Calculate3DPointsMat(Term[] newIMG, TalviMex.Manager.Stor
 	
 	return arrV;
 }
-internal Vertex3D[][,] Calculate3DPoints(Term[] newIMG, TalviMex.Manager.Store store)
+internal Vertex3D[][,] Calculate3DPoints(Term[] newIMG, TalviMex.Math.Store store)
 {
 	Vertex3D[][,] ret;
 	
     // Mode1 samples every half unit instead of every unit. That doubles the grid resolution in
     // each axis.
-    double koef = GlobalParams.Platform == PlatformType.Mode1 ? 0.5 : 1;
+    double koef = GlobalParams.Platform == PlatformType.PC ? 0.5 : 1;
 
     Stack xs = new Stack();
 	Stack ys = new Stack();
@@ -764,7 +764,7 @@ internal Vertex3D[][,] Calculate3DPoints(Term[] newIMG, TalviMex.Manager.Store s
 	}
 	return ret;
 }
-internal Vertex3D[][,] FunctionLoader3D(TalviMex.Manager.Store store)
+internal Vertex3D[][,] FunctionLoader3D(TalviMex.Math.Store store)
 {
 	ErrorText = "";
 
@@ -1111,7 +1111,7 @@ public void Reset()
 	        e.Graphics.Clip = saveRegion;
 	        e.Graphics.DrawRectangle(PEN , e.ClipRectangle.X , e.ClipRectangle.Y , ren.Size.Width + 1, ren.Size.Height + 1);
 
-	        if(Focused && GlobalParams.Platform != PlatformType.Mode3)
+	        if(Focused && GlobalParams.Platform != PlatformType.PPC)
 	        {
 	            e.Graphics.FillRectangle(brush[0], e.ClipRectangle.X + ren.Location.X + ren.Size.Width - GlobalParams.ScreenFactorAccept(5), e.ClipRectangle.Y + ren.Location.Y + ren.Size.Height - GlobalParams.ScreenFactorAccept(5),
 		            GlobalParams.ScreenFactorAccept(6), GlobalParams.ScreenFactorAccept(6));

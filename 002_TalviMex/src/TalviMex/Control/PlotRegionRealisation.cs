@@ -285,7 +285,7 @@ namespace TalviMex.Control {
             this.InDate = math.InDate;
             this.RePainter();
         }
-        public void math_CalculateMe(CalculateType e, RegionEvaluable sender) {
+        public void math_CalculateMe(CalculateType e, RegionBase sender) {
             this.NeedToCalculate(e, sender);
         }
         /// <summary>
@@ -1121,11 +1121,11 @@ namespace TalviMex.Control {
                     MathRegion.MathHistoryStep last = (MathRegion.MathHistoryStep)UnReDO[this.UnReDoPoint];
                     bool newStep = false;
                     if (base.Evaluable != last.evaluate) {
-                        this.referer = MathRegion.evaluable;
+                        this.referer = "evaluate";
                         newStep = true;
                     }
                     else if (this.math.Terms.Length != last.value.Length) {
-                        this.referer = MathRegion.terms;
+                        this.referer = "terms";
                         newStep = true;
                     }
                     else {
@@ -1133,7 +1133,7 @@ namespace TalviMex.Control {
                             if (this.math.Terms[i].Text != last.value[i].Text ||
                                 this.math.Terms[i].Type != last.value[i].Type ||
                                 this.math.Terms[i].ChildCount != last.value[i].ChildCount) {
-                                this.referer = MathRegion.terms;
+                                this.referer = "terms";
                                 newStep = true;
                                 break;
                             }
@@ -1152,7 +1152,7 @@ namespace TalviMex.Control {
 
             // The very first step is always labelled as a terms change.
             if (this.UnReDoPoint == -1) {
-                this.referer = MathRegion.terms;
+                this.referer = "terms";
             }
             base.PushHistoryStep(new MathRegion.MathHistoryStep(this.math.sel, this.math.watch, this.math.Optimize));
         }

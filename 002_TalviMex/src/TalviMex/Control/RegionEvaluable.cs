@@ -5,8 +5,6 @@ using System.Windows.Forms;
 using TalviMex.Math;
 using TalviMex.Manager;
 using TalviMex.Drawing;
-using TalviMex.Resources;
-using TalviMex.UI.MenuCommands;
 
 namespace TalviMex.Control
 {
@@ -126,8 +124,12 @@ namespace TalviMex.Control
 		/// <summary>
 		/// Gets the value indicating whether all regions are evaluated and no error occurred
 		/// </summary>
-		public virtual bool InDate
+		public override bool InDate
 		{
+			set
+			{
+				SetInDate(value);
+			}
 			get
 			{
 				// A region counts as in date only when its own flag is set and every evaluable
@@ -814,6 +816,43 @@ namespace TalviMex.Control
 		{
 			this.referer = referer;
 			PushHistoryStep(new HistoryStepEvaluable());
+		}
+		/// <summary>
+		/// Changes that CommonControl records (location, colours, font, border) go through
+		/// HistoryManager, so that the step holds the terms too
+		/// </summary>
+		/// <param name="referer">The property of this region which is causing the action</param>
+		public override void UndoRedoManager(string referer)
+		{
+			HistoryManager(referer);
+		}
+		/// <summary>
+		/// Undo and redo apply their step through AcceptHistoryStep, which regions override
+		/// </summary>
+		/// <param name="step">The step to apply</param>
+		protected override void UnReDoAccept(HistoryStepBase step)
+		{
+			AcceptHistoryStep(step);
+		}
+		/// <summary>
+		/// Applies a step: a copy of its terms and its evaluable flag (the reverse of
+		/// PushHistoryStep), then the common part (location, colours, font, border)
+		/// </summary>
+		/// <param name="step">The step to apply</param>
+		protected override void AcceptHistoryStep(HistoryStepBase step)
+		{
+			if (step is HistoryStepEvaluable)
+			{
+				HistoryStepEvaluable last = (HistoryStepEvaluable)step;
+				Term[] value = new Term[last.value.Length];
+				for (int i = value.Length - 1; i >= 0; --i)
+				{
+					value[i] = new Term(last.value[i]);
+				}
+				Terms = value;
+				evaluable = last.evaluate;
+			}
+			base.UnReDoAccept(step);
 		}
 		/// <summary>
 		/// Add a new step into the history steps list and update the pointer

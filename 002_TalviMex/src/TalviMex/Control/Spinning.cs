@@ -1,7 +1,7 @@
 using System;
 
 namespace TalviMex.Control {
-	class Vertex2D {
+	public class Vertex2D {
 		public double X;
 		public double Y;
 		public int rx;
@@ -30,7 +30,7 @@ namespace TalviMex.Control {
 		}
 	}
 
-	class Vertex3D {
+	public class Vertex3D {
 		public double X;
 		public double Y;
 		public double Z;

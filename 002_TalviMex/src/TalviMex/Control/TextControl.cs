@@ -10,7 +10,7 @@ namespace TalviMex.Control
     /// Editable multi-language label. Each language's text is kept in langText, and text is the
     /// copy currently shown and edited. Line breaks are always stored as a single "\r".
     /// </summary>
-    public class TextControl : CommonControl
+    public partial class TextControl : CommonControl
     {
         #region Field
         Hashtable langText;

@@ -6,5 +6,7 @@ namespace TalviMex.Control {
         Control = 0,
         ControlAdd = 1,
         ControlRemove = 2,
+        // A change reported to the host that is not an undo step (focus changes).
+        None = 3,
     }
 }

@@ -8,5 +8,5 @@ namespace TalviMex.Control
     /// <summary>
     /// The flag gives the new evaluation state of the region.
     /// </summary>
-    public delegate void RegionEvaluationStateEventHandler(RegionEvaluable sender, bool state);
+    public delegate void RegionEvaluationStateEventHandler(RegionBase sender, bool state);
 }

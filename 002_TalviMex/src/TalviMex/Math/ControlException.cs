@@ -11,14 +11,14 @@ namespace TalviMex.Math {
 		public Term Element;
 		public CommonControl Control;
 
-		public ControlException (Error ErrorId, int Position, Term Element, CommonControl Control)
+		public ControlException (Errors ErrorId, int Position, Term Element, CommonControl Control)
 			: base (ErrorId) {
 			this.Position = Position;
 			this.Element = Element;
 			this.Control = Control;
 		}
 
-		public ControlException (Error ErrorId, int Position, Term Element)
+		public ControlException (Errors ErrorId, int Position, Term Element)
 			: base (ErrorId) {
 			this.Position = Position;
 			this.Element = Element;

@@ -59,8 +59,8 @@ namespace TalviMex.Math
         /// <summary>
         /// Заносит выражение или определение в список глобальных определений.
         /// </summary>
-        /// <returns>Если был занесен в список определение (через '::'), то будет возвращено значение.
-        /// Иначе будет возвращена часть выражения, стоящая сразу после '::'.</returns>
+        /// <returns>Если был занесен в список определение (через '←'), то будет возвращено значение.
+        /// Иначе будет возвращена часть выражения, стоящая сразу после '←'.</returns>
         private static Term[] RegisterDefinition(Term[] value, int pos, out int count, ref Store store)
         {
             // count receives how many terms the definition covers, so the caller can merge the
@@ -531,7 +531,7 @@ namespace TalviMex.Math
                     {
                         throw new RegionException(Errors.UnknownSyntax, i, value[i]);
                     }
-                    else if (value[i].Text == Symbols.Assign) // ::
+                    else if (value[i].Text == Symbols.Assign) // ← (a typed ':' or ':=')
                     {
                         preValue = RegisterDefinition(value, i, out pCount, ref store);
                     }
@@ -553,7 +553,7 @@ namespace TalviMex.Math
                         if (p.Enabled && TermInfo.Exists(((IPluginHandleEvaluation)(p.Plugin as IPluginLowLevelEvaluation)).TermsHandled, value[i], GlobalParams.NamingType, out handled))
                         {
                             Term[][] splitted = Expression.Split(value, i, out pCount);
-                            if ((p.Plugin as IPluginLowLevelEvaluation).ExpressionEvaluation(value[i], splitted, ref store, out preValue))
+                            if ((p.Plugin as IPluginLowLevelEvaluation).ExpressionEvaluation(value[i], splitted, ref store, ref preValue))
                             {
                                 store.AddDependence(p.Info);
                                 break;
@@ -586,7 +586,7 @@ namespace TalviMex.Math
                         i -= pCount;
                         if (handled != null) i += preValue.Length;
                     }
-                    else if (tt == TermType.Variable && value[i].Text.StartsWith(PluginManager.UnitStart))
+                    else if (tt == TermType.Variable && value[i].Text.StartsWith(Symbols.UnitChar))
                     {
                         UnitDefinition unit;
 

@@ -10,9 +10,9 @@ namespace TalviMex.Math
     /// Re-evaluates regions in order, carrying definitions forward so each region sees what came
     /// before it.
     /// </summary>
-    internal sealed class Evaluation
+    internal sealed partial class Evaluation
     {
-        public event EvaluationEventHandler OnEvaluation;
+        public event EvaluationEventHandler onEvaluation;
 
         public List<RegionBase> Regions { get; set; }
 
@@ -34,18 +34,27 @@ namespace TalviMex.Math
             Store params1 = new Store();
             params1.FractionsTypeNumeric = GlobalParams.FractionsTypeNumeric;
             RegionsEnumerator enumerator = new RegionsEnumerator(Regions);
-            enumerator.FilterNonEvaluable = true;
             enumerator.FilterAllAfter = index - 1;
             while (enumerator.MoveNext())
             {
-                if (!(enumerator.Current is RegionEvaluable))
+                // Math controls keep the definitions they made in values.
+                if (enumerator.Current is MathControl)
+                {
+                    MathControl control = (MathControl)enumerator.Current;
+                    if (control.values != null && control.Evaluate)
+                    {
+                        AddDefinitions(control.values, params1.Shared);
+                    }
+                    continue;
+                }
+                if (!(enumerator.Current is RegionEvaluable) || !enumerator.Evaluable)
                 {
                     continue;
                 }
                 RegionEvaluable region = (RegionEvaluable)enumerator.Current;
                 if (region.Values != null && region.Evaluable)
                 {
-                    for (int i = 0; i < region.Values.Length; i++)
+                    for (int i = 0; i < region.Values.Count; i++)
                     {
                         if (!protect || !enumerator.Protected || enumerator.Visible)
                         {
@@ -103,7 +112,7 @@ namespace TalviMex.Math
             }
         }
 
-        public void ReEvaluate()
+        private void ReEvaluateRegions()
         {
             // Definitions above StartIndex seed the list, which then grows as each region adds its
             // own.
@@ -120,7 +129,7 @@ namespace TalviMex.Math
                 }
                 // The cast assumes FilterNonEvaluable yields only RegionEvaluable.
                 RegionEvaluable region = (RegionEvaluable)enumerator.Current;
-                if (!region.CheckEvaluability(RegionEvaluable.EquCheckType.EqualsAndDefinitions))
+                if (!region.CheckEvaluability())
                 {
                     continue;
                 }
@@ -130,18 +139,17 @@ namespace TalviMex.Math
                 using (Store store = new Store(previousDefinitions))
                 {
                     store.FractionsTypeNumeric = GlobalParams.FractionsTypeNumeric;
-                    region.Evaluate(store);
+                    region.OnEvaluation(store);
                     AddDefinitions(store.Local, previousDefinitions);
-                    region.Values = store.Local.ToArray();
-                    region.Dependences = store.Dependences;
+                    region.SetValues(store.Local);
                     region.InDate = true;
                 }
                 region.SetEvaluationState(false);
             }
-            if (OnEvaluation != null)
+            if (onEvaluation != null)
             {
                 // Raised once when all regions are done, even if none were evaluated.
-                OnEvaluation("finished");
+                onEvaluation("finished");
             }
         }
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing.Imaging;
 using TalviMex.Manager;
-using TalviMex.Manager.Functions;
 
 namespace TalviMex.Math
 {

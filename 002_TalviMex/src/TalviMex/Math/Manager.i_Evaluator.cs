@@ -2,12 +2,11 @@ using System;
 using System.Collections.Generic;
 using TalviMex.Manager;
 using TalviMex.Control;
-using TalviMex.Manager.Functions;
 
 namespace TalviMex.Math
 {
     /// <summary>Definitions store consist of equations, "lazy" functions and terminators.</summary>
-    public class Store : ActionContext
+    public class Store : ActionContext, IDisposable
     {
         private TraceEvaluationData TraceEvent;
 
@@ -78,6 +77,31 @@ namespace TalviMex.Math
         {
             get { return definitions; }
             private set { definitions = value; }
+        }
+
+        /// <summary>Gets the list of all definitions; definitions added to it are seen by the lookups of this Store.</summary>
+        public List<Definition> Shared
+        {
+            get { return definitions; }
+        }
+
+        /// <summary>Gets the definitions made by the evaluation that uses this Store (marked local when added).</summary>
+        public List<Definition> Local
+        {
+            get { return definitions.FindAll(d => d.IsLocal); }
+        }
+
+        /// <summary>Gets the list new definitions are appended to (the innermost, latest ones come last).</summary>
+        public List<Definition> Last()
+        {
+            return definitions;
+        }
+
+        /// <summary>Drops the definitions and the tracing subscribers.</summary>
+        public void Dispose()
+        {
+            definitions.Clear();
+            this.TraceEvent = null;
         }
 
         /// <summary>Gets or sets the optimizationtype.</summary>
@@ -221,7 +245,7 @@ namespace TalviMex.Math
                 int index;
                 TermInfo info = default(TermInfo);
                 return this.Contains(value, out index)
-                       || TermInfo.IsPreserved(value, GlobalParams.NamingType, ref info);
+                       || TermInfo.IsPreserved(value, GlobalParams.NamingType, out info);
             }
 
             // Other term types, and terms with empty text, are treated as defined.

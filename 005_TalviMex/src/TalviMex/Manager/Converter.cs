@@ -63,12 +63,12 @@ namespace TalviMex.Manager
                     continue;
                 }
                 string text = ch.ToString();
-                if (ch == '(')
+                if (ch == '(' || ch == '{')
                 {
                     stack.Push(new Term(text, TermType.Bracket, 1));
                     operandBefore = false;
                 }
-                else if (ch == ')' || ch == separator)
+                else if (ch == ')' || ch == '}' || ch == separator)
                 {
                     while (stack.Count > 0 && stack.Peek().Type != TermType.Bracket)
                         result.Add(stack.Pop());
@@ -80,7 +80,9 @@ namespace TalviMex.Manager
                     else if (stack.Count > 0)
                     {
                         Term bracket = stack.Pop();
-                        if (bracket.Text == "{")
+                        // A user's invisible bracket "{" never stands right on a function: the
+                        // function's own bracket does.
+                        if (bracket.Text == "{" && stack.Count > 0 && stack.Peek().Type == TermType.Function)
                         {
                             Term function = stack.Pop();
                             function.ChildCount = args.Pop();
@@ -111,6 +113,111 @@ namespace TalviMex.Manager
                     result.Add(term);
             }
             return result.ToArray();
+        }
+            /// <summary>
+        /// Writes postfix terms as text with the standard decimal symbol and arguments separator.
+        /// </summary>
+        public static string ToStringStandard(Term[] value)
+        {
+            return ToString(value, GlobalParams.DecimalSymbolStandard, GlobalParams.ArgumentsSeparatorStandard);
+        }
+
+        /// <summary>
+        /// Writes postfix terms as text with the current decimal symbol and arguments separator.
+        /// </summary>
+        public static string ToString(Term[] value)
+        {
+            return ToString(value, GlobalParams.DecimalSymbol, GlobalParams.ArgumentsSeparator);
+        }
+
+        /// <summary>
+        /// Replaces the decimal symbol and the arguments separator of an expression in one pass, so
+        /// a symbol that is the other's replacement is not replaced twice.
+        /// </summary>
+        public static string CorrectExpressionString(string value, char fromDecimal, char toDecimal, char fromSeparator, char toSeparator)
+        {
+            char[] result = value.ToCharArray();
+            for (int i = 0; i < result.Length; i++)
+            {
+                if (result[i] == fromDecimal) result[i] = toDecimal;
+                else if (result[i] == fromSeparator) result[i] = toSeparator;
+            }
+            return new string(result);
+        }
+
+        // Postfix to infix, as NuLib's ArrayOfEquImage2String does it: the operands of a division
+        // and the exponent of a power that are operators' results get the invisible brackets; the
+        // operands of a product, the right side of a subtraction and a power's base coming from
+        // a division get visible ones where the operator that built them binds more loosely.
+        static string ToString(Term[] value, char decimalSymbol, char separator)
+        {
+            List<string> text = new List<string>();
+            List<string> from = new List<string>(); // operator that built each entry, or null
+            List<bool> loose = new List<bool>();    // the entry needs visible brackets inside a product
+            foreach (Term term in value)
+            {
+                int n = term.ChildCount;
+                if (term.Type == TermType.Operand)
+                {
+                    text.Add(term.Text.Replace(GlobalParams.DecimalSymbol, decimalSymbol));
+                    from.Add(null);
+                    loose.Add(false);
+                    continue;
+                }
+                int first = text.Count - n;
+                string result;
+                bool isLoose = false;
+                if (term.Type == TermType.Bracket)
+                    result = term.Text + text[first] + (term.Text == Brackets.LeftInvisible ? Brackets.RightInvisible : Brackets.RightVisible);
+                else if (term.Type == TermType.Function)
+                {
+                    result = term.Text + Brackets.LeftVisible;
+                    for (int i = 0; i < n; i++)
+                        result += (i > 0 ? separator.ToString() : string.Empty) + text[first + i];
+                    result += Brackets.RightVisible;
+                }
+                else if (n == 1)
+                {
+                    string operand = loose[first] ? Brackets.LeftVisible + text[first] + Brackets.RightVisible : text[first];
+                    result = term.Text == torronex.Operator.Factorial ? operand + term.Text : term.Text + operand;
+                    isLoose = true;
+                }
+                else
+                {
+                    string left = text[first], right = text[first + 1];
+                    switch (term.Text)
+                    {
+                        case "*": case "†": case "&": case "|": case "¤":
+                            left = Visible(left, loose[first]); right = Visible(right, loose[first + 1]); break;
+                        case "/":
+                            left = Invisible(left, from[first]); right = Invisible(right, from[first + 1]); break;
+                        case "^":
+                            left = Visible(left, loose[first] || from[first] == "/"); right = Invisible(right, from[first + 1]); break;
+                        case "-": case "±": case "%":
+                            right = Visible(right, loose[first + 1]); isLoose = true; break;
+                        default:
+                            isLoose = true; break;
+                    }
+                    result = left + term.Text + right;
+                }
+                text.RemoveRange(first, n);
+                from.RemoveRange(first, n);
+                loose.RemoveRange(first, n);
+                text.Add(result);
+                from.Add(term.Type == TermType.Operator ? term.Text : null);
+                loose.Add(isLoose);
+            }
+            return text.Count > 0 ? text[text.Count - 1] : string.Empty;
+        }
+
+        static string Visible(string text, bool needed)
+        {
+            return needed ? Brackets.LeftVisible + text + Brackets.RightVisible : text;
+        }
+
+        static string Invisible(string text, string from)
+        {
+            return from != null ? Brackets.LeftInvisible + text + Brackets.RightInvisible : text;
         }
     }
 }

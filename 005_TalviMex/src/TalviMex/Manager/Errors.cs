@@ -195,10 +195,59 @@ namespace TalviMex.Manager
         PasswordDoesNotMatch,
         /// <summary> Значение выходного параметра не определено (The value of the output parameter is not defined) (92)</summary>
         ProcedureOutputValueIsUndefined,
+        /// <summary> Переменная не определена (Variable is not defined) (93)</summary>
+        UnresolvedVariable,
         // Names the symbolic part (009) uses for the errors above.
         DivisionBy0 = DivisionByZero,
         DivideByZero = DivisionByZero,
         Indeterminatenness = Uncertainty,
-        SyntaxError = CanNotParse
+        SyntaxError = CanNotParse,
+        // Name the regions of the worksheet (002) use for "no error".
+        Null = NoError,
+        // Names the numeric part (006) uses for the errors above.
+        ArgNotValid = WrongArguments,
+        ComplexMatrixMultiplication = NumberOfRowsOrColumnsDoNotMatch,
+        ComplexMatrixSum = MatricesDoNotMatch,
+        DeterminentOf0 = MatrixNoninvertible,
+        ErrorFile = CanNotCalculate,
+        IntegerOnly = ArgumentMustBePositiveInteger,
+        InvalidArgsNumber = NoElementByIndex,
+        Non1x1Matrix = ArgumentMustBeMatrixOrVector,
+        NonConformal = CrossProductCanNotBeCalculated,
+        NumberTooBig = ResultIsAboveMaxAllowedPositiveNumber,
+        RectangularMatrix = MatrixMustBeSquare,
+        SquaredMatrixRequired = DivisorMatrixMustBeSquare,
+        UnctionalUnits = UnitsDontMatch,
+        Undefined = NotDefined,
+        UnresolvedFunction = FunctionNotDefined,
+        UnsupportedType = TypeConversionError,
+        WrongVector = ArgumentMustBeVector,
+        // Names the special functions plugin (003) uses for the errors above.
+        EqualityExpected = InequalitiesNotSupported,
+        GammaOutOfBounds = RealPartMustBeMoreThanZero,
+        IncompleteExpression = VariableOfIntegrationNotSpecified,
+        InvalidCalculation = CanNotSolve,
+        NaturalNumberExpected = ArgumentMustBePositiveInteger,
+        NotMatrix = ArgumentMustBeMatrixOrVector,
+        NumberExpected = LimitsMustBeReal,
+        NumListExpected = ArgumentMustBeRealNumber,
+        SimpleVarExpected = VariablesShouldBeDefinedForArgumentFunctions,
+        WholeNumberExpected = LimitsMustBeInteger,
+        // Names the evaluator (002 Decision) uses for the errors above.
+        UnknownError = CriticalError,
+        VariableExpected = CanNotStartsWithNumber,
+        CommandExpected = CanNotParse,
+        UnknownSyntax = CanNotParse,
+        InvalidMatrixSize = NoElementByIndex,
+        UndefinedException = NoResult,
+        NotBuiltinExpression = WrongArguments,
+        TooManyArguments = WrongArguments,
+        // Names the worksheet file plugin (008) uses: no error, and the file's version checks.
+        Ok = NoError,
+        Plugin_VersionBeyond = FileRequiresNewerProgram,
+        Plugin_OK = FileRequiresNewerPlugin,
+        Plugin_VersionNotRecognized = FileRequiresForPlugin,
+        Plugin_VersionList = AlertsOccuredOnFileOpen,
+        Plugin_VersionContinue = FileCanBeOpenedWithErrors
     }
 }

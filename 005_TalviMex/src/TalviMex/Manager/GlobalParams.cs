@@ -79,7 +79,7 @@ namespace TalviMex.Manager
 		public static FractionsType FractionsTypeNumeric = FractionsType.Decimal;
         public static AnswerType ansType_ISO = AnswerType.Single;
         public static SysSettings SystemItemsType = SysSettings.None;
-        public static int PrintingBoundsMode = 0;
+        public static ModeEnum PrintingBoundsMode = 0;
 		public static Color[] ControlColors = { SystemColors.WindowText, SystemColors.HighlightText, SystemColors.Window, SystemColors.Highlight, Color.Red };
 		public static bool IsSmoothGraphics = false;
         public static bool IsAutoReCalc = true;

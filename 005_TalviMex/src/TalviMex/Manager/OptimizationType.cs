@@ -16,6 +16,10 @@ namespace TalviMex.Manager
         /// <summary>
         /// Numeric
         /// </summary>
-        Numeric
+        Numeric,
+        // Names the worksheet file plugin (008) uses: no optimization, the default one, the least one.
+        NoOpt = None,
+        AutoOpt = Symbolic,
+        MinOpt = Numeric
     }
 }

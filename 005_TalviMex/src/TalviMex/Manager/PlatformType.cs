@@ -20,6 +20,13 @@ namespace TalviMex.Manager
         /// <summary>
         /// Smartphone
         /// </summary>
-        Smartphone
+        Smartphone,
+        // Names the plot region (002) uses for the desktop and the handheld platform.
+        DesignedForWindows = PC,
+        DesignedForWindowsMobile = PPC,
+        // Name the picture plugin (001) uses for the handheld platform.
+        Mobile = PPC,
+        // Name the plot plugin (007) uses for the desktop platform.
+        Desktop = PC
     }
 }

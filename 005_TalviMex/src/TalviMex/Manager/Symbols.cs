@@ -15,5 +15,11 @@ namespace TalviMex.Manager
         public const string ImaginaryUnit = "i";
         /// <summary> After this part of expression string constants are prohibited </summary>
         public const string AbsoluteChar = "~";
+        /// <summary> Definition: the arrow a typed ':' becomes in a math region </summary>
+        public const string Assign = "←";
+        /// <summary> Bare ':' (the form of a definition the evaluator does not take) </summary>
+        public const string RF = ":";
+        /// <summary> Division </summary>
+        public const string ADiv = "/";
     }
 }

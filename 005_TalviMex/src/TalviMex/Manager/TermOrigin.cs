@@ -18,6 +18,8 @@ namespace TalviMex.Manager
         Predefined = BuiltIn,
         System = BuiltIn,
         Automatic = BuiltIn,
-        Variable = UserDefined
+        Variable = UserDefined,
+        // Name the dynamic assistance list (002) uses for what the user defines.
+        Local = UserDefined
     }
 }

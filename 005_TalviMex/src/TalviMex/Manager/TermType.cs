@@ -46,6 +46,10 @@ namespace TalviMex.Manager
         // Names the symbolic part (009) uses for the same kinds.
         Operation = Operator,
         FunctionOrOperator = Operator,
-        Brackets = Bracket
+        Brackets = Bracket,
+        // Name the evaluator (002 Decision) uses for signs such as the definition arrow.
+        Symbol = Operator,
+        // Name the worksheet file plugin (008) uses for a term whose kind is not stated.
+        Undefined = Unknown
     }
 }

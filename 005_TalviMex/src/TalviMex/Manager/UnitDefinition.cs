@@ -58,6 +58,16 @@ namespace TalviMex.Manager
         }
 
         /// <summary>
+        /// The unit's default formula (its name in the first language), as files store it.
+        /// </summary>
+        public string GetDefaultName()
+        {
+            if (DefaultNames != null && DefaultNames.Length > 0)
+                return DefaultNames[0];
+            return Text;
+        }
+
+        /// <summary>
         /// Tells whether the term is a built-in unit, and gives that unit.
         /// </summary>
         public static bool IsUnitPreserved(Term term, ref UnitDefinition unit)

@@ -7,10 +7,26 @@ namespace TalviMex.Math.Numeric
 		/// Each operation returns a new entry rather than altering this one.
 		/// </summary>
 		public abstract BaseEntry Com(BaseEntry value);
-		public abstract BaseEntry Sub(BaseEntry value);
-		public abstract BaseEntry Mul(BaseEntry value);
-		public abstract BaseEntry Div(BaseEntry value);
-		public abstract BaseEntry Pow(BaseEntry value);
+		/// <summary>
+		/// The other operations go through TNumber's operators, which pick the operation by the
+		/// kinds of both operands; a pair no operator takes throws TypeConversionError.
+		/// </summary>
+		public virtual BaseEntry Sub(BaseEntry value)
+		{
+			return (new TNumber((object)this) - new TNumber((object)value)).obj;
+		}
+		public virtual BaseEntry Mul(BaseEntry value)
+		{
+			return (new TNumber((object)this) * new TNumber((object)value)).obj;
+		}
+		public virtual BaseEntry Div(BaseEntry value)
+		{
+			return (new TNumber((object)this) / new TNumber((object)value)).obj;
+		}
+		public virtual BaseEntry Pow(BaseEntry value)
+		{
+			return new TNumber((object)this).Power(new TNumber((object)value)).obj;
+		}
 		public abstract BaseEntry Clone();
 		public abstract double ToDouble();
 		/// <summary>

@@ -1071,16 +1071,16 @@ namespace TalviMex.Math.Numeric
                                     // Tokens that passed MathMethods.IsNumber reach this parse,
                                     // and so do substituted tokens, which skip that check.
                                     double number = MathMethods.ParseString(text);
-                                    // With fractions disabled the value stays a double with the
-                                    // sign applied. Otherwise TFraction.SimplifyDecimal splits it
-                                    // into a numerator and a denominator.
+                                    // The sign is applied either way. With fractions disabled the
+                                    // value stays a double. Otherwise TFraction.SimplifyDecimal
+                                    // splits it into a numerator and a denominator.
                                     if (store.FractionsTypeNumeric == FractionsType.Disable)
                                     {
                                         array[oc] = (TNumber)new TDouble(flag2 ? (-number) : number);
                                         break;
                                     }
                                     TFraction tFraction = new TFraction();
-                                    TFraction.SimplifyDecimal(number, out tFraction.num, out tFraction.den);
+                                    TFraction.SimplifyDecimal(flag2 ? (-number) : number, out tFraction.num, out tFraction.den);
                                     array[oc] = (TNumber)tFraction;
                                     break;
                                 }

@@ -1,5 +1,4 @@
 using System;
-using SyLib;
 
 namespace TalviMex.Math.Numeric
 {

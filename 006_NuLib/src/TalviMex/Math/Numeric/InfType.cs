@@ -1,4 +1,4 @@
-namespace NuLib
+namespace TalviMex.Math.Numeric
 {
 	/// <summary>
 	/// Kinds of postfix tokens.
@@ -18,6 +18,10 @@ namespace NuLib
 	{
 		_inf,
         val,
-        inf
+        inf,
+        // Other names the callers use for the two infinities.
+        mInf = _inf,
+        infPos = inf,
+        Positive = inf
     }
 }

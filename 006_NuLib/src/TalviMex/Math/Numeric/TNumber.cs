@@ -1,17 +1,21 @@
-namespace NuLib
+namespace TalviMex.Math.Numeric
 {
+    using Math = System.Math;
+    using TalviMex.Manager;
+    using NuLib;
+
     /// <summary>
-    /// General number that holds exactly one kind of value in obj: TDouble, TDrob, TInfinity,
+    /// General number that holds exactly one kind of value in obj: TDouble, TFraction, TInfinity,
     /// TComplex, TMatrix or TSystem. The constructors collapse a value to the narrowest kind that
     /// represents it exactly. Every operation dispatches on the runtime kind of obj.
     /// </summary>
-    public class TNumber
+    public partial class TNumber
     {
         /// <summary>
         /// The dispatch code tests obj only against the six kinds above. Anything else, or null,
         /// ends in the TypeConversionError throw of each operator.
         /// </summary>
-        public object obj;
+        public BaseEntry obj;
 
         public TNumber(TDouble D)
         {
@@ -26,7 +30,7 @@ namespace NuLib
         /// A fraction with denominator 1 is stored as its numerator alone, so 4/1 becomes the real
         /// 4. This keeps whole values on the TDouble path in every dispatch.
         /// </summary>
-        public TNumber(TDrob D)
+        public TNumber(TFraction D)
         {
             if (D.den.D == 1)
             {
@@ -38,8 +42,8 @@ namespace NuLib
         }
 
         /// <summary>
-        /// Same collapse as the TDrob constructor: (6, 1) is stored as the real 6, and any other
-        /// denominator builds a TDrob.
+        /// Same collapse as the TFraction constructor: (6, 1) is stored as the real 6, and any other
+        /// denominator builds a TFraction.
         /// </summary>
         public TNumber(TDouble num, TDouble den)
         {
@@ -49,7 +53,7 @@ namespace NuLib
                 return;
             }
 
-            obj = new TDrob(num, den);
+            obj = new TFraction(num, den);
         }
 
         public TNumber(double num, double den)
@@ -69,7 +73,7 @@ namespace NuLib
         {
 
             // An infinity whose kind marks a finite value carries num and den. It is rebuilt
-            // through the (num, den) constructor, so it ends up as a TDouble or a TDrob.
+            // through the (num, den) constructor, so it ends up as a TDouble or a TFraction.
             if (value.inf == InfType.val)
             {
                 TNumber val = new TNumber(value.num, value.den);
@@ -94,7 +98,7 @@ namespace NuLib
             obj = value;
         }
 
-        public TNumber(TDrob Re, TDrob Im)
+        public TNumber(TFraction Re, TFraction Im)
             : this(new TComplex(Re, Im))
         { }
 
@@ -133,13 +137,13 @@ namespace NuLib
         public TNumber(object D)
         {
 
-            switch (D.GetType().FullName.Replace("BelreRex.", ""))
+            switch (D.GetType().Name)
             {
                 case "TDouble":
                     obj = (TDouble)D;
                     return;
-                case "TDrob":
-                    obj = (TDrob)D;
+                case "TFraction":
+                    obj = (TFraction)D;
                     return;
                 case "TComplex":
                     obj = (TComplex)D;
@@ -182,9 +186,9 @@ namespace NuLib
                     obj = new TDouble((TDouble)c1.obj);
                     return;
                 }
-                if (c1.obj is TDrob)
+                if (c1.obj is TFraction)
                 {
-                    obj = new TDrob((TDrob)c1.obj);
+                    obj = new TFraction((TFraction)c1.obj);
                     return;
                 }
                 if (c1.obj is TInfinity)
@@ -202,12 +206,12 @@ namespace NuLib
                         obj = new TComplex((TDouble)c1.obj, (TDouble)c2.obj);
                         return;
                     }
-                    if (c2.obj is TDrob)
+                    if (c2.obj is TFraction)
                     {
                         // Mixed parts are widened to the common kind before the complex value is
                         // built: a real next to a fraction becomes a fraction, and anything next
                         // to an infinity becomes an infinity.
-                        obj = new TComplex((TDrob)(TDouble)c1.obj, (TDrob)c2.obj);
+                        obj = new TComplex((TFraction)(TDouble)c1.obj, (TFraction)c2.obj);
                         return;
                     }
                     if (c2.obj is TInfinity)
@@ -216,21 +220,21 @@ namespace NuLib
                         return;
                     }
                 }
-                if (c1.obj is TDrob)
+                if (c1.obj is TFraction)
                 {
                     if (c2.obj is TDouble)
                     {
-                        obj = new TComplex((TDrob)c1.obj, (TDrob)(TDouble)c2.obj);
+                        obj = new TComplex((TFraction)c1.obj, (TFraction)(TDouble)c2.obj);
                         return;
                     }
-                    if (c2.obj is TDrob)
+                    if (c2.obj is TFraction)
                     {
-                        obj = new TComplex((TDrob)c1.obj, (TDrob)c2.obj);
+                        obj = new TComplex((TFraction)c1.obj, (TFraction)c2.obj);
                         return;
                     }
                     if (c2.obj is TInfinity)
                     {
-                        obj = new TComplex((TInfinity)(TDrob)c1.obj, (TInfinity)c2.obj);
+                        obj = new TComplex((TInfinity)(TFraction)c1.obj, (TInfinity)c2.obj);
                         return;
                     }
                 }
@@ -241,9 +245,9 @@ namespace NuLib
                         obj = new TComplex((TInfinity)c1.obj, (TInfinity)(TDouble)c2.obj);
                         return;
                     }
-                    if (c2.obj is TDrob)
+                    if (c2.obj is TFraction)
                     {
-                        obj = new TComplex((TInfinity)c1.obj, (TInfinity)(TDrob)c2.obj);
+                        obj = new TComplex((TInfinity)c1.obj, (TInfinity)(TFraction)c2.obj);
                         return;
                     }
                     if (c2.obj is TInfinity)
@@ -273,7 +277,7 @@ namespace NuLib
             return new TNumber(value);
         }
 
-        public static implicit operator TNumber(TDrob value)
+        public static implicit operator TNumber(TFraction value)
         {
             return new TNumber(value);
         }
@@ -304,9 +308,17 @@ namespace NuLib
         }
 
         /// <summary>
+        /// Wraps any entry by its runtime type, as the object constructor does.
+        /// </summary>
+        public static implicit operator TNumber(BaseEntry value)
+        {
+            return new TNumber((object)value);
+        }
+
+        /// <summary>
         /// Mixed-kind addition widens the narrower operand to the wider kind, in the order TDouble,
-        /// TDrob, TInfinity, TComplex, TMatrix, TSystem, and then adds within that kind. A real
-        /// plus a matrix therefore uses the matrix's own + with the real converted to a matrix.
+        /// TFraction, TInfinity, TComplex, TMatrix, TSystem, and then adds within that kind; a scalar
+        /// next to a matrix is made a TComplex, which the matrix's own + applies to every element.
         /// Each typed result goes back through an implicit conversion, so it is narrowed again: 1/2
         /// + 1/2 returns a TDouble 1.
         /// </summary>
@@ -318,9 +330,9 @@ namespace NuLib
                 {
                     return (TDouble)c1.obj + (TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TDrob)(TDouble)c1.obj + (TDrob)c2.obj;
+                    return (TFraction)(TDouble)c1.obj + (TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
@@ -332,38 +344,38 @@ namespace NuLib
                 }
                 if (c2.obj is TMatrix)
                 {
-                    return (TMatrix)(TDouble)c1.obj + (TMatrix)c2.obj;
+                    return (TComplex)(TDouble)c1.obj + (TMatrix)c2.obj;
                 }
                 if (c2.obj is TSystem)
                 {
                     return (TSystem)(TDouble)c1.obj + (TSystem)c2.obj;
                 }
             }
-            if (c1.obj is TDrob)
+            if (c1.obj is TFraction)
             {
                 if (c2.obj is TDouble)
                 {
-                    return (TDrob)c1.obj + (TDrob)(TDouble)c2.obj;
+                    return (TFraction)c1.obj + (TFraction)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TDrob)c1.obj + (TDrob)c2.obj;
+                    return (TFraction)c1.obj + (TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
-                    return (TInfinity)(TDrob)c1.obj + (TInfinity)c2.obj;
+                    return (TInfinity)(TFraction)c1.obj + (TInfinity)c2.obj;
                 }
                 if (c2.obj is TComplex)
                 {
-                    return (TComplex)(TDrob)c1.obj + (TComplex)c2.obj;
+                    return (TComplex)(TFraction)c1.obj + (TComplex)c2.obj;
                 }
                 if (c2.obj is TMatrix)
                 {
-                    return (TMatrix)(TDrob)c1.obj + (TMatrix)c2.obj;
+                    return (TComplex)(TFraction)c1.obj + (TMatrix)c2.obj;
                 }
                 if (c2.obj is TSystem)
                 {
-                    return (TSystem)(TDrob)c1.obj + (TSystem)c2.obj;
+                    return (TSystem)(TFraction)c1.obj + (TSystem)c2.obj;
                 }
             }
             if (c1.obj is TInfinity)
@@ -372,9 +384,9 @@ namespace NuLib
                 {
                     return (TInfinity)c1.obj + (TInfinity)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TInfinity)c1.obj + (TInfinity)(TDrob)c2.obj;
+                    return (TInfinity)c1.obj + (TInfinity)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
@@ -386,7 +398,7 @@ namespace NuLib
                 }
                 if (c2.obj is TMatrix)
                 {
-                    return (TMatrix)(TInfinity)c1.obj + (TMatrix)c2.obj;
+                    return (TComplex)(TInfinity)c1.obj + (TMatrix)c2.obj;
                 }
                 if (c2.obj is TSystem)
                 {
@@ -399,9 +411,9 @@ namespace NuLib
                 {
                     return (TComplex)c1.obj + (TComplex)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TComplex)c1.obj + (TComplex)(TDrob)c2.obj;
+                    return (TComplex)c1.obj + (TComplex)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
@@ -413,7 +425,7 @@ namespace NuLib
                 }
                 if (c2.obj is TMatrix)
                 {
-                    return (TMatrix)(TComplex)c1.obj + (TMatrix)c2.obj;
+                    return (TComplex)(TComplex)c1.obj + (TMatrix)c2.obj;
                 }
                 if (c2.obj is TSystem)
                 {
@@ -424,19 +436,19 @@ namespace NuLib
             {
                 if (c2.obj is TDouble)
                 {
-                    return (TMatrix)c1.obj + (TMatrix)(TDouble)c2.obj;
+                    return (TMatrix)c1.obj + (TComplex)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TMatrix)c1.obj + (TMatrix)(TDrob)c2.obj;
+                    return (TMatrix)c1.obj + (TComplex)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
-                    return (TMatrix)c1.obj + (TMatrix)(TInfinity)c2.obj;
+                    return (TMatrix)c1.obj + (TComplex)(TInfinity)c2.obj;
                 }
                 if (c2.obj is TComplex)
                 {
-                    return (TMatrix)c1.obj + (TMatrix)(TComplex)c2.obj;
+                    return (TMatrix)c1.obj + (TComplex)(TComplex)c2.obj;
                 }
                 if (c2.obj is TMatrix)
                 {
@@ -453,9 +465,9 @@ namespace NuLib
                 {
                     return (TSystem)c1.obj + (TSystem)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TSystem)c1.obj + (TSystem)(TDrob)c2.obj;
+                    return (TSystem)c1.obj + (TSystem)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
@@ -475,7 +487,7 @@ namespace NuLib
                 }
             }
             // Reached only when obj of either operand is none of the six kinds.
-            throw new System.Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
 
         /// <summary>
@@ -490,9 +502,9 @@ namespace NuLib
                 {
                     return (TDouble)c1.obj - (TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TDrob)(TDouble)c1.obj - (TDrob)c2.obj;
+                    return (TFraction)(TDouble)c1.obj - (TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
@@ -504,38 +516,38 @@ namespace NuLib
                 }
                 if (c2.obj is TMatrix)
                 {
-                    return (TMatrix)(TDouble)c1.obj - (TMatrix)c2.obj;
+                    return (TComplex)(TDouble)c1.obj - (TMatrix)c2.obj;
                 }
                 if (c2.obj is TSystem)
                 {
                     return (TSystem)(TDouble)c1.obj - (TSystem)c2.obj;
                 }
             }
-            if (c1.obj is TDrob)
+            if (c1.obj is TFraction)
             {
                 if (c2.obj is TDouble)
                 {
-                    return (TDrob)c1.obj - (TDrob)(TDouble)c2.obj;
+                    return (TFraction)c1.obj - (TFraction)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TDrob)c1.obj - (TDrob)c2.obj;
+                    return (TFraction)c1.obj - (TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
-                    return (TInfinity)(TDrob)c1.obj - (TInfinity)c2.obj;
+                    return (TInfinity)(TFraction)c1.obj - (TInfinity)c2.obj;
                 }
                 if (c2.obj is TComplex)
                 {
-                    return (TComplex)(TDrob)c1.obj - (TComplex)c2.obj;
+                    return (TComplex)(TFraction)c1.obj - (TComplex)c2.obj;
                 }
                 if (c2.obj is TMatrix)
                 {
-                    return (TMatrix)(TDrob)c1.obj - (TMatrix)c2.obj;
+                    return (TComplex)(TFraction)c1.obj - (TMatrix)c2.obj;
                 }
                 if (c2.obj is TSystem)
                 {
-                    return (TSystem)(TDrob)c1.obj - (TSystem)c2.obj;
+                    return (TSystem)(TFraction)c1.obj - (TSystem)c2.obj;
                 }
             }
             if (c1.obj is TInfinity)
@@ -544,9 +556,9 @@ namespace NuLib
                 {
                     return (TInfinity)c1.obj - (TInfinity)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TInfinity)c1.obj - (TInfinity)(TDrob)c2.obj;
+                    return (TInfinity)c1.obj - (TInfinity)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
@@ -558,7 +570,7 @@ namespace NuLib
                 }
                 if (c2.obj is TMatrix)
                 {
-                    return (TMatrix)(TInfinity)c1.obj - (TMatrix)c2.obj;
+                    return (TComplex)(TInfinity)c1.obj - (TMatrix)c2.obj;
                 }
                 if (c2.obj is TSystem)
                 {
@@ -571,9 +583,9 @@ namespace NuLib
                 {
                     return (TComplex)c1.obj - (TComplex)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TComplex)c1.obj - (TComplex)(TDrob)c2.obj;
+                    return (TComplex)c1.obj - (TComplex)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
@@ -585,7 +597,7 @@ namespace NuLib
                 }
                 if (c2.obj is TMatrix)
                 {
-                    return (TMatrix)(TComplex)c1.obj - (TMatrix)c2.obj;
+                    return (TComplex)(TComplex)c1.obj - (TMatrix)c2.obj;
                 }
                 if (c2.obj is TSystem)
                 {
@@ -596,19 +608,19 @@ namespace NuLib
             {
                 if (c2.obj is TDouble)
                 {
-                    return (TMatrix)c1.obj - (TMatrix)(TDouble)c2.obj;
+                    return (TMatrix)c1.obj - (TComplex)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TMatrix)c1.obj - (TMatrix)(TDrob)c2.obj;
+                    return (TMatrix)c1.obj - (TComplex)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
-                    return (TMatrix)c1.obj - (TMatrix)(TInfinity)c2.obj;
+                    return (TMatrix)c1.obj - (TComplex)(TInfinity)c2.obj;
                 }
                 if (c2.obj is TComplex)
                 {
-                    return (TMatrix)c1.obj - (TMatrix)(TComplex)c2.obj;
+                    return (TMatrix)c1.obj - (TComplex)(TComplex)c2.obj;
                 }
                 if (c2.obj is TMatrix)
                 {
@@ -625,9 +637,9 @@ namespace NuLib
                 {
                     return (TSystem)c1.obj - (TSystem)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TSystem)c1.obj - (TSystem)(TDrob)c2.obj;
+                    return (TSystem)c1.obj - (TSystem)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
@@ -646,7 +658,7 @@ namespace NuLib
                     return (TSystem)c1.obj - (TSystem)c2.obj;
                 }
             }
-            throw new System.Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
 
         /// <summary>
@@ -661,9 +673,9 @@ namespace NuLib
                 {
                     return (TDouble)c1.obj * (TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TDrob)(TDouble)c1.obj * (TDrob)c2.obj;
+                    return (TFraction)(TDouble)c1.obj * (TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
@@ -675,38 +687,38 @@ namespace NuLib
                 }
                 if (c2.obj is TMatrix)
                 {
-                    return (TMatrix)(TDouble)c1.obj * (TMatrix)c2.obj;
+                    return (TComplex)(TDouble)c1.obj * (TMatrix)c2.obj;
                 }
                 if (c2.obj is TSystem)
                 {
                     return (TSystem)(TDouble)c1.obj * (TSystem)c2.obj;
                 }
             }
-            if (c1.obj is TDrob)
+            if (c1.obj is TFraction)
             {
                 if (c2.obj is TDouble)
                 {
-                    return (TDrob)c1.obj * (TDrob)(TDouble)c2.obj;
+                    return (TFraction)c1.obj * (TFraction)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TDrob)c1.obj * (TDrob)c2.obj;
+                    return (TFraction)c1.obj * (TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
-                    return (TInfinity)(TDrob)c1.obj * (TInfinity)c2.obj;
+                    return (TInfinity)(TFraction)c1.obj * (TInfinity)c2.obj;
                 }
                 if (c2.obj is TComplex)
                 {
-                    return (TComplex)(TDrob)c1.obj * (TComplex)c2.obj;
+                    return (TComplex)(TFraction)c1.obj * (TComplex)c2.obj;
                 }
                 if (c2.obj is TMatrix)
                 {
-                    return (TMatrix)(TDrob)c1.obj * (TMatrix)c2.obj;
+                    return (TComplex)(TFraction)c1.obj * (TMatrix)c2.obj;
                 }
                 if (c2.obj is TSystem)
                 {
-                    return (TSystem)(TDrob)c1.obj * (TSystem)c2.obj;
+                    return (TSystem)(TFraction)c1.obj * (TSystem)c2.obj;
                 }
             }
             if (c1.obj is TInfinity)
@@ -715,9 +727,9 @@ namespace NuLib
                 {
                     return (TInfinity)c1.obj * (TInfinity)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TInfinity)c1.obj * (TInfinity)(TDrob)c2.obj;
+                    return (TInfinity)c1.obj * (TInfinity)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
@@ -729,7 +741,7 @@ namespace NuLib
                 }
                 if (c2.obj is TMatrix)
                 {
-                    return (TMatrix)(TInfinity)c1.obj * (TMatrix)c2.obj;
+                    return (TComplex)(TInfinity)c1.obj * (TMatrix)c2.obj;
                 }
                 if (c2.obj is TSystem)
                 {
@@ -742,9 +754,9 @@ namespace NuLib
                 {
                     return (TComplex)c1.obj * (TComplex)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TComplex)c1.obj * (TComplex)(TDrob)c2.obj;
+                    return (TComplex)c1.obj * (TComplex)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
@@ -756,7 +768,7 @@ namespace NuLib
                 }
                 if (c2.obj is TMatrix)
                 {
-                    return (TMatrix)(TComplex)c1.obj * (TMatrix)c2.obj;
+                    return (TComplex)(TComplex)c1.obj * (TMatrix)c2.obj;
                 }
                 if (c2.obj is TSystem)
                 {
@@ -767,19 +779,19 @@ namespace NuLib
             {
                 if (c2.obj is TDouble)
                 {
-                    return (TMatrix)c1.obj * (TMatrix)(TDouble)c2.obj;
+                    return (TMatrix)c1.obj * (TComplex)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TMatrix)c1.obj * (TMatrix)(TDrob)c2.obj;
+                    return (TMatrix)c1.obj * (TComplex)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
-                    return (TMatrix)c1.obj * (TMatrix)(TInfinity)c2.obj;
+                    return (TMatrix)c1.obj * (TComplex)(TInfinity)c2.obj;
                 }
                 if (c2.obj is TComplex)
                 {
-                    return (TMatrix)c1.obj * (TMatrix)(TComplex)c2.obj;
+                    return (TMatrix)c1.obj * (TComplex)(TComplex)c2.obj;
                 }
                 if (c2.obj is TMatrix)
                 {
@@ -796,9 +808,9 @@ namespace NuLib
                 {
                     return (TSystem)c1.obj * (TSystem)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TSystem)c1.obj * (TSystem)(TDrob)c2.obj;
+                    return (TSystem)c1.obj * (TSystem)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
@@ -818,7 +830,7 @@ namespace NuLib
                 }
             }
 
-            throw new System.Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
 
         /// <summary>
@@ -833,9 +845,9 @@ namespace NuLib
                 {
                     return (TDouble)c1.obj / (TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TDrob)(TDouble)c1.obj / (TDrob)c2.obj;
+                    return (TFraction)(TDouble)c1.obj / (TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
@@ -847,38 +859,38 @@ namespace NuLib
                 }
                 if (c2.obj is TMatrix)
                 {
-                    return (TMatrix)(TDouble)c1.obj / (TMatrix)c2.obj;
+                    return (TComplex)(TDouble)c1.obj / (TMatrix)c2.obj;
                 }
                 if (c2.obj is TSystem)
                 {
                     return (TSystem)(TDouble)c1.obj / (TSystem)c2.obj;
                 }
             }
-            if (c1.obj is TDrob)
+            if (c1.obj is TFraction)
             {
                 if (c2.obj is TDouble)
                 {
-                    return (TDrob)c1.obj / (TDrob)(TDouble)c2.obj;
+                    return (TFraction)c1.obj / (TFraction)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TDrob)c1.obj / (TDrob)c2.obj;
+                    return (TFraction)c1.obj / (TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
-                    return (TInfinity)(TDrob)c1.obj / (TInfinity)c2.obj;
+                    return (TInfinity)(TFraction)c1.obj / (TInfinity)c2.obj;
                 }
                 if (c2.obj is TComplex)
                 {
-                    return (TComplex)(TDrob)c1.obj / (TComplex)c2.obj;
+                    return (TComplex)(TFraction)c1.obj / (TComplex)c2.obj;
                 }
                 if (c2.obj is TMatrix)
                 {
-                    return (TMatrix)(TDrob)c1.obj / (TMatrix)c2.obj;
+                    return (TComplex)(TFraction)c1.obj / (TMatrix)c2.obj;
                 }
                 if (c2.obj is TSystem)
                 {
-                    return (TSystem)(TDrob)c1.obj / (TSystem)c2.obj;
+                    return (TSystem)(TFraction)c1.obj / (TSystem)c2.obj;
                 }
             }
             if (c1.obj is TInfinity)
@@ -887,9 +899,9 @@ namespace NuLib
                 {
                     return (TInfinity)c1.obj / (TInfinity)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TInfinity)c1.obj / (TInfinity)(TDrob)c2.obj;
+                    return (TInfinity)c1.obj / (TInfinity)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
@@ -901,7 +913,7 @@ namespace NuLib
                 }
                 if (c2.obj is TMatrix)
                 {
-                    return (TMatrix)(TInfinity)c1.obj / (TMatrix)c2.obj;
+                    return (TComplex)(TInfinity)c1.obj / (TMatrix)c2.obj;
                 }
                 if (c2.obj is TSystem)
                 {
@@ -914,9 +926,9 @@ namespace NuLib
                 {
                     return (TComplex)c1.obj / (TComplex)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TComplex)c1.obj / (TComplex)(TDrob)c2.obj;
+                    return (TComplex)c1.obj / (TComplex)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
@@ -928,7 +940,7 @@ namespace NuLib
                 }
                 if (c2.obj is TMatrix)
                 {
-                    return (TMatrix)(TComplex)c1.obj / (TMatrix)c2.obj;
+                    return (TComplex)(TComplex)c1.obj / (TMatrix)c2.obj;
                 }
                 if (c2.obj is TSystem)
                 {
@@ -939,19 +951,19 @@ namespace NuLib
             {
                 if (c2.obj is TDouble)
                 {
-                    return (TMatrix)c1.obj / (TMatrix)(TDouble)c2.obj;
+                    return (TMatrix)c1.obj / (TComplex)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TMatrix)c1.obj / (TMatrix)(TDrob)c2.obj;
+                    return (TMatrix)c1.obj / (TComplex)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
-                    return (TMatrix)c1.obj / (TMatrix)(TInfinity)c2.obj;
+                    return (TMatrix)c1.obj / (TComplex)(TInfinity)c2.obj;
                 }
                 if (c2.obj is TComplex)
                 {
-                    return (TMatrix)c1.obj / (TMatrix)(TComplex)c2.obj;
+                    return (TMatrix)c1.obj / (TComplex)(TComplex)c2.obj;
                 }
                 if (c2.obj is TMatrix)
                 {
@@ -968,9 +980,9 @@ namespace NuLib
                 {
                     return (TSystem)c1.obj / (TSystem)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TSystem)c1.obj / (TSystem)(TDrob)c2.obj;
+                    return (TSystem)c1.obj / (TSystem)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
@@ -989,7 +1001,7 @@ namespace NuLib
                     return (TSystem)c1.obj / (TSystem)c2.obj;
                 }
             }
-            throw new System.Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
 
         /// <summary>
@@ -1005,24 +1017,24 @@ namespace NuLib
                 {
                     return (TDouble)c1.obj > (TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TDrob)(TDouble)c1.obj > (TDrob)c2.obj;
+                    return (TFraction)(TDouble)c1.obj > (TFraction)c2.obj;
                 }
             }
-            if (c1.obj is TDrob)
+            if (c1.obj is TFraction)
             {
                 if (c2.obj is TDouble)
                 {
-                    return (TDrob)c1.obj > (TDrob)(TDouble)c2.obj;
+                    return (TFraction)c1.obj > (TFraction)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TDrob)c1.obj > (TDrob)c2.obj;
+                    return (TFraction)c1.obj > (TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
-                    return (TInfinity)(TDrob)c1.obj > (TInfinity)c2.obj;
+                    return (TInfinity)(TFraction)c1.obj > (TInfinity)c2.obj;
                 }
             }
             if (c1.obj is TInfinity)
@@ -1031,16 +1043,16 @@ namespace NuLib
                 {
                     return (TInfinity)c1.obj > (TInfinity)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TInfinity)c1.obj > (TInfinity)(TDrob)c2.obj;
+                    return (TInfinity)c1.obj > (TInfinity)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
                     return (TInfinity)c1.obj > (TInfinity)c2.obj;
                 }
             }
-            throw new System.Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
 
         /// <summary>
@@ -1055,28 +1067,28 @@ namespace NuLib
                 {
                     return (TDouble)c1.obj < (TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TDrob)(TDouble)c1.obj < (TDrob)c2.obj;
+                    return (TFraction)(TDouble)c1.obj < (TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
                     return (TInfinity)(TDouble)c1.obj < (TInfinity)c2.obj;
                 }
             }
-            if (c1.obj is TDrob)
+            if (c1.obj is TFraction)
             {
                 if (c2.obj is TDouble)
                 {
-                    return (TDrob)c1.obj < (TDrob)(TDouble)c2.obj;
+                    return (TFraction)c1.obj < (TFraction)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TDrob)c1.obj < (TDrob)c2.obj;
+                    return (TFraction)c1.obj < (TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
-                    return (TInfinity)(TDrob)c1.obj < (TInfinity)c2.obj;
+                    return (TInfinity)(TFraction)c1.obj < (TInfinity)c2.obj;
                 }
             }
             if (c1.obj is TInfinity)
@@ -1085,16 +1097,16 @@ namespace NuLib
                 {
                     return (TInfinity)c1.obj < (TInfinity)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TInfinity)c1.obj < (TInfinity)(TDrob)c2.obj;
+                    return (TInfinity)c1.obj < (TInfinity)(TFraction)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
                     return (TInfinity)c1.obj < (TInfinity)c2.obj;
                 }
             }
-            throw new System.Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
 
         public static bool operator ==(TNumber c1, TNumber c2)
@@ -1112,9 +1124,9 @@ namespace NuLib
                 {
                     return (TDouble)c1.obj == (TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TDrob)(TDouble)c1.obj == (TDrob)c2.obj;
+                    return (TFraction)(TDouble)c1.obj == (TFraction)c2.obj;
                 }
                 if (c2.obj is TComplex)
                 {
@@ -1133,31 +1145,31 @@ namespace NuLib
                     return (TInfinity)(TDouble)c1.obj == (TInfinity)c2.obj;
                 }
             }
-            if (c1.obj is TDrob)
+            if (c1.obj is TFraction)
             {
                 if (c2.obj is TDouble)
                 {
-                    return (TDrob)c1.obj == (TDrob)(TDouble)c2.obj;
+                    return (TFraction)c1.obj == (TFraction)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TDrob)c1.obj == (TDrob)c2.obj;
+                    return (TFraction)c1.obj == (TFraction)c2.obj;
                 }
                 if (c2.obj is TComplex)
                 {
-                    return (TComplex)(TDrob)c1.obj == (TComplex)c2.obj;
+                    return (TComplex)(TFraction)c1.obj == (TComplex)c2.obj;
                 }
                 if (c2.obj is TMatrix)
                 {
-                    return (TMatrix)(TDrob)c1.obj == (TMatrix)c2.obj;
+                    return (TMatrix)(TFraction)c1.obj == (TMatrix)c2.obj;
                 }
                 if (c2.obj is TSystem)
                 {
-                    return (TSystem)(TDrob)c1.obj == (TSystem)c2.obj;
+                    return (TSystem)(TFraction)c1.obj == (TSystem)c2.obj;
                 }
                 if (c2.obj is TInfinity)
                 {
-                    return (TInfinity)(TDrob)c1.obj == (TInfinity)c2.obj;
+                    return (TInfinity)(TFraction)c1.obj == (TInfinity)c2.obj;
                 }
             }
             if (c1.obj is TComplex)
@@ -1167,9 +1179,9 @@ namespace NuLib
                     return (TComplex)c1.obj == (TComplex)(TDouble)c2.obj;
 
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TComplex)c1.obj == (TComplex)(TDrob)c2.obj;
+                    return (TComplex)c1.obj == (TComplex)(TFraction)c2.obj;
                 }
                 if (c2.obj is TComplex)
                 {
@@ -1194,9 +1206,9 @@ namespace NuLib
                 {
                     return (TMatrix)c1.obj == (TMatrix)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TMatrix)c1.obj == (TMatrix)(TDrob)c2.obj;
+                    return (TMatrix)c1.obj == (TMatrix)(TFraction)c2.obj;
                 }
                 if (c2.obj is TComplex)
                 {
@@ -1221,9 +1233,9 @@ namespace NuLib
                 {
                     return (TSystem)c1.obj == (TSystem)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TSystem)c1.obj == (TSystem)(TDrob)c2.obj;
+                    return (TSystem)c1.obj == (TSystem)(TFraction)c2.obj;
                 }
                 if (c2.obj is TComplex)
                 {
@@ -1248,9 +1260,9 @@ namespace NuLib
                 {
                     return (TInfinity)c1.obj == (TInfinity)(TDouble)c2.obj;
                 }
-                if (c2.obj is TDrob)
+                if (c2.obj is TFraction)
                 {
-                    return (TInfinity)c1.obj == (TInfinity)(TDrob)c2.obj;
+                    return (TInfinity)c1.obj == (TInfinity)(TFraction)c2.obj;
                 }
                 if (c2.obj is TComplex)
                 {
@@ -1269,7 +1281,7 @@ namespace NuLib
                     return (TInfinity)c1.obj == (TInfinity)c2.obj;
                 }
             }
-            throw new System.Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
 
         /// <summary>
@@ -1306,11 +1318,11 @@ namespace NuLib
                 {
                     return new TDouble((TDouble)obj).Power(value);
                 }
-                if (value.obj is TDrob)
+                if (value.obj is TFraction)
                 {
                     // A real base with a fractional exponent goes through fraction power, so an
                     // exponent like 1/2 stays exact instead of becoming a double first.
-                    return new TDrob((TDrob)(TDouble)obj).Power((TDrob)value);
+                    return new TFraction((TFraction)(TDouble)obj).Power((TFraction)value);
                 }
                 if (value.obj is TInfinity)
                 {
@@ -1329,31 +1341,31 @@ namespace NuLib
                     return new TSystem((TDouble)obj).Power((TSystem)value);
                 }
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
                 if (value.obj is TDouble)
                 {
-                    return new TDrob((TDrob)obj).Power((TDrob)value);
+                    return new TFraction((TFraction)obj).Power((TFraction)value);
                 }
-                if (value.obj is TDrob)
+                if (value.obj is TFraction)
                 {
-                    return new TDrob((TDrob)obj).Power((TDrob)value);
+                    return new TFraction((TFraction)obj).Power((TFraction)value);
                 }
                 if (value.obj is TInfinity)
                 {
-                    return new TInfinity((TDrob)obj).Power(value);
+                    return new TInfinity((TFraction)obj).Power(value);
                 }
                 if (value.obj is TComplex)
                 {
-                    return new TComplex((TComplex)(TDrob)obj).Power(value);
+                    return new TComplex((TComplex)(TFraction)obj).Power(value);
                 }
                 if (value.obj is TMatrix)
                 {
-                    return new TMatrix((TDrob)obj).Power(value);
+                    return new TMatrix((TFraction)obj).Power(value);
                 }
                 if (value.obj is TSystem)
                 {
-                    return new TSystem((TDrob)obj).Power((TSystem)value);
+                    return new TSystem((TFraction)obj).Power((TSystem)value);
                 }
             }
             if (obj is TInfinity)
@@ -1362,7 +1374,7 @@ namespace NuLib
                 {
                     return new TInfinity((TInfinity)obj).Power(value);
                 }
-                if (value.obj is TDrob)
+                if (value.obj is TFraction)
                 {
                     return new TInfinity((TInfinity)obj).Power(value);
                 }
@@ -1389,7 +1401,7 @@ namespace NuLib
                 {
                     return new TComplex((TComplex)obj).Power(value);
                 }
-                if (value.obj is TDrob)
+                if (value.obj is TFraction)
                 {
                     return new TComplex((TComplex)obj).Power(value);
                 }
@@ -1416,7 +1428,7 @@ namespace NuLib
                 {
                     return new TMatrix((TMatrix)obj).Power(value);
                 }
-                if (value.obj is TDrob)
+                if (value.obj is TFraction)
                 {
                     return new TMatrix((TMatrix)obj).Power(value);
                 }
@@ -1443,7 +1455,7 @@ namespace NuLib
                 {
                     return new TSystem((TSystem)obj).Power((TSystem)value);
                 }
-                if (value.obj is TDrob)
+                if (value.obj is TFraction)
                 {
                     return new TSystem((TSystem)obj).Power((TSystem)value);
                 }
@@ -1465,7 +1477,7 @@ namespace NuLib
                 }
             }
 
-            throw new System.Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
 
 
@@ -1479,14 +1491,14 @@ namespace NuLib
             {
                 return (TNumber)((TMatrix)obj).VMultiplication((TMatrix)value.obj);
             }
-            throw new System.Exception(torronex.Error.CrossProductCanNotBeCalculated);
+            throw new EvaluationException(Errors.CrossProductCanNotBeCalculated);
         }
 
         /// <summary>
         /// Returns the roots of a polynomial of degree 1 to 4 as a column matrix of complex values,
         /// or a scalar when there is only one root.
         /// </summary>
-        public TNumber Polyroots()
+        public TNumber Polyroots2()
         {
             if (obj is TMatrix)
             {
@@ -1500,14 +1512,14 @@ namespace NuLib
                     // the call recurses. [0;2;4] becomes [2;4]. An all-zero column shrinks to a
                     // single row; the constructor then collapses it to a scalar, so the recursion
                     // ends in the error.
-                    if ((val.unit[0, 0].Re.num.D == 0) && (val.unit[0, 0].Im.num.D == 0))
+                    if ((((TComplex)val.unit[0, 0]).Re.num.D == 0) && (((TComplex)val.unit[0, 0]).Im.num.D == 0))
                     {
                         TMatrix val1 = new TMatrix(new TComplex[val.unit.GetLength(0) - 1, 1]);
                         for (int i = 0; i < val1.unit.GetLength(0); i++)
                         {
                             val1.unit[i, 0] = val.unit[i + 1, 0];
                         }
-                        return (new TNumber(val1)).Polyroots();
+                        return (new TNumber(val1)).Polyroots2();
                     }
 
                     // Linear case a·x + b: the single root is −b/a. [2;4] gives −2. It is returned
@@ -1524,7 +1536,7 @@ namespace NuLib
                     if (val.unit.GetLength(0) == 3)
                     {
                         TMatrix val1 = new TMatrix(new TComplex[2, 1]);
-                        TComplex D=(TComplex)new TComplex((TComplex)(((TNumber)val.unit[1, 0] * (TNumber)val.unit[1, 0])-4*(TNumber)val.unit[0,0]*(TNumber)val.unit[2,0])).Power(new TDrob(1,2));
+                        TComplex D=(TComplex)new TComplex((TComplex)(((TNumber)val.unit[1, 0] * (TNumber)val.unit[1, 0])-4*(TNumber)val.unit[0,0]*(TNumber)val.unit[2,0])).Power(new TFraction(1,2));
                         val1.unit[0, 0] = (TComplex)((0 - (TNumber)val.unit[1, 0] + (TNumber)D) / ((TNumber)2 * (TNumber)val.unit[0, 0]));
                         val1.unit[1, 0] = (TComplex)((0 - (TNumber)val.unit[1, 0] - (TNumber)D) / ((TNumber)2 * (TNumber)val.unit[0, 0]));
                         return (TNumber)val1;
@@ -1542,7 +1554,7 @@ namespace NuLib
                         // G is the cube root of the Cardano-type expression. The cube root is
                         // taken as a complex power with an exact 1/3 exponent, which picks one
                         // branch. Y2 is built from that branch.
-                        TComplex G = (TComplex)new TComplex((TComplex)(12 * (TNumber)val.unit[0, 0] * (3 * (TNumber)val.unit[1, 0] * (TNumber)val.unit[2, 0] -9*(TNumber)val.unit[0, 0] * (TNumber)val.unit[3, 0]+R.Power(new TDrob(1, 2)))-8*(TNumber)val.unit[1,0]*(TNumber)val.unit[1,0]*(TNumber)val.unit[1,0])).Power(new TDrob(1,3));
+                        TComplex G = (TComplex)new TComplex((TComplex)(12 * (TNumber)val.unit[0, 0] * (3 * (TNumber)val.unit[1, 0] * (TNumber)val.unit[2, 0] -9*(TNumber)val.unit[0, 0] * (TNumber)val.unit[3, 0]+R.Power(new TFraction(1, 2)))-8*(TNumber)val.unit[1,0]*(TNumber)val.unit[1,0]*(TNumber)val.unit[1,0])).Power(new TFraction(1,3));
                         // Y2 = (G/2 − 2(3ac − b²)/G − b) / 3a. G must be nonzero here, or the
                         // middle term divides by zero.
                         TComplex Y2 = (TComplex)((G/(TComplex)2-2*(3*(TNumber)val.unit[2,0]*(TNumber)val.unit[0,0]-(TNumber)val.unit[1,0]*(TNumber)val.unit[1,0])/(TNumber)G-(TNumber)val.unit[1,0])/(3*(TNumber)val.unit[0,0]));
@@ -1551,7 +1563,7 @@ namespace NuLib
                         TComplex RR = (TComplex)((TNumber)val.unit[1, 0] + (TNumber)val.unit[0, 0] * (TNumber)Y2);
                         // Discriminant of that remaining quadratic: RR² + 4ad/Y2. It divides by
                         // Y2, so the cubic branch relies on Y2 being nonzero.
-                        TComplex D=(TComplex)new TComplex((TComplex)(RR*RR+4*(TNumber)val.unit[0,0]*(TNumber)val.unit[3,0]/(TNumber)Y2)).Power(new TDrob(1,2));
+                        TComplex D=(TComplex)new TComplex((TComplex)(RR*RR+4*(TNumber)val.unit[0,0]*(TNumber)val.unit[3,0]/(TNumber)Y2)).Power(new TFraction(1,2));
 
                         // The first entry is the closed-formula root. The other two follow in +
                         // then − order of the square root.
@@ -1592,7 +1604,7 @@ namespace NuLib
 
                         // The resolvent cubic is solved by recursing into the cubic branch. The
                         // result is a 3×1 matrix of complex roots.
-                        TMatrix Y = (TMatrix)new TNumber(new TMatrix(T)).Polyroots();
+                        TMatrix Y = (TMatrix)new TNumber(new TMatrix(T)).Polyroots2();
 
 
                         TComplex Y2 = null;
@@ -1602,7 +1614,7 @@ namespace NuLib
                         TComplex MinReal = (TComplex)(0 - P / 2);
                         for (int i = 0; i < 3; i++)
                         {
-                            if ((Y.unit[i, 0].Re.num.D != MinReal.Re.num.D)&&(Y.unit[i, 0].Re.den.D != MinReal.Re.den.D)&&(Y.unit[i, 0].Im.num.D != MinReal.Im.num.D)&&(Y.unit[i, 0].Im.den.D != MinReal.Im.den.D))
+                            if ((((TComplex)Y.unit[i, 0]).Re.num.D != MinReal.Re.num.D)&&(((TComplex)Y.unit[i, 0]).Re.den.D != MinReal.Re.den.D)&&(((TComplex)Y.unit[i, 0]).Im.num.D != MinReal.Im.num.D)&&(((TComplex)Y.unit[i, 0]).Im.den.D != MinReal.Im.den.D))
                             {
                                 Y2 = Y.unit[i, 0];
                                 break;
@@ -1612,11 +1624,11 @@ namespace NuLib
                         // impossible; this is reported as a division by zero.
                         if (Y2 == null)
                         {
-                            throw new System.Exception(torronex.Error.DivisionByZero);
+                            throw new EvaluationException(Errors.DivisionByZero);
                         }
                         // R2 = (P + 2·Y2)^(1/2), taken through the complex power with an exact 1/2
                         // exponent. It is the linear coefficient of the two quadratic factors.
-                        TComplex R2 = (TComplex)new TNumber((TNumber)P + (TNumber)2 * (TNumber)Y2).Power(new TDrob(1,2));
+                        TComplex R2 = (TComplex)new TNumber((TNumber)P + (TNumber)2 * (TNumber)Y2).Power(new TFraction(1,2));
                         TMatrix S1;
                         {
                             // First quadratic factor y² − R2·y + (Q/(2·R2) + Y2). Its two roots,
@@ -1628,7 +1640,7 @@ namespace NuLib
 
                             // 0 − (roots + A/4) applies the sign flip and undoes the x = y − A/4
                             // substitution on every entry of the 2×1 root matrix at once.
-                            S1 = (TMatrix)((TNumber)0-((TNumber)new TNumber(new TMatrix(Val)).Polyroots() + (TNumber)A / (TNumber)4));
+                            S1 = (TMatrix)((TNumber)0-((TNumber)new TNumber(new TMatrix(Val)).Polyroots2() + (TNumber)A / (TNumber)4));
                         }
 
                         TMatrix S2;
@@ -1640,7 +1652,7 @@ namespace NuLib
                             Val[1,0]=R2;
                             Val[2,0]=(TComplex)((TNumber)Y2 - (TNumber)Q / ((TNumber)2 * (TNumber)R2));
 
-                            S2 = (TMatrix)((TNumber)0-((TNumber)new TNumber(new TMatrix(Val)).Polyroots() + (TNumber)A / (TNumber)4));
+                            S2 = (TMatrix)((TNumber)0-((TNumber)new TNumber(new TMatrix(Val)).Polyroots2() + (TNumber)A / (TNumber)4));
                         }
 
                         // The two roots from each quadratic are packed into one 4×1 column, first
@@ -1655,7 +1667,7 @@ namespace NuLib
 
                 }
             }
-            throw new System.Exception(torronex.Error.CanNotCalculate+" "+torronex.Error.ExampleIncorrect);
+            throw new EvaluationException(Errors.CanNotCalculate);
         }
 
         /// <summary>
@@ -1668,15 +1680,15 @@ namespace NuLib
             {
                 return (new TComplex((TDouble)obj, (TDouble)(0))).xy2pol();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                return (new TComplex((TDrob)obj, (TDrob)(0))).xy2pol();
+                return (new TComplex((TFraction)obj, (TFraction)(0))).xy2pol();
             }
             if (obj is TComplex)
             {
                 return ((TComplex)obj).xy2pol();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         /// <summary>
@@ -1691,7 +1703,7 @@ namespace NuLib
                 {
                     return new TComplex((TComplex)(TDouble)obj).xy2pol((TComplex)value);
                 }
-                if (value.obj is TDrob)
+                if (value.obj is TFraction)
                 {
                     return new TComplex((TComplex)(TDouble)obj).xy2pol((TComplex)value);
                 }
@@ -1700,19 +1712,19 @@ namespace NuLib
                     return new TComplex((TComplex)(TDouble)obj).xy2pol((TComplex)value);
                 }
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
                 if (value.obj is TDouble)
                 {
-                    return new TComplex((TComplex)(TDrob)obj).xy2pol((TComplex)value);
+                    return new TComplex((TComplex)(TFraction)obj).xy2pol((TComplex)value);
                 }
-                if (value.obj is TDrob)
+                if (value.obj is TFraction)
                 {
-                    return new TComplex((TComplex)(TDrob)obj).xy2pol((TComplex)value);
+                    return new TComplex((TComplex)(TFraction)obj).xy2pol((TComplex)value);
                 }
                 if (value.obj is TComplex)
                 {
-                    return new TComplex((TComplex)(TDrob)obj).xy2pol((TComplex)value);
+                    return new TComplex((TComplex)(TFraction)obj).xy2pol((TComplex)value);
                 }
             }
             if (obj is TComplex)
@@ -1721,7 +1733,7 @@ namespace NuLib
                 {
                     return new TComplex((TComplex)obj).xy2pol((TComplex)value);
                 }
-                if (value.obj is TDrob)
+                if (value.obj is TFraction)
                 {
                     return new TComplex((TComplex)obj).xy2pol((TComplex)value);
                 }
@@ -1730,7 +1742,7 @@ namespace NuLib
                     return new TComplex((TComplex)obj).xy2pol((TComplex)value);
                 }
             }
-            throw new System.Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
 
         /// <summary>
@@ -1745,7 +1757,7 @@ namespace NuLib
                 {
                     return new TComplex((TComplex)(TDouble)obj).pol2xy((TComplex)value);
                 }
-                if (value.obj is TDrob)
+                if (value.obj is TFraction)
                 {
                     return new TComplex((TComplex)(TDouble)obj).pol2xy((TComplex)value);
                 }
@@ -1754,19 +1766,19 @@ namespace NuLib
                     return new TComplex((TComplex)(TDouble)obj).pol2xy((TComplex)value);
                 }
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
                 if (value.obj is TDouble)
                 {
-                    return new TComplex((TComplex)(TDrob)obj).pol2xy((TComplex)value);
+                    return new TComplex((TComplex)(TFraction)obj).pol2xy((TComplex)value);
                 }
-                if (value.obj is TDrob)
+                if (value.obj is TFraction)
                 {
-                    return new TComplex((TComplex)(TDrob)obj).pol2xy((TComplex)value);
+                    return new TComplex((TComplex)(TFraction)obj).pol2xy((TComplex)value);
                 }
                 if (value.obj is TComplex)
                 {
-                    return new TComplex((TComplex)(TDrob)obj).pol2xy((TComplex)value);
+                    return new TComplex((TComplex)(TFraction)obj).pol2xy((TComplex)value);
                 }
             }
             if (obj is TComplex)
@@ -1775,7 +1787,7 @@ namespace NuLib
                 {
                     return new TComplex((TComplex)obj).pol2xy((TComplex)value);
                 }
-                if (value.obj is TDrob)
+                if (value.obj is TFraction)
                 {
                     return new TComplex((TComplex)obj).pol2xy((TComplex)value);
                 }
@@ -1784,7 +1796,7 @@ namespace NuLib
                     return new TComplex((TComplex)obj).pol2xy((TComplex)value);
                 }
             }
-            throw new System.Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
 
         // sin
@@ -1797,9 +1809,9 @@ namespace NuLib
             }
             // A fraction is converted to a double before the sine, so the exact fraction is lost.
             // The same holds for Cos, Tan and Cot.
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
+                TFraction val = (TFraction)obj;
                 return ((TDouble)val.ToDouble(false)).Sin();
             }
             if (obj is TInfinity)
@@ -1817,7 +1829,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.Sin();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         public TNumber Cos()
@@ -1827,9 +1839,9 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return val.Cos();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
+                TFraction val = (TFraction)obj;
                 return ((TDouble)val.ToDouble(false)).Cos();
             }
             if (obj is TInfinity)
@@ -1847,7 +1859,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.Cos();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         public TNumber Tan()
@@ -1857,9 +1869,9 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return val.Tan();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
+                TFraction val = (TFraction)obj;
                 return ((TDouble)val.ToDouble(false)).Tan();
             }
             if (obj is TInfinity)
@@ -1877,7 +1889,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.Tan();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         public TNumber Cot()
@@ -1887,9 +1899,9 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return val.Cot();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
+                TFraction val = (TFraction)obj;
                 return ((TDouble)val.ToDouble(false)).Cot();
             }
             if (obj is TInfinity)
@@ -1907,7 +1919,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.Cot();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         /// <summary>
@@ -1921,9 +1933,9 @@ namespace NuLib
                 TComplex val = (TDouble)obj;
                 return val.ASin();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TComplex val = (TDrob)obj;
+                TComplex val = (TFraction)obj;
                 return val.ASin();
             }
             if (obj is TComplex)
@@ -1936,7 +1948,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.ASin();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         public TNumber ACos()
@@ -1946,9 +1958,9 @@ namespace NuLib
                 TComplex val = (TDouble)obj;
                 return val.ACos();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TComplex val = (TDrob)obj;
+                TComplex val = (TFraction)obj;
                 return val.ACos();
             }
             if (obj is TComplex)
@@ -1961,7 +1973,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.ACos();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         public TNumber ATan()
@@ -1971,9 +1983,9 @@ namespace NuLib
                 TComplex val = (TDouble)obj;
                 return val.ATan();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TComplex val = (TDrob)obj;
+                TComplex val = (TFraction)obj;
                 return val.ATan();
             }
             if (obj is TInfinity)
@@ -1991,7 +2003,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.ATan();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         public TNumber ACot()
@@ -2001,9 +2013,9 @@ namespace NuLib
                 TComplex val = (TDouble)obj;
                 return val.ACot();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TComplex val = (TDrob)obj;
+                TComplex val = (TFraction)obj;
                 return val.ACot();
             }
             if (obj is TInfinity)
@@ -2021,7 +2033,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.ACot();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         /// <summary>
@@ -2035,9 +2047,9 @@ namespace NuLib
                 TComplex val = (TDouble)obj;
                 return ((TComplex)1/val).ACos();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TComplex val = (TDrob)obj;
+                TComplex val = (TFraction)obj;
                 return ((TComplex)1 / val).ACos();
             }
             if (obj is TInfinity)
@@ -2055,7 +2067,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return ((TSystem)1 / val).ACos();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
 
@@ -2066,9 +2078,9 @@ namespace NuLib
                 TComplex val = (TDouble)obj;
                 return ((TComplex)1 / val).ASin();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TComplex val = (TDrob)obj;
+                TComplex val = (TFraction)obj;
                 return ((TComplex)1 / val).ASin();
             }
             if (obj is TInfinity)
@@ -2086,7 +2098,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return ((TSystem)1 / val).ASin();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
 
@@ -2101,10 +2113,10 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return (new TComplex(val, (TDouble)0)).ASinH();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
-                return (new TComplex(val, (TDrob)0)).ASinH();
+                TFraction val = (TFraction)obj;
+                return (new TComplex(val, (TFraction)0)).ASinH();
             }
             if (obj is TComplex)
             {
@@ -2116,7 +2128,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.ASinH();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         public TNumber ACosH()
@@ -2126,10 +2138,10 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return (new TComplex(val, (TDouble)0)).ACosH();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
-                return (new TComplex(val, (TDrob)0)).ACosH();
+                TFraction val = (TFraction)obj;
+                return (new TComplex(val, (TFraction)0)).ACosH();
             }
             if (obj is TComplex)
             {
@@ -2141,7 +2153,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.ACosH();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         public TNumber ATanH()
@@ -2151,10 +2163,10 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return (new TComplex(val, (TDouble)0)).ATanH();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
-                return (new TComplex(val, (TDrob)0)).ATanH();
+                TFraction val = (TFraction)obj;
+                return (new TComplex(val, (TFraction)0)).ATanH();
             }
             if (obj is TComplex)
             {
@@ -2166,7 +2178,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.ATanH();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         public TNumber ACotH()
@@ -2176,10 +2188,10 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return (new TComplex(val, (TDouble)0)).ACotH();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
-                return (new TComplex(val, (TDrob)0)).ACotH();
+                TFraction val = (TFraction)obj;
+                return (new TComplex(val, (TFraction)0)).ACotH();
             }
             if (obj is TComplex)
             {
@@ -2191,7 +2203,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.ACotH();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         /// <summary>
@@ -2205,9 +2217,9 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return ((TComplex)val).SinH();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
+                TFraction val = (TFraction)obj;
                 return ((TComplex)val).SinH();
             }
             if (obj is TComplex)
@@ -2220,7 +2232,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.SinH();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         public TNumber CosH()
@@ -2230,9 +2242,9 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return ((TComplex)val).CosH();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
+                TFraction val = (TFraction)obj;
                 return ((TComplex)val).CosH();
             }
             if (obj is TComplex)
@@ -2245,7 +2257,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.CosH();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         public TNumber TanH()
@@ -2255,9 +2267,9 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return ((TComplex)val).TanH();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
+                TFraction val = (TFraction)obj;
                 return ((TComplex)val).TanH();
             }
             if (obj is TComplex)
@@ -2270,7 +2282,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.TanH();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         public TNumber CotH()
@@ -2280,9 +2292,9 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return ((TComplex)val).CotH();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
+                TFraction val = (TFraction)obj;
                 return ((TComplex)val).CotH();
             }
             if (obj is TComplex)
@@ -2295,7 +2307,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.CotH();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         /// <summary>
@@ -2309,10 +2321,10 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return (TNumber)((new TComplex(val, (TDouble)0)).Abs());
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
-                return (TNumber)((new TComplex(val, (TDrob)0)).Abs());
+                TFraction val = (TFraction)obj;
+                return (TNumber)((new TComplex(val, (TFraction)0)).Abs());
             }
             if (obj is TComplex)
             {
@@ -2324,7 +2336,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.Abs();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         public TNumber Arg()
@@ -2334,10 +2346,10 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return (TNumber)(new TComplex(val, (TDouble)0)).Arg();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
-                return (TNumber)((new TComplex(val, (TDrob)0)).Arg());
+                TFraction val = (TFraction)obj;
+                return (TNumber)((new TComplex(val, (TFraction)0)).Arg());
             }
             if (obj is TComplex)
             {
@@ -2349,7 +2361,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.Arg();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         /// <summary>
@@ -2363,10 +2375,10 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return (TNumber)(new TComplex(val, (TDouble)0)).Ln();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
-                return (TNumber)((new TComplex(val, (TDrob)0)).Ln());
+                TFraction val = (TFraction)obj;
+                return (TNumber)((new TComplex(val, (TFraction)0)).Ln());
             }
             if (obj is TInfinity)
             {
@@ -2383,7 +2395,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.Ln();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
         /// <summary>
         /// Logarithm of this value to the given base. Both are widened to the wider kind. An
@@ -2397,9 +2409,9 @@ namespace NuLib
                 {
                     return (TNumber)((TComplex)(TDouble)obj).Log((TComplex)(TDouble)Base.obj);
                 }
-                if (Base.obj is TDrob)
+                if (Base.obj is TFraction)
                 {
-                    return (TNumber)((TComplex)(TDouble)obj).Log((TComplex)(TDrob)Base.obj);
+                    return (TNumber)((TComplex)(TDouble)obj).Log((TComplex)(TFraction)Base.obj);
                 }
                 if (Base.obj is TInfinity)
                 {
@@ -2414,27 +2426,27 @@ namespace NuLib
                     return ((TSystem)(TDouble)obj).Log((TNumber)(TSystem)Base.obj);
                 }
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
                 if (Base.obj is TDouble)
                 {
-                    return (TNumber)((new TComplex((TComplex)(TDrob)obj)).Log((TComplex)(TDouble)Base.obj));
+                    return (TNumber)((new TComplex((TComplex)(TFraction)obj)).Log((TComplex)(TDouble)Base.obj));
                 }
-                if (Base.obj is TDrob)
+                if (Base.obj is TFraction)
                 {
-                    return (TNumber)((new TComplex((TComplex)(TDrob)obj)).Log((TComplex)(TDrob)Base.obj));
+                    return (TNumber)((new TComplex((TComplex)(TFraction)obj)).Log((TComplex)(TFraction)Base.obj));
                 }
                 if (Base.obj is TInfinity)
                 {
-                    return (TNumber)((new TInfinity((TDrob)obj)).Log((TInfinity)Base.obj));
+                    return (TNumber)((new TInfinity((TFraction)obj)).Log((TInfinity)Base.obj));
                 }
                 if (Base.obj is TComplex)
                 {
-                    return (TNumber)((new TComplex((TComplex)(TDrob)obj)).Log((TComplex)Base.obj));
+                    return (TNumber)((new TComplex((TComplex)(TFraction)obj)).Log((TComplex)Base.obj));
                 }
                 if (Base.obj is TSystem)
                 {
-                    return (new TSystem((TDrob)obj)).Log((TNumber)(TSystem)Base.obj);
+                    return (new TSystem((TFraction)obj)).Log((TNumber)(TSystem)Base.obj);
                 }
             }
             if (obj is TInfinity)
@@ -2443,9 +2455,9 @@ namespace NuLib
                 {
                     return (TNumber)((new TInfinity((TInfinity)obj)).Log((TInfinity)(TDouble)Base.obj));
                 }
-                if (Base.obj is TDrob)
+                if (Base.obj is TFraction)
                 {
-                    return (TNumber)((new TInfinity((TInfinity)obj)).Log((TInfinity)(TDrob)Base.obj));
+                    return (TNumber)((new TInfinity((TInfinity)obj)).Log((TInfinity)(TFraction)Base.obj));
                 }
                 if (Base.obj is TInfinity)
                 {
@@ -2466,9 +2478,9 @@ namespace NuLib
                 {
                     return (TNumber)(new TComplex((TComplex)obj)).Log((TComplex)(TDouble)Base.obj);
                 }
-                if (Base.obj is TDrob)
+                if (Base.obj is TFraction)
                 {
-                    return (TNumber)(new TComplex((TComplex)obj)).Log((TComplex)(TDrob)Base.obj);
+                    return (TNumber)(new TComplex((TComplex)obj)).Log((TComplex)(TFraction)Base.obj);
                 }
                 if (Base.obj is TInfinity)
                 {
@@ -2489,9 +2501,9 @@ namespace NuLib
                 {
                     return (new TSystem((TSystem)obj)).Log((TNumber)(TDouble)Base.obj);
                 }
-                if (Base.obj is TDrob)
+                if (Base.obj is TFraction)
                 {
-                    return (new TSystem((TSystem)obj)).Log((TNumber)(TDrob)Base.obj);
+                    return (new TSystem((TSystem)obj)).Log((TNumber)(TFraction)Base.obj);
                 }
                 if (Base.obj is TInfinity)
                 {
@@ -2507,7 +2519,7 @@ namespace NuLib
                 }
             }
 
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         /// <summary>
@@ -2520,7 +2532,7 @@ namespace NuLib
             {
                 return (TNumber)this;
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
                 return (TNumber)this;
             }
@@ -2538,7 +2550,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.Max();
             }
-            throw new System.Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
 
         public TNumber Min()
@@ -2547,7 +2559,7 @@ namespace NuLib
             {
                 return (TNumber)this;
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
                 return (TNumber)this;
             }
@@ -2565,7 +2577,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.Min();
             }
-            throw new System.Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
 
         /// <summary>
@@ -2579,10 +2591,10 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return (TNumber)((new TComplex(val, (TDouble)0)).Re);
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
-                return (TNumber)((new TComplex(val, (TDrob)0)).Re);
+                TFraction val = (TFraction)obj;
+                return (TNumber)((new TComplex(val, (TFraction)0)).Re);
             }
             if (obj is TComplex)
             {
@@ -2592,14 +2604,14 @@ namespace NuLib
             if (obj is TMatrix)
             {
                 TMatrix val = (TMatrix)obj;
-                return (TNumber)val.Re();
+                return (TNumber)val.RealPart();
             }
             if (obj is TSystem)
             {
                 TSystem val = (TSystem)obj;
                 return (TNumber)val.Re();
             }
-            throw new System.Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
 
         public TNumber Im()
@@ -2609,10 +2621,10 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return (TNumber)(new TComplex(val, (TDouble)0)).Im;
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
-                return (TNumber)((new TComplex(val, (TDrob)0)).Im);
+                TFraction val = (TFraction)obj;
+                return (TNumber)((new TComplex(val, (TFraction)0)).Im);
             }
             if (obj is TComplex)
             {
@@ -2622,14 +2634,14 @@ namespace NuLib
             if (obj is TMatrix)
             {
                 TMatrix val = (TMatrix)obj;
-                return (TNumber)val.Im();
+                return (TNumber)val.ImagPart();
             }
             if (obj is TSystem)
             {
                 TSystem val = (TSystem)obj;
                 return (TNumber)val.Im();
             }
-            throw new System.Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
 
 
@@ -2644,9 +2656,9 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return (TNumber)val.Sign();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
+                TFraction val = (TFraction)obj;
                 return (TNumber)((TDouble)val.ToDouble(false)).Sign();
             }
             if (obj is TInfinity)
@@ -2659,7 +2671,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.Sign();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar+" "+torronex.Error.ArgumentMustBeRealNumber);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
         public TNumber Identity()
@@ -2670,7 +2682,7 @@ namespace NuLib
                 return (TNumber)val.Identity();
             }
             
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar + " " + torronex.Error.ArgumentMustBeRealNumber);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
 
@@ -2685,7 +2697,7 @@ namespace NuLib
                 return (TNumber)val.Matrix((TDouble)value.obj);
             }
 
-            throw new System.Exception(torronex.Error.ArgumentMustBeScalar + " " + torronex.Error.ArgumentMustBeRealNumber);
+            throw new EvaluationException(Errors.ArgumentMustBeScalar);
         }
 
 
@@ -2710,7 +2722,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.Factorial();
             }
-            throw new System.Exception(torronex.Error.FactorialNotDefined);
+            throw new EvaluationException(Errors.FactorialNotDefined);
         }
 
         public TNumber Transpose()
@@ -2725,7 +2737,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.Transpose();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeMatrixOrVector);
+            throw new EvaluationException(Errors.ArgumentMustBeMatrixOrVector);
         }
 
         public TNumber Trace()
@@ -2740,7 +2752,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.Trace();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeMatrixOrVector);
+            throw new EvaluationException(Errors.ArgumentMustBeMatrixOrVector);
         }
 
         public TNumber Rank()
@@ -2755,7 +2767,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.Rank();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeMatrixOrVector);
+            throw new EvaluationException(Errors.ArgumentMustBeMatrixOrVector);
         }
 
         public TNumber Determinant()
@@ -2770,7 +2782,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.Determinant();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeMatrixOrVector);
+            throw new EvaluationException(Errors.ArgumentMustBeMatrixOrVector);
         }
 
         public TNumber Row(int value)
@@ -2780,7 +2792,7 @@ namespace NuLib
                 TMatrix val = (TMatrix)obj;
                 return (TNumber)val.Row(value);
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeMatrixOrVector);
+            throw new EvaluationException(Errors.ArgumentMustBeMatrixOrVector);
         }
 
         public TNumber Col(int value)
@@ -2790,7 +2802,7 @@ namespace NuLib
                 TMatrix val = (TMatrix)obj;
                 return (TNumber)val.Col(value);
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeMatrixOrVector);
+            throw new EvaluationException(Errors.ArgumentMustBeMatrixOrVector);
         }
 
         /// <summary>
@@ -2804,7 +2816,7 @@ namespace NuLib
                 TMatrix val = (TMatrix)obj;
                 return (TNumber)val.unit.GetLength(0);
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeMatrixOrVector);
+            throw new EvaluationException(Errors.ArgumentMustBeMatrixOrVector);
         }
 
         public TNumber Cols()
@@ -2814,7 +2826,7 @@ namespace NuLib
                 TMatrix val = (TMatrix)obj;
                 return (TNumber)val.unit.GetLength(1);
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeMatrixOrVector);
+            throw new EvaluationException(Errors.ArgumentMustBeMatrixOrVector);
         }
 
         public TNumber Length()
@@ -2825,7 +2837,7 @@ namespace NuLib
                 // The length is cast to double, so it is returned as a real number.
                 return (TNumber)(double)val.Length();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeMatrixOrVector);
+            throw new EvaluationException(Errors.ArgumentMustBeMatrixOrVector);
         }
 
         public TNumber El(int row, int col)
@@ -2833,14 +2845,14 @@ namespace NuLib
             if (obj is TMatrix)
             {
                 TMatrix val = (TMatrix)obj;
-                return (TNumber)val.El(row, col);
+                return (TNumber)val.Element(row, col);
             }
             if (obj is TSystem)
             {
                 TSystem val = (TSystem)obj;
                 return (TNumber)val.El(row, col);
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeMatrixOrVector);
+            throw new EvaluationException(Errors.ArgumentMustBeMatrixOrVector);
         }
 
         public TNumber VMinor(int row, int col)
@@ -2850,7 +2862,7 @@ namespace NuLib
                 TMatrix val = (TMatrix)obj;
                 return (TNumber)val.VMinor(row, col);
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeMatrixOrVector);
+            throw new EvaluationException(Errors.ArgumentMustBeMatrixOrVector);
         }
 
         public TNumber Minor(int row, int col)
@@ -2860,7 +2872,7 @@ namespace NuLib
                 TMatrix val = (TMatrix)obj;
                 return (TNumber)val.Minor(row, col);
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeMatrixOrVector);
+            throw new EvaluationException(Errors.ArgumentMustBeMatrixOrVector);
         }
 
         public TNumber Alg(int row, int col)
@@ -2868,9 +2880,9 @@ namespace NuLib
             if (obj is TMatrix)
             {
                 TMatrix val = (TMatrix)obj;
-                return (TNumber)val.Alg(row, col);
+                return (TNumber)val.Cofactor(row, col);
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeMatrixOrVector);
+            throw new EvaluationException(Errors.ArgumentMustBeMatrixOrVector);
         }
 
         public TNumber Diag()
@@ -2880,7 +2892,7 @@ namespace NuLib
                 TMatrix val = (TMatrix)obj;
                 return (TNumber)val.Diag();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeVector);
+            throw new EvaluationException(Errors.ArgumentMustBeVector);
         }
 
 
@@ -2901,20 +2913,20 @@ namespace NuLib
                 {
                     if (!(value[i].obj is TMatrix))
                     {
-                        throw new System.Exception(torronex.Error.DimensionsDifferent);
+                        throw new EvaluationException(Errors.DimensionsDifferent);
                     }
                     val1[i] = (TMatrix)value[i].obj;
                     if (val.unit.GetLength(1) != val1[i].unit.GetLength(1))
                     {
-                        throw new System.Exception(torronex.Error.DimensionsDifferent);
+                        throw new EvaluationException(Errors.DimensionsDifferent);
                     }
                     length += val1[i].unit.GetLength(0);
                 }
-                return (TMatrix)val.Stack(val1, length);
+                return (TMatrix)val.VStack(val1, length);
             }
             if (obj is TSystem)
             {
-                throw new System.Exception(torronex.Error.DimensionsDifferent);
+                throw new EvaluationException(Errors.DimensionsDifferent);
             }
 
             // The scalar case: with n extra values, the result is an (n+1)×1 column with the
@@ -2925,7 +2937,7 @@ namespace NuLib
             {
                 if ((value[i].obj is TSystem) || (value[i].obj is TMatrix))
                 {
-                    throw new System.Exception(torronex.Error.DimensionsDifferent);
+                    throw new EvaluationException(Errors.DimensionsDifferent);
                 }
                 val2.unit[i + 1, 0] = (TComplex)value[i];
             }
@@ -2948,20 +2960,20 @@ namespace NuLib
                 {
                     if (!(value[i].obj is TMatrix))
                     {
-                        throw new System.Exception(torronex.Error.DimensionsDifferent);
+                        throw new EvaluationException(Errors.DimensionsDifferent);
                     }
                     val1[i] = (TMatrix)value[i].obj;
                     if (val.unit.GetLength(0) != val1[i].unit.GetLength(0))
                     {
-                        throw new System.Exception(torronex.Error.DimensionsDifferent);
+                        throw new EvaluationException(Errors.DimensionsDifferent);
                     }
                     length += val1[i].unit.GetLength(1);
                 }
-                return (TMatrix)val.Augment(val1, length);
+                return (TMatrix)val.HStack(val1, length);
             }
             if (obj is TSystem)
             {
-                throw new System.Exception(torronex.Error.DimensionsDifferent);
+                throw new EvaluationException(Errors.DimensionsDifferent);
             }
 
             TMatrix val2 = new TMatrix(new TComplex[1, value.Length + 1]);
@@ -2970,7 +2982,7 @@ namespace NuLib
             {
                 if ((value[i].obj is TSystem) || (value[i].obj is TMatrix))
                 {
-                    throw new System.Exception(torronex.Error.DimensionsDifferent);
+                    throw new EvaluationException(Errors.DimensionsDifferent);
                 }
                 val2.unit[0, i + 1] = (TComplex)value[i];
             }
@@ -2989,7 +3001,7 @@ namespace NuLib
                 TMatrix val = (TMatrix)obj;
                 return (TNumber)val.Submatrix(startRow - 1, endRow - 1, startCol - 1, endCol - 1);
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeMatrixOrVector);
+            throw new EvaluationException(Errors.ArgumentMustBeMatrixOrVector);
         }
 
         /// <summary>
@@ -3005,24 +3017,24 @@ namespace NuLib
                 {
                     return val.Mod((TDouble)value.obj);
                 }
-                if (value.obj is TDrob)
+                if (value.obj is TFraction)
                 {
-                    return val.Mod((TDouble)(new TDrob((TDrob)value.obj)).ToDouble(false));
+                    return val.Mod((TDouble)(new TFraction((TFraction)value.obj)).ToDouble(false));
                 }
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDouble val = (TDouble)((TDrob)obj).ToDouble(false);
+                TDouble val = (TDouble)((TFraction)obj).ToDouble(false);
                 if (value.obj is TDouble)
                 {
                     return val.Mod((TDouble)value.obj);
                 }
-                if (value.obj is TDrob)
+                if (value.obj is TFraction)
                 {
-                    return val.Mod((TDouble)(new TDrob((TDrob)value.obj)).ToDouble(false));
+                    return val.Mod((TDouble)(new TFraction((TFraction)value.obj)).ToDouble(false));
                 }
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeRealNumber + " " + torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeRealNumber);
         }
 
 
@@ -3033,7 +3045,7 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return (TNumber)val.Random();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeRealNumber+" "+torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeRealNumber);
         }
 
         /// <summary>
@@ -3046,11 +3058,11 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return (TNumber)val.Trunc();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                return (TNumber)(new TNumber(((TDrob)obj).ToDouble(false))).Trunc();
+                return (TNumber)(new TNumber(((TFraction)obj).ToDouble(false))).Trunc();
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeRealNumber + " " + torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeRealNumber);
         }
 
         /// <summary>
@@ -3066,24 +3078,24 @@ namespace NuLib
                 {
                     return val.Round((TDouble)value.obj);
                 }
-                if (value.obj is TDrob)
+                if (value.obj is TFraction)
                 {
-                    return val.Round((TDouble)(new TDrob((TDrob)value.obj)).ToDouble(false));
+                    return val.Round((TDouble)(new TFraction((TFraction)value.obj)).ToDouble(false));
                 }
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDouble val = (TDouble)((TDrob)obj).ToDouble(false);
+                TDouble val = (TDouble)((TFraction)obj).ToDouble(false);
                 if (value.obj is TDouble)
                 {
                     return val.Round((TDouble)value.obj);
                 }
-                if (value.obj is TDrob)
+                if (value.obj is TFraction)
                 {
-                    return val.Round(new TDouble(new TDrob((TDrob)value.obj).ToDouble(false)));
+                    return val.Round(new TDouble(new TFraction((TFraction)value.obj).ToDouble(false)));
                 }
             }
-            throw new System.Exception(torronex.Error.ArgumentMustBeRealNumber + " " + torronex.Error.ArgumentMustBeScalar);
+            throw new EvaluationException(Errors.ArgumentMustBeRealNumber);
         }
 
         /// <summary>
@@ -3093,10 +3105,10 @@ namespace NuLib
         public TNumber Numden()
         {
             TMatrix val = new TMatrix(new TComplex[2, 1]);
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                val.unit[0, 0] = (TComplex)(((TDrob)obj).num);
-                val.unit[1, 0] = (TComplex)(((TDrob)obj).den);
+                val.unit[0, 0] = (TComplex)(((TFraction)obj).num);
+                val.unit[1, 0] = (TComplex)(((TFraction)obj).den);
             }
             else
                 if (obj is TDouble)
@@ -3113,7 +3125,7 @@ namespace NuLib
                     else
                         if ((obj is TMatrix) || (obj is TSystem))
                         {
-                            throw new System.Exception(torronex.Error.ArgumentMustBeScalar);
+                            throw new EvaluationException(Errors.ArgumentMustBeScalar);
                         }
 
             return (TNumber)val;
@@ -3131,9 +3143,9 @@ namespace NuLib
                 TDouble val = (TDouble)obj;
                 return val.ToDouble();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
+                TFraction val = (TFraction)obj;
                 return val.ToDouble();
             }
             if (obj is TInfinity)
@@ -3156,7 +3168,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.ToDouble();
             }
-            throw new System.Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
 
         /// <summary>
@@ -3170,9 +3182,9 @@ namespace NuLib
                 String2ArrayOfEquImage Sai = new String2ArrayOfEquImage();
                 return Sai.Convert(ToString());
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
+                TFraction val = (TFraction)obj;
                 return val.ToEI();
             }
             if (obj is TInfinity)
@@ -3188,14 +3200,14 @@ namespace NuLib
             if (obj is TMatrix)
             {
                 TMatrix val = (TMatrix)obj;
-                return val.ToEI();
+                return new String2ArrayOfEquImage().Convert(val.ToString());
             }
             if (obj is TSystem)
             {
                 TSystem val = (TSystem)obj;
                 return val.ToEI();
             }
-            throw new System.Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
 
         public override string ToString()
@@ -3205,12 +3217,12 @@ namespace NuLib
             if (obj is TDouble)
             {
                 TDouble val = (TDouble)obj;
-                TDrob val1 = new TDrob(val.D);
+                TFraction val1 = new TFraction(val.D);
                 return val1.ToString();
             }
-            if (obj is TDrob)
+            if (obj is TFraction)
             {
-                TDrob val = (TDrob)obj;
+                TFraction val = (TFraction)obj;
                 return val.ToString();
             }
             if (obj is TInfinity)
@@ -3233,7 +3245,7 @@ namespace NuLib
                 TSystem val = (TSystem)obj;
                 return val.ToString();
             }
-            throw new System.Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
     }
 } 

@@ -1,13 +1,18 @@
 using System;
 
-namespace NuLib {
+namespace TalviMex.Math.Numeric
+{
+    using Math = System.Math;
+    using TalviMex.Manager;
+    using NuLib;
+
 
     /// <summary>
     /// Complex value whose two parts are stored as TInfinity, so either part can also hold an
     /// infinite state. Arithmetic returns TNumber, so results can be narrowed back to simpler
     /// number types.
     /// </summary>
-    public class TComplex {
+    public class TComplex : BaseEntry {
         public TInfinity Re;
         public TInfinity Im;
 
@@ -21,7 +26,7 @@ namespace NuLib {
             this.Im = Im;
         }
 
-        public TComplex(TDrob Re, TDrob Im) {
+        public TComplex(TFraction Re, TFraction Im) {
             this.Re = Re;
             this.Im = Im;
         }
@@ -44,8 +49,8 @@ namespace NuLib {
             return new TComplex(value, (TDouble)0d);
         }
 
-        public static implicit operator TComplex(TDrob value) {
-            return new TComplex(value, (TDrob)0d);
+        public static implicit operator TComplex(TFraction value) {
+            return new TComplex(value, (TFraction)0d);
         }
 
         public static implicit operator TComplex(TInfinity value) {
@@ -59,13 +64,13 @@ namespace NuLib {
         public static implicit operator TComplex(TNumber value) {
             if (value.obj is TDouble)
                 return (TDouble)value.obj;
-            if (value.obj is TDrob)
-                return (TDrob)value.obj;
+            if (value.obj is TFraction)
+                return (TFraction)value.obj;
             if (value.obj is TInfinity)
                 return (TInfinity)value.obj;
             if (value.obj is TComplex)
                 return (TComplex)value.obj;
-            throw new Exception(torronex.Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
 
         public static TNumber operator +(TComplex c1, TComplex c2) {
@@ -124,13 +129,13 @@ namespace NuLib {
         /// user answer-type setting then picks one value, only real ones, or only imaginary ones.
         /// </summary>
         public TNumber Power(TNumber value) {
-            if (!((value.obj is TComplex) || (value.obj is TDouble) || (value.obj is TDrob)))
-                throw new Exception(torronex.Error.CanNotCalculate);
+            if (!((value.obj is TComplex) || (value.obj is TDouble) || (value.obj is TFraction)))
+                throw new EvaluationException(Errors.CanNotCalculate);
             TComplex power = (TComplex)value;
             // The order of these checks matters. 0^negative is an error, 0^nonzero is 0, and only
             // after that does any base to the power 0 give 1, so 0^0 returns 1.
             if (this.Re.num.D == 0 && this.Im.num.D == 0 && power.Re.num.D < 0)
-                throw new Exception(torronex.Error.DivisionByZero);
+                throw new EvaluationException(Errors.DivisionByZero);
             if (this.Re.num.D == 0 && this.Im.num.D == 0 && (power.Re.num.D != 0 || power.Im.num.D != 0))
                 return (TNumber)0;
             if ((power.Re.num.D == 0) && (power.Im.num.D == 0))
@@ -150,22 +155,22 @@ namespace NuLib {
             if ((this.Re.num.D / this.Re.den.D < 0) && (Math.Round(this.Im.num.D / this.Im.den.D, 10) < 0)) {
                 arg -= 2 * Math.PI;
             }
-            var data = new TSystem(new TMatrix[answersCount]);
+            var data = new TSystem(new TNumber[answersCount]);
             for (int i = 0; i < answersCount; i++) {
                 Double argI = arg + 2 * Math.PI * i;
                 Double buferA = Math.Exp(p_a * modArg - p_b * (argI));
                 Double buferB = p_b * modArg + p_a * (argI);
                 // Cos and sin are rounded to 15 digits so that a residue of about 1e-16 becomes an
                 // exact zero. That lets the "Im == 0" tests below recognise real roots.
-                data.matrix[i] = new TComplex((TDrob)new TNumber(buferA * Math.Round(Math.Cos(buferB), 15)), (TDrob)new TNumber(buferA * Math.Round(Math.Sin(buferB), 15)));
+                data.matrix[i] = new TComplex((TFraction)new TNumber(buferA * Math.Round(Math.Cos(buferB), 15)), (TFraction)new TNumber(buferA * Math.Round(Math.Sin(buferB), 15)));
                 // In arg mode only the principal root is returned, on the first pass.
                 if (torronex.LangSelection.ansType_ISO == torronex.AnswerType.arg)
                     return data.matrix[0];
                 // In auto mode the first real root found is returned as a plain real number. If
                 // none of the roots is real, the principal root is returned after the last pass.
                 if (torronex.LangSelection.ansType_ISO == torronex.AnswerType.auto) {
-                    if (data.matrix[i].unit[0, 0].Im.ToDouble() == 0)
-                        return data.matrix[i].unit[0, 0].Re;
+                    if (((TComplex)data.matrix[i]).Im.ToDouble() == 0)
+                        return ((TComplex)data.matrix[i]).Re;
                     else if (i == answersCount - 1)
                         return data.matrix[0];
                 }
@@ -175,25 +180,25 @@ namespace NuLib {
             var str = new System.Collections.Stack();
             if (torronex.LangSelection.ansType_ISO == torronex.AnswerType.re) {
                 for (int i = 0; i < data.matrix.Length; i++) {
-                    if (data.matrix[i].unit[0, 0].Im.ToDouble() == 0)
-                        str.Push(data.matrix[i].unit[0, 0].Re);
+                    if (((TComplex)data.matrix[i]).Im.ToDouble() == 0)
+                        str.Push(((TComplex)data.matrix[i]).Re);
                 }
-                data = new TSystem(new TMatrix[str.Count]);
+                data = new TSystem(new TNumber[str.Count]);
                 for (int i = data.matrix.Length - 1; i >= 0; i--)
-                    data.matrix[i] = (TDrob)str.Pop();
+                    data.matrix[i] = (TInfinity)str.Pop();
             } else if (torronex.LangSelection.ansType_ISO == torronex.AnswerType.im) {
                 for (int i = 0; i < data.matrix.Length; i++) {
-                    if (data.matrix[i].unit[0, 0].Im.ToDouble() != 0)
-                        str.Push(data.matrix[i].unit[0, 0].Im);
+                    if (((TComplex)data.matrix[i]).Im.ToDouble() != 0)
+                        str.Push(((TComplex)data.matrix[i]).Im);
                 }
-                data = new TSystem(new TMatrix[str.Count]);
+                data = new TSystem(new TNumber[str.Count]);
                 for (int i = data.matrix.Length - 1; i >= 0; i--)
-                    data.matrix[i] = (TDrob)str.Pop();
+                    data.matrix[i] = (TInfinity)str.Pop();
             }
             // If the re/im filter leaves no values, the result is reported as unsolvable rather
             // than returned as an empty system.
             if (data.matrix.Length == 0)
-                throw new Exception(torronex.Error.CanNotSolve);
+                throw new EvaluationException(Errors.CanNotSolve);
             return data;
         }
 
@@ -212,9 +217,9 @@ namespace NuLib {
         /// </summary>
         public TNumber xy2pol(TComplex value) {
             if (Im.num.D != 0 || value.Im.num.D != 0)
-                throw new Exception(torronex.Error.ArgumentMustBeRealNumber);
+                throw new EvaluationException(Errors.ArgumentMustBeRealNumber);
             var c = new TComplex(Re, value.Re);
-            return new TSystem(new TMatrix[] { c.Abs(), (TNumber)c.Arg() * ((torronex.LangSelection.corner_ISO == torronex.CornerType.grad) ? (TDrob)1d / Constants.cp : (TNumber)1) });
+            return new TSystem(new TNumber[] { c.Abs(), (TNumber)c.Arg() * ((torronex.LangSelection.corner_ISO == torronex.CornerType.grad) ? (TFraction)1d / NuLib.Constants.cp : (TNumber)1) });
         }
 
         /// <summary>
@@ -223,8 +228,8 @@ namespace NuLib {
         /// </summary>
         public TNumber pol2xy(TComplex value) {
             if (Im.num.D != 0 || value.Im.num.D != 0)
-                throw new Exception(torronex.Error.ArgumentMustBeRealNumber);
-            return new TSystem(new TMatrix[] { (TNumber)this * value.Cos(), (TNumber)this * value.Sin() });
+                throw new EvaluationException(Errors.ArgumentMustBeRealNumber);
+            return new TSystem(new TNumber[] { (TNumber)this * value.Cos(), (TNumber)this * value.Sin() });
         }
 
         /// <summary>
@@ -233,43 +238,43 @@ namespace NuLib {
         /// </summary>
         public TNumber Sin() {
             if (Im.inf != InfType.val)
-                throw new Exception(torronex.Error.Uncertainty);
+                throw new EvaluationException(Errors.Uncertainty);
             TComplex angle = this;
             if (torronex.LangSelection.corner_ISO == torronex.CornerType.grad)
-                angle = angle * (TComplex)Constants.cp;
-            TComplex st = (TComplex)Constants.ei.Power(angle);
+                angle = angle * (TComplex)NuLib.Constants.cp;
+            TComplex st = (TComplex)NuLib.Constants.ei.Power(angle);
             return (st - (TComplex)((TComplex)1d / st)) / ((TComplex)2d * new TComplex(0d, 1d));
         }
 
         public TNumber Cos() {
             if (Im.inf != InfType.val)
-                throw new Exception(torronex.Error.Uncertainty);
+                throw new EvaluationException(Errors.Uncertainty);
             TComplex angle = this;
             if (torronex.LangSelection.corner_ISO == torronex.CornerType.grad)
-                angle = angle * (TComplex)Constants.cp;
-            TComplex st = (TComplex)Constants.ei.Power(angle);
+                angle = angle * (TComplex)NuLib.Constants.cp;
+            TComplex st = (TComplex)NuLib.Constants.ei.Power(angle);
             // cos = (st + 1/st)/2, using the same st as Sin.
             return (st + (TComplex)((TComplex)1d / st)) / (TNumber)2;
         }
 
         public TNumber Tan() {
             if (Im.inf != InfType.val)
-                throw new Exception(torronex.Error.Uncertainty);
+                throw new EvaluationException(Errors.Uncertainty);
             TComplex angle = this;
             if (torronex.LangSelection.corner_ISO == torronex.CornerType.grad)
-                angle = angle * (TComplex)Constants.cp;
-            TComplex st = (TComplex)Constants.ei.Power(angle);
+                angle = angle * (TComplex)NuLib.Constants.cp;
+            TComplex st = (TComplex)NuLib.Constants.ei.Power(angle);
             // tan = (st² − 1)/(i(st² + 1)).
             return (st * st - (TNumber)1) / (new TComplex(0d, 1d) * (TComplex)((TComplex)(st * st) + (TComplex)1d));
         }
 
         public TNumber Cot() {
             if (Im.inf != InfType.val)
-                throw new Exception(torronex.Error.Uncertainty);
+                throw new EvaluationException(Errors.Uncertainty);
             TComplex angle = this;
             if (torronex.LangSelection.corner_ISO == torronex.CornerType.grad)
-                angle = angle * (TComplex)Constants.cp;
-            TComplex st = (TComplex)Constants.ei.Power(angle);
+                angle = angle * (TComplex)NuLib.Constants.cp;
+            TComplex st = (TComplex)NuLib.Constants.ei.Power(angle);
             // cot = i(1 + 2/(st² − 1)), which is i(st² + 1)/(st² − 1) rewritten.
             return new TComplex(0d, 1d) * (TComplex)((TNumber)1 + (TNumber)2 / (st * st - (TNumber)1));
         }
@@ -277,24 +282,24 @@ namespace NuLib {
         public TNumber ASin() {
             // asin z = −i·ln(iz + √(1 − z²)). The square root goes through Power with exponent
             // 1/2, so the answer-type setting affects which root is used.
-            TComplex value = (TComplex)(new TComplex(0d, 1d) * this + new TComplex((TComplex)((TNumber)1 - this * this)).Power((TNumber)new TDrob(1d, 2d)));
-            TComplex res = torronex.LangSelection.corner_ISO == torronex.CornerType.grad ? Constants.cpr : new TComplex(1d, 0d);
+            TComplex value = (TComplex)(new TComplex(0d, 1d) * this + new TComplex((TComplex)((TNumber)1 - this * this)).Power((TNumber)new TFraction(1d, 2d)));
+            TComplex res = torronex.LangSelection.corner_ISO == torronex.CornerType.grad ? NuLib.Constants.cpr : new TComplex(1d, 0d);
             return (TNumber)new TComplex(0d, -1d) * (TNumber)value.Ln() * (TNumber)res;
         }
 
         public TNumber ACos() {
             // acos z = −i·ln(z + i√(1 − z²)).
-            TComplex value = (TComplex)((TNumber)this + (TNumber)new TComplex(0d, 1d) * new TComplex((TComplex)((TNumber)1 - this * this)).Power((TNumber)new TDrob(1d, 2d)));
-            // In grad mode the radian result is multiplied by Constants.cpr.
-            TComplex res = torronex.LangSelection.corner_ISO == torronex.CornerType.grad ? Constants.cpr : new TComplex(1d, 0d);
+            TComplex value = (TComplex)((TNumber)this + (TNumber)new TComplex(0d, 1d) * new TComplex((TComplex)((TNumber)1 - this * this)).Power((TNumber)new TFraction(1d, 2d)));
+            // In grad mode the radian result is multiplied by NuLib.Constants.cpr.
+            TComplex res = torronex.LangSelection.corner_ISO == torronex.CornerType.grad ? NuLib.Constants.cpr : new TComplex(1d, 0d);
             return (TNumber)new TComplex(0d, -1d) * (TNumber)value.Ln() * (TNumber)res;
         }
 
         public TNumber ATan() {
             TComplex value = (TComplex)(((TNumber)1 + new TComplex(0d, 1d) * this) / ((TNumber)1 - new TComplex(0d, 1d) * this));
-            TComplex res = torronex.LangSelection.corner_ISO == torronex.CornerType.grad ? Constants.cpr : (TComplex)1d;
+            TComplex res = torronex.LangSelection.corner_ISO == torronex.CornerType.grad ? NuLib.Constants.cpr : (TComplex)1d;
             // atan z = (−i/2)·ln((1 + iz)/(1 − iz)).
-            return (TNumber)new TComplex((TDrob)0d, new TDrob(-1d, 2d)) * (TNumber)value.Ln() * (TNumber)res;
+            return (TNumber)new TComplex((TFraction)0d, new TFraction(-1d, 2d)) * (TNumber)value.Ln() * (TNumber)res;
         }
 
         public TNumber ACot() {
@@ -306,7 +311,7 @@ namespace NuLib {
         public TNumber SinH() {
             TComplex angle = this;
             if (torronex.LangSelection.corner_ISO == torronex.CornerType.grad)
-                angle = angle * (TComplex)Constants.cp;
+                angle = angle * (TComplex)NuLib.Constants.cp;
             // The hyperbolic functions use st = e^angle. The angle is scaled in grad mode just as
             // the circular ones are.
             TComplex st = (TComplex)new TNumber(Math.E).Power(angle);
@@ -316,7 +321,7 @@ namespace NuLib {
         public TNumber CosH() {
             TComplex angle = this;
             if (torronex.LangSelection.corner_ISO == torronex.CornerType.grad)
-                angle = angle * (TComplex)Constants.cp;
+                angle = angle * (TComplex)NuLib.Constants.cp;
             TComplex st = (TComplex)new TNumber(Math.E).Power(angle);
             return (st + (TComplex)((TComplex)1d / st)) / (TNumber)2;
         }
@@ -324,7 +329,7 @@ namespace NuLib {
         public TNumber TanH() {
             TComplex angle = this;
             if (torronex.LangSelection.corner_ISO == torronex.CornerType.grad)
-                angle = angle * (TComplex)Constants.cp;
+                angle = angle * (TComplex)NuLib.Constants.cp;
             TComplex st = (TComplex)new TNumber(Math.E).Power(angle);
             return (st - (TComplex)((TComplex)1d / st)) / (st + (TComplex)((TComplex)1d / st));
         }
@@ -332,43 +337,43 @@ namespace NuLib {
         public TNumber CotH() {
             TComplex angle = this;
             if (torronex.LangSelection.corner_ISO == torronex.CornerType.grad)
-                angle = angle * (TComplex)Constants.cp;
+                angle = angle * (TComplex)NuLib.Constants.cp;
             TComplex st = (TComplex)new TNumber(Math.E).Power(angle);
             return (st + (TComplex)((TComplex)1d / st)) / (st - (TComplex)((TComplex)1d / st));
         }
 
         public TNumber ASinH() {
             // asinh z = ln(z + √(z² + 1)).
-            TComplex value = (TComplex)((TNumber)this + new TComplex((TComplex)(this * this + (TNumber)1)).Power((TNumber)new TDrob(1d, 2d)));
-            TComplex res = torronex.LangSelection.corner_ISO == torronex.CornerType.grad ? Constants.cpr : (TComplex)1d;
+            TComplex value = (TComplex)((TNumber)this + new TComplex((TComplex)(this * this + (TNumber)1)).Power((TNumber)new TFraction(1d, 2d)));
+            TComplex res = torronex.LangSelection.corner_ISO == torronex.CornerType.grad ? NuLib.Constants.cpr : (TComplex)1d;
             return (TNumber)value.Ln() * (TNumber)res;
         }
 
         public TNumber ACosH() {
-            TComplex value = (TComplex)((TNumber)this - new TComplex((TComplex)(this * this - (TNumber)1)).Power((TNumber)new TDrob(1d, 2d)));
-            TComplex res = torronex.LangSelection.corner_ISO == torronex.CornerType.grad ? Constants.cpr : (TComplex)1d;
+            TComplex value = (TComplex)((TNumber)this - new TComplex((TComplex)(this * this - (TNumber)1)).Power((TNumber)new TFraction(1d, 2d)));
+            TComplex res = torronex.LangSelection.corner_ISO == torronex.CornerType.grad ? NuLib.Constants.cpr : (TComplex)1d;
             return (TNumber)value.Ln() * (TNumber)res;
         }
 
         public TNumber ATanH() {
             // atanh z = ½·ln((1 + z)/(1 − z)).
             TComplex value = (TComplex)(((TComplex)1d + this) / ((TComplex)1d - this));
-            TComplex res = torronex.LangSelection.corner_ISO == torronex.CornerType.grad ? Constants.cpr : (TComplex)1d;
-            return (TNumber)new TDrob(1d, 2d) * (TNumber)value.Ln() * (TNumber)res;
+            TComplex res = torronex.LangSelection.corner_ISO == torronex.CornerType.grad ? NuLib.Constants.cpr : (TComplex)1d;
+            return (TNumber)new TFraction(1d, 2d) * (TNumber)value.Ln() * (TNumber)res;
         }
 
         public TNumber ACotH() {
             TComplex value = (TComplex)((this + (TComplex)1d) / (this - (TComplex)1d));
-            TComplex res = torronex.LangSelection.corner_ISO == torronex.CornerType.grad ? Constants.cpr : (TComplex)1d;
-            return (TNumber)new TDrob(1d, 2d) * (TNumber)value.Ln() * (TNumber)res;
+            TComplex res = torronex.LangSelection.corner_ISO == torronex.CornerType.grad ? NuLib.Constants.cpr : (TComplex)1d;
+            return (TNumber)new TFraction(1d, 2d) * (TNumber)value.Ln() * (TNumber)res;
         }
 
         /// <summary>
         /// The parts are fractions a/b and c/d, so |z| = √(a²d² + c²b²)/√(b²d²). For example, 1/2 +
         /// (1/3)i gives √(4 + 9)/√36 = √13/6.
         /// </summary>
-        public TDrob Abs() {
-            return new TDrob(Math.Sqrt(Re.num.D * Re.num.D * Im.den.D * Im.den.D + Im.num.D * Im.num.D * Re.den.D * Re.den.D),
+        public TFraction Abs() {
+            return new TFraction(Math.Sqrt(Re.num.D * Re.num.D * Im.den.D * Im.den.D + Im.num.D * Im.num.D * Re.den.D * Re.den.D),
                              Math.Sqrt(Re.den.D * Re.den.D * Im.den.D * Im.den.D));
         }
 
@@ -377,9 +382,9 @@ namespace NuLib {
         /// denominators are cross-multiplied into the ratio. A zero value has no argument and
         /// raises an error.
         /// </summary>
-        public TDrob Arg() {
+        public TFraction Arg() {
             if (Re.num.D == 0 && Im.num.D == 0)
-                throw new Exception(torronex.Error.ArgumentCanNotBeZero);
+                throw new EvaluationException(Errors.ArgumentCanNotBeZero);
             Double arg = 0;
             if (Re.num.D == 0)
                 arg = Math.Sign(Im.num.D) * Math.PI / 2;
@@ -393,19 +398,19 @@ namespace NuLib {
                 else 
                     arg = Math.Atan(Im.num.D * Re.den.D / (Im.den.D * Re.num.D)) - Math.PI;
             }
-            return new TDrob(arg, 1);
+            return new TFraction(arg, 1);
         }
 
         public TComplex Ln() {
             if (this == (TComplex)0d)
-                throw new Exception(torronex.Error.LogarithmOfZeroIsNotDefined);
+                throw new EvaluationException(Errors.LogarithmOfZeroIsNotDefined);
             if (Im.inf != InfType.val)
-                throw new Exception(torronex.Error.Uncertainty);
+                throw new EvaluationException(Errors.Uncertainty);
             // When the real part is infinite and the imaginary part is finite, the log of the real
             // part alone is returned.
             if (Re.inf != InfType.val)
                 return (TComplex)Re.Ln();
-            TDrob Abs = this.Abs();
+            TFraction Abs = this.Abs();
             var Arg = this.Arg();
             // ln z = ln|z| + i·arg z, with the principal argument.
             return new TComplex(Math.Log(Abs.num.D / Abs.den.D), Arg.num.D / Arg.den.D);
@@ -413,11 +418,11 @@ namespace NuLib {
 
         public TComplex Log(TComplex Base) {
             if (this == (TComplex)0d)
-                throw new Exception(torronex.Error.LogarithmOfZeroIsNotDefined);
+                throw new EvaluationException(Errors.LogarithmOfZeroIsNotDefined);
             if (Base == (TComplex)0d)
-                throw new Exception(torronex.Error.LogarithmCanNotBeZeroBase);
+                throw new EvaluationException(Errors.LogarithmCanNotBeZeroBase);
             if (Base == (TComplex)1d)
-                throw new Exception(torronex.Error.LogarithmCanNotBeOneBase);
+                throw new EvaluationException(Errors.LogarithmCanNotBeOneBase);
             // Uses the change of base ln(this)/ln(Base). Bases 0 and 1 are rejected beforehand
             // because ln 1 = 0 would be the divisor.
             return this.Ln() / Base.Ln();
@@ -426,10 +431,18 @@ namespace NuLib {
         /// <summary>
         /// A value with a nonzero imaginary part has no real equivalent and yields NaN.
         /// </summary>
-        public double ToDouble() {
+        public override double ToDouble() {
             if (Im.ToDouble() != 0)
                 return Double.NaN;
             return Re.ToDouble();
+        }
+
+        public override BaseEntry Com(BaseEntry value) {
+            return (new TNumber(this) + (TNumber)value).obj;
+        }
+
+        public override BaseEntry Clone() {
+            return new TComplex(this);
         }
 
         public EquImage[] ToEI() {
@@ -441,9 +454,9 @@ namespace NuLib {
         /// A unit imaginary coefficient prints as a bare "i", for example "2-i". A negative
         /// imaginary text already carries its own minus sign, so no "+" is inserted before it.
         /// </summary>
-        public override string ToString() {
-            var Re = this.Re.ToString();
-            var Im = this.Im.ToString();
+        public override string ToString(int decimalPlaces, int exponentialThreshold, FractionsType fractionType, bool trailingZeros) {
+            var Re = this.Re.ToString(decimalPlaces, exponentialThreshold, fractionType, trailingZeros);
+            var Im = this.Im.ToString(decimalPlaces, exponentialThreshold, fractionType, trailingZeros);
             if (Re != "0" && Im != "0") {
                 if (Im == "-1")
                     return Re + "-i";

@@ -1,11 +1,25 @@
 using System;
 using torronex;
 
-namespace NuLib
+namespace TalviMex.Math.Numeric
 {
-    public class TDouble
+    using Math = System.Math;
+    using TalviMex.Manager;
+
+    public class TDouble : BaseEntry
     {
         public double D;
+
+        /// <summary>Set for a text value (a string in the expression); its text is in Text and D is 0.</summary>
+        public bool isText;
+        public string Text;
+
+        /// <summary>A text value, as a token of the expression gives it.</summary>
+        public TDouble(string text)
+        {
+            this.isText = true;
+            this.Text = text;
+        }
 
         public TDouble(double D)
         {
@@ -13,7 +27,7 @@ namespace NuLib
             // overflowing arithmetic surfaces as this exception rather than as an infinite result.
             if (double.IsNaN(D) || double.IsInfinity(D) == true)
             {
-                throw new Exception(torronex.Error.ResultIsAboveMaxAllowedPositiveNumber);
+                throw new EvaluationException(Errors.ResultIsAboveMaxAllowedPositiveNumber);
             }
             this.D = D;
         }
@@ -21,9 +35,11 @@ namespace NuLib
         {
             if (double.IsNaN(D.D) || double.IsInfinity(D.D) == true)
             {
-                throw new Exception(torronex.Error.ResultIsAboveMaxAllowedPositiveNumber);
+                throw new EvaluationException(Errors.ResultIsAboveMaxAllowedPositiveNumber);
             }
             this.D = D.D;
+            this.isText = D.isText;
+            this.Text = D.Text;
         }
 
         public static implicit operator TDouble(double value)
@@ -38,7 +54,7 @@ namespace NuLib
             }
             else
             {
-                throw new Exception(torronex.Error.TypeConversionError);
+                throw new EvaluationException(Errors.TypeConversionError);
             }
         }
         
@@ -56,11 +72,11 @@ namespace NuLib
         }
         /// <summary>
         /// Division keeps the result exact by building a reduced fraction; a zero divisor fails
-        /// inside TDrob with DivisionByZero. For example, 6 / 4 gives 3/2.
+        /// inside TFraction with DivisionByZero. For example, 6 / 4 gives 3/2.
         /// </summary>
         public static TNumber operator /(TDouble c1, TDouble c2)
         {
-            return new TNumber(new TDrob(new TDouble(c1), new TDouble(c2)));
+            return new TNumber(new TFraction(new TDouble(c1), new TDouble(c2)));
         }
 
         public static bool operator >(TDouble c1, TDouble c2)
@@ -104,16 +120,16 @@ namespace NuLib
                 {
                     if (V.D < 0)
                     {
-                        throw new Exception(torronex.Error.DivisionByZero);
+                        throw new EvaluationException(Errors.DivisionByZero);
                     }
                     else if (V.D == 0)
-                        throw new Exception(torronex.Error.Uncertainty);
+                        throw new EvaluationException(Errors.Uncertainty);
                 }
                 // Wrapping in TDouble first makes a NaN result, such as a negative base with a
                 // fractional exponent, throw instead of being returned.
                 return (TNumber)new TDouble(Math.Pow(this.D, V.D)).ToDouble();
             }
-            throw new Exception(torronex.Error.CanNotCalculate);
+            throw new EvaluationException(Errors.CanNotCalculate);
         }
         /// <summary>
         /// In Grad mode the argument is scaled by Constants.cp before the call; otherwise it is
@@ -121,19 +137,19 @@ namespace NuLib
         /// </summary>
         public TNumber Sin()
         {
-            return (TNumber)Math.Sin((LangSelection.corner_ISO == CornerType.Grad ? new TDouble(this.D * Constants.cp.ToDouble(false)).D : this.D));
+            return (TNumber)Math.Sin((LangSelection.corner_ISO == CornerType.Grad ? new TDouble(this.D * NuLib.Constants.cp.ToDouble(false)).D : this.D));
         }
         public TNumber Cos()
         {
-            return (TNumber)Math.Cos((LangSelection.corner_ISO == CornerType.Grad ? new TDouble(this.D * Constants.cp.ToDouble(false)).D : this.D));
+            return (TNumber)Math.Cos((LangSelection.corner_ISO == CornerType.Grad ? new TDouble(this.D * NuLib.Constants.cp.ToDouble(false)).D : this.D));
         }
         public TNumber Tan()
         {
-            return (TNumber)Math.Tan((LangSelection.corner_ISO == CornerType.Grad ? new TDouble(this.D * Constants.cp.ToDouble(false)).D : this.D));
+            return (TNumber)Math.Tan((LangSelection.corner_ISO == CornerType.Grad ? new TDouble(this.D * NuLib.Constants.cp.ToDouble(false)).D : this.D));
         }
         public TNumber Cot()
         {
-            return (TNumber)(1 / Math.Tan((LangSelection.corner_ISO == CornerType.Grad ? new TDouble(this.D * Constants.cp.ToDouble(false)).D : this.D)));
+            return (TNumber)(1 / Math.Tan((LangSelection.corner_ISO == CornerType.Grad ? new TDouble(this.D * NuLib.Constants.cp.ToDouble(false)).D : this.D)));
         }
         
         public TDouble Sign()
@@ -144,15 +160,15 @@ namespace NuLib
                 return (TDouble)(- 1);
             return (TDouble)1;
         }
-        public NuLib.TMatrix Identity()
+        public TMatrix Identity()
         {
             // Only whole numbers are accepted. The result is an n by n matrix with 1 on the
             // diagonal and 0 elsewhere.
             if (Math.Round(this.D, 0) != this.D)
             {
-                throw new Exception(torronex.Error.ArgumentMustBePositiveInteger);
+                throw new EvaluationException(Errors.ArgumentMustBePositiveInteger);
             }
-            NuLib.TMatrix Res = new NuLib.TMatrix(new TComplex[(int)this.D, (int)this.D]);
+            TMatrix Res = new TMatrix(new TNumber[(int)this.D, (int)this.D]);
             for (int i = 0; i < this.D; i++)
                 for (int j = 0; j < this.D; j++)
                     if (j == i)
@@ -164,15 +180,15 @@ namespace NuLib
                         
             return Res;
         }
-        public NuLib.TMatrix Matrix(NuLib.TDouble value)
+        public TMatrix Matrix(TDouble value)
         {
             // Both sizes must be whole numbers; the receiver gives the row count and the argument
             // the column count, and every cell starts at 0.
             if (Math.Round(this.D, 0) != this.D || Math.Round(value.D, 0) != value.D)
             {
-                throw new Exception(torronex.Error.ArgumentMustBePositiveInteger);
+                throw new EvaluationException(Errors.ArgumentMustBePositiveInteger);
             }
-            NuLib.TMatrix Res = new NuLib.TMatrix(new TComplex[(int)this.D, (int)value.D]);
+            TMatrix Res = new TMatrix(new TNumber[(int)this.D, (int)value.D]);
             for (int i = 0; i < value.D; i++)
                 for (int j = 0; j < this.D; j++)
                     Res.unit[j, i] = (TComplex)0.0;
@@ -192,7 +208,7 @@ namespace NuLib
             }
             else
             {
-                throw new Exception(torronex.Error.FactorialNotDefined);
+                throw new EvaluationException(Errors.FactorialNotDefined);
             }
         }
         public TNumber Mod(TDouble value)
@@ -207,7 +223,7 @@ namespace NuLib
                 return (TNumber)Math.Round(this.D, (int)value.D);
             else
             {
-                throw new Exception(torronex.Error.ExampleIncorrect + " " + torronex.Error.ArgumentMustBePositiveInteger + " " + torronex.Error.RoundingCoefficientError);
+                throw new EvaluationException(Errors.ExampleIncorrect);
             }
         }
         public TDouble Random()
@@ -219,9 +235,30 @@ namespace NuLib
             // The cast to int drops the fraction toward zero, so -2.7 becomes -2.
             return (TDouble)(int)this.D;
         }
-        public double ToDouble()
+        public override double ToDouble()
         {
             return this.D;
+        }
+
+        public override BaseEntry Com(BaseEntry value)
+        {
+            return (new TNumber(this) + (TNumber)value).obj;
+        }
+
+        public override BaseEntry Clone()
+        {
+            return new TDouble(this);
+        }
+
+        /// <summary>
+        /// A text value gives its text; a number is shown as TFraction shows a whole number, with
+        /// decimalPlaces places and powers of ten from exponentialThreshold digits on.
+        /// </summary>
+        public override string ToString(int decimalPlaces, int exponentialThreshold, FractionsType fractionType, bool trailingZeros)
+        {
+            if (isText)
+                return Text;
+            return TFraction.ToString(this, decimalPlaces, exponentialThreshold, trailingZeros);
         }
     }
 }

@@ -2,34 +2,39 @@ using System;
 using System.Collections;
 using torronex;
 
-namespace NuLib{
+namespace TalviMex.Math.Numeric
+{
+    using Math = System.Math;
+    using TalviMex.Manager;
+    using NuLib;
+
 /// <summary>
 /// Описывает множество значений, а не отдельное значение. Используется для обозначения разветвления.
 /// </summary>
-public class TSystem{
+public class TSystem : BaseEntry{
     /// <summary>
     /// Each element is one branch of the result. Every operation below maps over these branches, so
     /// a system with one element behaves like a plain value.
     /// </summary>
-    public TMatrix[] matrix;
-    public TSystem(TMatrix[] matrix){
+    public TNumber[] matrix;
+    public TSystem(TNumber[] matrix){
         this.matrix = matrix;
     }
-    public TSystem(double value) : this(new TMatrix[]{(TMatrix)value}){}
-    public TSystem(TDouble value) : this(new TMatrix[]{(TMatrix)value}){}
-    public TSystem(TDrob value) : this(new TMatrix[]{(TMatrix)value}){}
-    public TSystem(TInfinity value) : this(new TMatrix[]{(TMatrix)value}){}
-    public TSystem(TComplex value) : this(new TMatrix[]{(TMatrix)value}){}
-    public TSystem(TMatrix value) : this(new TMatrix[]{value}){}
+    public TSystem(double value) : this(new TNumber[]{(TNumber)value}){}
+    public TSystem(TDouble value) : this(new TNumber[]{(TNumber)value}){}
+    public TSystem(TFraction value) : this(new TNumber[]{(TNumber)value}){}
+    public TSystem(TInfinity value) : this(new TNumber[]{(TNumber)value}){}
+    public TSystem(TComplex value) : this(new TNumber[]{(TNumber)value}){}
+    public TSystem(TMatrix value) : this(new TNumber[]{(TNumber)value}){}
     /// <summary>
     /// Shares the other system's array rather than copying it, so writing to an element through
     /// either object changes both.
     /// </summary>
     public TSystem(TSystem value) : this(value.matrix) {}
-    public TSystem(TNumber value) : this(new TMatrix[]{(TMatrix)value}){}
+    public TSystem(TNumber value) : this(new TNumber[]{(TNumber)value}){}
     public static implicit operator TSystem(double value){ return new TSystem(value); }
     public static implicit operator TSystem(TDouble value){ return new TSystem(value); }
-    public static implicit operator TSystem(TDrob value){ return new TSystem(value); }
+    public static implicit operator TSystem(TFraction value){ return new TSystem(value); }
     public static implicit operator TSystem(TInfinity value){ return new TSystem(value); }
     public static implicit operator TSystem(TComplex value){ return new TSystem(value); }
     public static implicit operator TSystem(TMatrix value){ return new TSystem(value); }
@@ -40,8 +45,8 @@ public class TSystem{
     public static implicit operator TSystem(TNumber value){
         if(value.obj is TDouble){
             return (TSystem)(TDouble)value.obj;
-        }else if(value.obj is TDrob){
-            return (TSystem)(TDrob)value.obj;
+        }else if(value.obj is TFraction){
+            return (TSystem)(TFraction)value.obj;
         }else if(value.obj is TComplex){
             return (TSystem)(TComplex)value.obj;
         }else if(value.obj is TMatrix){
@@ -49,7 +54,7 @@ public class TSystem{
         }else if(value.obj is TSystem){
             return (TSystem)value.obj;
         }else{
-            throw new Exception(Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
     }
 
@@ -59,12 +64,12 @@ public class TSystem{
     /// slowest.
     /// </summary>
     public static TNumber operator +(TSystem c1, TSystem c2){
-        TSystem c3 = new TSystem(new TMatrix[c1.matrix.Length * c2.matrix.Length]);
+        TSystem c3 = new TSystem(new TNumber[c1.matrix.Length * c2.matrix.Length]);
         // The counter i runs across both loops and fills the result array in order. It reaches
         // exactly the product of the two lengths.
         for(int i = 0, j = 0; j < c2.matrix.Length; j++){
             for(int k = 0; k < c1.matrix.Length; k++){
-                c3.matrix[i++] = (TMatrix)((TNumber)c1.matrix[k] + (TNumber)c2.matrix[j]);
+                c3.matrix[i++] = (TNumber)((TNumber)c1.matrix[k] + (TNumber)c2.matrix[j]);
             }
         }
         return new TNumber(c3);
@@ -75,10 +80,10 @@ public class TSystem{
     /// subtracted from it.
     /// </summary>
     public static TNumber operator -(TSystem c1, TSystem c2){
-        TSystem c3 = new TSystem(new TMatrix[c1.matrix.Length * c2.matrix.Length]);
+        TSystem c3 = new TSystem(new TNumber[c1.matrix.Length * c2.matrix.Length]);
         for(int i = 0, j = 0; j < c2.matrix.Length; j++){
             for(int k = 0; k < c1.matrix.Length; k++){
-                c3.matrix[i++] = (TMatrix)((TNumber)c1.matrix[k] - (TNumber)c2.matrix[j]);
+                c3.matrix[i++] = (TNumber)((TNumber)c1.matrix[k] - (TNumber)c2.matrix[j]);
             }
         }
         return new TNumber(c3);
@@ -88,10 +93,10 @@ public class TSystem{
     /// Uses the same cross product and order as addition, with each pair of branches multiplied.
     /// </summary>
     public static TNumber operator *(TSystem c1, TSystem c2){
-        TSystem c3 = new TSystem(new TMatrix[c1.matrix.Length * c2.matrix.Length]);
+        TSystem c3 = new TSystem(new TNumber[c1.matrix.Length * c2.matrix.Length]);
         for(int i = 0, j = 0; j < c2.matrix.Length; j++){
             for(int k = 0; k < c1.matrix.Length; k++){
-                c3.matrix[i++] = (TMatrix)((TNumber)c1.matrix[k] * (TNumber)c2.matrix[j]);
+                c3.matrix[i++] = (TNumber)((TNumber)c1.matrix[k] * (TNumber)c2.matrix[j]);
             }
         }
         return new TNumber(c3);
@@ -102,10 +107,10 @@ public class TSystem{
     /// division of the wrapped numbers.
     /// </summary>
     public static TNumber operator /(TSystem c1, TSystem c2){
-        TSystem c3 = new TSystem(new TMatrix[c1.matrix.Length * c2.matrix.Length]);
+        TSystem c3 = new TSystem(new TNumber[c1.matrix.Length * c2.matrix.Length]);
         for(int i = 0, j = 0; j < c2.matrix.Length; j++){
             for(int k = 0; k < c1.matrix.Length; k++){
-                c3.matrix[i++] = (TMatrix)((TNumber)c1.matrix[k] / (TNumber)c2.matrix[j]);
+                c3.matrix[i++] = (TNumber)((TNumber)c1.matrix[k] / (TNumber)c2.matrix[j]);
             }
         }
         return new TNumber(c3);
@@ -162,11 +167,11 @@ public class TSystem{
                 }
             }
         }
-        TSystem ts = new TSystem(new TMatrix[stack.Count]);
+        TSystem ts = new TSystem(new TNumber[stack.Count]);
         // Filling from the last index while popping puts the branches back in the order they were
         // pushed.
         for(int i = stack.Count - 1; i > -1; i--){
-            ts.matrix[i] = (TMatrix)(TNumber)stack.Pop();
+            ts.matrix[i] = (TNumber)(TNumber)stack.Pop();
         }
         return new TNumber(ts);
     }
@@ -176,238 +181,238 @@ public class TSystem{
     /// runs from 1 to Length.
     /// </summary>
     public TNumber El(int row, int col){
-        if(matrix.Length < row || col != 1 || row < 1){ throw new Exception(Error.NoElementByIndex); }
+        if(matrix.Length < row || col != 1 || row < 1){ throw new EvaluationException(Errors.NoElementByIndex); }
         return (TNumber)matrix[row - 1];
     }
 
     public TNumber Sign(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).Sign();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).Sign();
         }
         return new TNumber(ts);
     }
         
     public TNumber Factorial(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).Factorial();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).Factorial();
         }
         return new TNumber(ts);
     }
 
     public TNumber Transpose(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).Transpose();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).Transpose();
         }
         return new TNumber(ts);
     }
         
     public TNumber Trace(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).Trace();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).Trace();
         }
         return new TNumber(ts);
     }
 
     public TNumber Rank(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).Rank();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).Rank();
         }
         return new TNumber(ts);
     }
 
     public TNumber Determinant(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).Determinant();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).Determinant();
         }
         return new TNumber(ts);
     }
 
     public TNumber Arg(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).Arg();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).Arg();
         }
         return new TNumber(ts);
     }
 
     public TNumber Abs(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).Abs();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).Abs();
         }
         return new TNumber(ts);
     }
 
     public TNumber Re(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).Re();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).Re();
         }
         return new TNumber(ts);
     }
 
     public TNumber Im(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).Im();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).Im();
         }
         return new TNumber(ts);
     }
 
     public TNumber Max(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).Max();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).Max();
         }
         return new TNumber(ts);
     }
 
     public TNumber Min(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).Min();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).Min();
         }
         return new TNumber(ts);
     }
 
     public TNumber Sin(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).Sin();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).Sin();
         }
         return new TNumber(ts);
     }
 
     public TNumber Cos(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).Cos();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).Cos();
         }
         return new TNumber(ts);
     }
 
     public TNumber Tan(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).Tan();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).Tan();
         }
         return new TNumber(ts);
     }
 
     public TNumber Cot(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).Cot();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).Cot();
         }
         return new TNumber(ts);
     }
 
     public TNumber ASin(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).ASin();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).ASin();
         }
         return new TNumber(ts);
     }
 
     public TNumber ACos(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).ACos();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).ACos();
         }
         return new TNumber(ts);
     }
 
     public TNumber ATan(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).ATan();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).ATan();
         }
         return new TNumber(ts);
     }
 
     public TNumber ACot(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).ACot();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).ACot();
         }
         return new TNumber(ts);
     }
 
     public TNumber ASinH(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).ASinH();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).ASinH();
         }
         return new TNumber(ts);
     }
 
     public TNumber ACosH(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).ACosH();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).ACosH();
         }
         return new TNumber(ts);
     }
 
     public TNumber ATanH(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).ATanH();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).ATanH();
         }
         return new TNumber(ts);
     }
 
     public TNumber ACotH(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).ACotH();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).ACotH();
         }
         return new TNumber(ts);
     }
 
     public TNumber SinH(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).SinH();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).SinH();
         }
         return new TNumber(ts);
     }
 
     public TNumber CosH(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).CosH();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).CosH();
         }
         return new TNumber(ts);
     }
 
     public TNumber TanH(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).TanH();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).TanH();
         }
         return new TNumber(ts);
     }
 
     public TNumber CotH(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).CotH();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).CotH();
         }
         return new TNumber(ts);
     }
 
     public TNumber Ln(){
-        TSystem ts = new TSystem(new TMatrix[matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length]);
         for(int i = 0; i < matrix.Length; i++){
-            ts.matrix[i] = (TMatrix)new TNumber(matrix[i]).Ln();
+            ts.matrix[i] = (TNumber)new TNumber(matrix[i]).Ln();
         }
         return new TNumber(ts);
     }
@@ -418,10 +423,10 @@ public class TSystem{
     /// </summary>
     public TNumber Log(TNumber Base){
         TSystem tBase = (TSystem)Base;
-        TSystem ts = new TSystem(new TMatrix[matrix.Length * tBase.matrix.Length]);
+        TSystem ts = new TSystem(new TNumber[matrix.Length * tBase.matrix.Length]);
         for(int i = 0, j = 0; j < tBase.matrix.Length; j++){
             for(int k = 0; k < matrix.Length; k++){
-                ts.matrix[i++] = (TMatrix)new TNumber(matrix[k]).Log((TNumber)tBase.matrix[j]);
+                ts.matrix[i++] = (TNumber)new TNumber(matrix[k]).Log((TNumber)tBase.matrix[j]);
             }
         }
         return new TNumber(ts);
@@ -443,7 +448,7 @@ public class TSystem{
     /// Only a system with a single branch has a real value. A system with several branches gives
     /// NaN.
     /// </summary>
-    public double ToDouble(){
+    public override double ToDouble(){
         if(matrix.Length == 1) return matrix[0].ToDouble();
         else return Double.NaN;
     }
@@ -455,7 +460,7 @@ public class TSystem{
             for(int i = 0; i < matrix.Length; i++){
                 // Under the Hide setting every branch is kept. Under any other setting, branches
                 // whose text repeats an earlier one are skipped.
-                if(LangSelection.sysset_ISO == SysSettings.Hide || !Repeat(i)){
+                if(LangSelection.sysset_ISO == torronex.SysSettings.Hide || !Repeat(i)){
                     EquImage[] m = matrix[i].ToEI();
                     for(int j = 0; j < m.Length; j++){
                         stack.Push(m[j]);
@@ -476,21 +481,29 @@ public class TSystem{
             return ei;
         }
     }
-    public override string ToString(){
-        if(matrix.Length == 1) return matrix[0].ToString();
+    public override BaseEntry Com(BaseEntry value){
+        return (new TNumber(this) + (TNumber)value).obj;
+    }
+
+    public override BaseEntry Clone(){
+        return new TSystem(this);
+    }
+
+    public override string ToString(int decimalPlaces, int exponentialThreshold, FractionsType fractionType, bool trailingZeros){
+        if(matrix.Length == 1) return matrix[0].obj.ToString(decimalPlaces, exponentialThreshold, fractionType, trailingZeros);
         else{
             int objNum = 0;
             string ts = "";
             for(int i = 0; i < matrix.Length; i++){
-                if(LangSelection.sysset_ISO == SysSettings.Hide || !Repeat(i)){
-                    ts += matrix[i].ToString() + LangSelection.fun.ToString();
+                if(LangSelection.sysset_ISO == torronex.SysSettings.Hide || !Repeat(i)){
+                    ts += matrix[i].obj.ToString(decimalPlaces, exponentialThreshold, fractionType, trailingZeros) + GlobalParams.ArgumentsSeparator.ToString();
                     objNum++;
                 }
             }
             // If only one distinct branch remains, it is shown bare. The trailing separator is
             // trimmed instead of wrapping the branch in Sys.
-            if(objNum == 1) return ts.TrimEnd(LangSelection.fun);
-            else return Function.Sys + "(" + ts + objNum + LangSelection.fun.ToString() + "1)";
+            if(objNum == 1) return ts.TrimEnd(GlobalParams.ArgumentsSeparator);
+            else return Function.Sys + "(" + ts + objNum + GlobalParams.ArgumentsSeparator.ToString() + "1)";
         }
     }
 }

@@ -4,13 +4,14 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
 using System.Text;
-using torronex;
+using TalviMex.Manager;
+using TalviMex.Math;
 using System.Runtime.InteropServices;
 
-namespace BelreRex
+namespace TalviMex.Control
 {
     #region CanvasControl main class
-    public partial class CanvasControl : System.Windows.Forms.Control
+    public sealed partial class CanvasControl : System.Windows.Forms.Control
     {
         #region Realisation of external insertions at current position
         public void ParseInsertString(string value)
@@ -36,16 +37,16 @@ namespace BelreRex
                         // Everything after the first '|' up to the next one is taken as the
                         // serialized formula. A second '|' would cut the formula short.
                         string val = value.Split('|')[1];
-                        NuLib.EquImage[] imgs = new NuLib.String2ArrayOfEquImage().Convert(val);
+                        Term[] imgs = Converter.ToTerms(val);
                         MathControl tempMath = new MathControl();
                         // The element is created first, so that current points to it. The catch
                         // below relies on this to remove it when the conversion or setup fails.
-                        this.ElementCreater(tempMath, new Point(MousePlace.X, MousePlace.Y));
-                        tempMath.IMG = imgs;
+                        this.ElementCreater(tempMath, new Point(MousePlace.X, MousePlace.Y), true, true, true, true);
+                        tempMath.Terms = imgs;
                         // The caret goes to the last item, and inside text to its last character.
                         // For example, a final text item "abc" gives watch = {Length-1, 2}.
                         tempMath.watch[0] = imgs.Length - 1;
-                        tempMath.watch[1] = (imgs[imgs.Length - 1].Type == NuLib.EquType.Text) ? imgs[imgs.Length - 1].Text.Length - 1 : 0;
+                        tempMath.watch[1] = (imgs[imgs.Length - 1].Type == TermType.Operand) ? imgs[imgs.Length - 1].Text.Length - 1 : 0;
                         // An empty action makes the new formula process its contents and repaint
                         // without adding any input.
                         tempMath.Action("");
@@ -78,8 +79,8 @@ namespace BelreRex
                             // Half a grid step plus one pixel moves the point inside the element's
                             // top-left cell. Subtracting the scroll offsets turns page coordinates
                             // into client coordinates for the simulated click.
-                            int X = controls[next_index].Location.X - Xbar.Value + CanvasControl.gridSize / 2 + 1;
-                            int Y = controls[next_index].Location.Y - Ybar.Value + CanvasControl.gridSize / 2 + 1;
+                            int X = controls[next_index].Location.X - Xbar.Value + gridSize / 2 + 1;
+                            int Y = controls[next_index].Location.Y - Ybar.Value + gridSize / 2 + 1;
                             OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, X, Y, 0));
                             // The release is sent as a middle button after a left press. It is
                             // kept as it stands because the shown code does not show how OnMouseUp
@@ -120,8 +121,8 @@ namespace BelreRex
                             }
 
                             // Same click-point arithmetic as the forward case.
-                            int X = controls[next_index].Location.X - Xbar.Value + CanvasControl.gridSize / 2 + 1;
-                            int Y = controls[next_index].Location.Y - Ybar.Value + CanvasControl.gridSize / 2 + 1;
+                            int X = controls[next_index].Location.X - Xbar.Value + gridSize / 2 + 1;
+                            int Y = controls[next_index].Location.Y - Ybar.Value + gridSize / 2 + 1;
                             OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, X, Y, 0));
                             OnMouseUp(new MouseEventArgs(MouseButtons.Middle, 1, X, Y, 0));
 
@@ -140,7 +141,7 @@ namespace BelreRex
                         // Page up moves by one grid-snapped LargeChange and is clamped at 0, so
                         // the scroll value never goes negative.
                         if (Ybar.Value - Ybar.LargeChange >= 0)
-                            Ybar.Value -= Grider(Ybar.LargeChange);
+                            Ybar.Value -= GlobalParams.Grider(Ybar.LargeChange);
                         else
                             Ybar.Value = 0;
                     }
@@ -149,9 +150,9 @@ namespace BelreRex
                         // The upper limit is Maximum - LargeChange, the largest value at which a
                         // full page is still visible.
                         if (Ybar.Value + Ybar.LargeChange <= Ybar.Maximum - Ybar.LargeChange)
-                            Ybar.Value += Grider(Ybar.LargeChange);
+                            Ybar.Value += GlobalParams.Grider(Ybar.LargeChange);
                         else
-                            Ybar.Value = Grider(Ybar.Maximum - Ybar.LargeChange);
+                            Ybar.Value = GlobalParams.Grider(Ybar.Maximum - Ybar.LargeChange);
                     }
                     else if (value == "HOME")
                     {
@@ -256,7 +257,7 @@ namespace BelreRex
 
                                 if (value == "MB")
                                 {
-                                    LinkOpener(LangSelection.ApplicationPath + "book" + Path.DirectorySeparatorChar + "contents.sm");
+                                    LinkOpener(GlobalParams.ApplicationPath + "book" + Path.DirectorySeparatorChar + "contents.sm");
                                 }
                                 else
                                 {
@@ -292,16 +293,15 @@ namespace BelreRex
                                             // this bar gets the collapse handler.
                                             temp.collapsed = false;
                                             temp.top = true;
-                                            temp.Size = new Size(CanvasSize.Width, LangSelection.ScreenFactor(17));
+                                            temp.Size = new Size(CanvasSize.Width, GlobalParams.ScreenFactorAccept(17));
                                             // Both bars span the full canvas width from the left
                                             // scroll edge. The closing bar is placed 50 pixels
                                             // below the opening one.
-                                            this.ElementCreater(temp, new Point(this.Xbar.Value, this.MousePlace.Y));
-                                            temp.collapsedChanged += new CollapseStatusChanged(v1_collapsedChanged);
+                                            this.ElementCreater(temp, new Point(this.Xbar.Value, this.MousePlace.Y), true, true, true, true);
 
                                             AreaControl temp2 = new AreaControl();
-                                            temp2.Size = new Size(CanvasSize.Width, LangSelection.ScreenFactor(17));
-                                            this.ElementCreater(temp2, new Point(this.Xbar.Value, this.MousePlace.Y + 50));
+                                            temp2.Size = new Size(CanvasSize.Width, GlobalParams.ScreenFactorAccept(17));
+                                            this.ElementCreater(temp2, new Point(this.Xbar.Value, this.MousePlace.Y + 50), true, true, true, true);
 
                                             temp.RePainter();
                                             temp2.RePainter();
@@ -319,9 +319,8 @@ namespace BelreRex
                                                 // INSERTAREA, it is not wrapped in a cached history
                                                 // step.
                                                 AreaControl temp = new AreaControl();
-                                                temp.Size = new Size(CanvasSize.Width, LangSelection.ScreenFactor(17));
-                                                this.ElementCreater(temp, new Point(this.Xbar.Value, this.MousePlace.Y));
-                                                temp.collapsedChanged += new CollapseStatusChanged(v1_collapsedChanged);
+                                                temp.Size = new Size(CanvasSize.Width, GlobalParams.ScreenFactorAccept(17));
+                                                this.ElementCreater(temp, new Point(this.Xbar.Value, this.MousePlace.Y), true, true, true, true);
                                                 temp.RePainter();
                                             }
                                             return;
@@ -334,7 +333,7 @@ namespace BelreRex
                                                 {
                                                     TextControl tc = new TextControl();
                                                     tc.Text = "";
-                                                    this.ElementCreater(tc, new Point(MousePlace.X, MousePlace.Y));
+                                                    this.ElementCreater(tc, new Point(MousePlace.X, MousePlace.Y), true, true, true, true);
                                                     tc.PrePainter();
                                                     tc.RePainter();
                                                     CanvasResizer(tc);
@@ -349,7 +348,7 @@ namespace BelreRex
                                                     if (current == -1 || selected_controls.Count > 0)
                                                     {
                                                         PictureControl pc = new PictureControl();
-                                                        this.ElementCreater(pc, new Point(MousePlace.X, MousePlace.Y));
+                                                        this.ElementCreater(pc, new Point(MousePlace.X, MousePlace.Y), true, true, true, true);
                                                         pc.PrePainter();
                                                         pc.RePainter();
                                                         CanvasResizer(pc);
@@ -370,7 +369,7 @@ namespace BelreRex
                                                             // The picture is created before loading, so a load
                                                             // failure shows its message while the empty picture
                                                             // element stays on the page.
-                                                            this.ElementCreater(pc, new Point(MousePlace.X, MousePlace.Y));
+                                                            this.ElementCreater(pc, new Point(MousePlace.X, MousePlace.Y), true, true, true, true);
                                                             pc.LoadImage(temp_path);
                                                             pc.PrePainter();
                                                             pc.RePainter();
@@ -398,16 +397,16 @@ namespace BelreRex
                                                             //Поиск границ
                                                             for (int i = this.selected_controls.Count - 1; i >= 0; i--)
                                                             {
-                                                                if (controls[this.selected_controls[i]].Location.Y < gmin)
-                                                                    gmin = controls[this.selected_controls[i]].Location.Y;
-                                                                if (controls[this.selected_controls[i]].Location.Y > gmax)
-                                                                    gmax = controls[this.selected_controls[i]].Location.Y;
+                                                                if (this.selected_controls[i].Location.Y < gmin)
+                                                                    gmin = this.selected_controls[i].Location.Y;
+                                                                if (this.selected_controls[i].Location.Y > gmax)
+                                                                    gmax = this.selected_controls[i].Location.Y;
                                                             }
 
                                                             // All selected elements move to the grid-snapped
                                                             // midpoint of their extreme tops. For example, tops
-                                                            // at 40 and 100 give Grider(70).
-                                                            int gtemp = Grider((gmin + gmax) / 2);
+                                                            // at 40 and 100 give GlobalParams.Grider(70).
+                                                            int gtemp = GlobalParams.Grider((gmin + gmax) / 2);
 
                                                             this.StartCacheHistory();
                                                             // Moves are bracketed by Start and
@@ -416,7 +415,7 @@ namespace BelreRex
                                                             this.StartLocationChanging();
 
                                                             for (int i = this.selected_controls.Count - 1; i >= 0; i--)
-                                                                controls[this.selected_controls[i]].Location = new Point(controls[this.selected_controls[i]].Location.X, gtemp);
+                                                                this.selected_controls[i].Location = new Point(this.selected_controls[i].Location.X, gtemp);
 
                                                             this.StopLocationChanging(false, null, -1);
 
@@ -435,21 +434,21 @@ namespace BelreRex
                                                                 //Поиск границ
                                                                 for (int i = this.selected_controls.Count - 1; i >= 0; i--)
                                                                 {
-                                                                    if (controls[this.selected_controls[i]].Location.X < gmin)
-                                                                        gmin = controls[this.selected_controls[i]].Location.X;
-                                                                    if (controls[this.selected_controls[i]].Location.X > gmax)
-                                                                        gmax = controls[this.selected_controls[i]].Location.X;
+                                                                    if (this.selected_controls[i].Location.X < gmin)
+                                                                        gmin = this.selected_controls[i].Location.X;
+                                                                    if (this.selected_controls[i].Location.X > gmax)
+                                                                        gmax = this.selected_controls[i].Location.X;
                                                                 }
 
                                                                 // Same midpoint rule applied to left edges. For
-                                                                // example, X at 20 and 60 gives Grider(40).
-                                                                int gtemp = Grider((gmin + gmax) / 2);
+                                                                // example, X at 20 and 60 gives GlobalParams.Grider(40).
+                                                                int gtemp = GlobalParams.Grider((gmin + gmax) / 2);
 
                                                                 this.StartCacheHistory();
                                                                 this.StartLocationChanging();
 
                                                                 for (int i = this.selected_controls.Count - 1; i >= 0; i--)
-                                                                    controls[this.selected_controls[i]].Location = new Point(gtemp, controls[this.selected_controls[i]].Location.Y);
+                                                                    this.selected_controls[i].Location = new Point(gtemp, this.selected_controls[i].Location.Y);
 
                                                                 this.StopLocationChanging(false, null, -1);
 
@@ -473,13 +472,13 @@ namespace BelreRex
                                                                             // when watch[0] indexes a text item and watch[1]
                                                                             // lies inside that text. Any other caret position
                                                                             // leaves the formula unchanged.
-                                                                            if ((mtmp.watch[0] >= 0) && (mtmp.watch[0] < mtmp.IMG.Length) && (mtmp.IMG[mtmp.watch[0]].Type == NuLib.EquType.Text) && (mtmp.watch[1] > -1) && (mtmp.watch[1] < mtmp.IMG[mtmp.watch[0]].Text.Length))
+                                                                            if ((mtmp.watch[0] >= 0) && (mtmp.watch[0] < mtmp.Terms.Length) && (mtmp.Terms[mtmp.watch[0]].Type == TermType.Operand) && (mtmp.watch[1] > -1) && (mtmp.watch[1] < mtmp.Terms[mtmp.watch[0]].Text.Length))
                                                                             {
                                                                                 // The Greek form is inserted at the caret, and the
                                                                                 // original character, now shifted one place right,
                                                                                 // is removed. For example, "abc" with watch[1] = 1
                                                                                 // becomes "a" + Greek(b) + "c".
-                                                                                mtmp.IMG[mtmp.watch[0]].Text = mtmp.IMG[mtmp.watch[0]].Text.Insert(mtmp.watch[1], ToGreek(mtmp.IMG[mtmp.watch[0]].Text[mtmp.watch[1]])).Remove(mtmp.watch[1] + 1, 1);
+                                                                                mtmp.Terms[mtmp.watch[0]].Text = mtmp.Terms[mtmp.watch[0]].Text.Insert(mtmp.watch[1], ToGreek(mtmp.Terms[mtmp.watch[0]].Text[mtmp.watch[1]])).Remove(mtmp.watch[1] + 1, 1);
                                                                                 // Clearing InDate marks the element as changed, and
                                                                                 // the two paint calls then re-measure it and redraw
                                                                                 // it.
@@ -527,9 +526,9 @@ namespace BelreRex
                                                                             // The selection and the side elements are read
                                                                             // before any evaluation. A null selection skips
                                                                             // evaluation and ends in the warning below.
-                                                                            NuLib.EquImage[] sels = ((MathControl)controls[current]).GetSelectedItems();
-                                                                            NuLib.EquImage[] sideElements = ((MathControl)controls[current]).GetSideElements();
-                                                                            NuLib.EquImage[] iitmp2 = null;
+                                                                            Term[] sels = ((MathControl)controls[current]).GetSelectedItems();
+                                                                            Term[] sideElements = ((MathControl)controls[current]).GetSideElements();
+                                                                            Term[] iitmp2 = null;
 
                                                                             if (sels != null)
                                                                             {
@@ -538,13 +537,12 @@ namespace BelreRex
                                                                                 try
                                                                                 {
                                                                                     //получение, при необходимости, предназначенных ранее для вычислений переменных:
-                                                                                    eval.controls = this.controls;
+                                                                                    eval.Сontrols = this.controls;
                                                                                     // Definitions made above the current element are
                                                                                     // collected first, so that names used in the
                                                                                     // selection can be evaluated with their earlier
                                                                                     // values.
-                                                                                    ParamWizard pw = eval.GetPreviouslyDefinedParams(this.current);
-                                                                                    Decision dec = new Decision(null);
+                                                                                    Store pw = eval.GetPreviouslyDefinedParams(this.current);
 
                                                                                     if ((value == "DIFF") || (value == "SOLVE"))
                                                                                     {
@@ -553,7 +551,7 @@ namespace BelreRex
                                                                                         // warning and changes nothing.
                                                                                         if (sels.Length != 1)
                                                                                         {
-                                                                                            MessageBox.Show(SSException.GetErrorText(Error.OPTWARNING103), LangSelection.FTitle);
+                                                                                            MessageBox.Show(EvaluationException.GetErrorText(Errors.WrongArguments), GlobalParams.Info.Title);
                                                                                             return;
                                                                                         }
 
@@ -562,48 +560,57 @@ namespace BelreRex
                                                                                         // operator named after the command (lower-case
                                                                                         // "diff" or "solve"). The array length is
                                                                                         // sideElements.Length + 2.
-                                                                                        iitmp2 = new NuLib.EquImage[sideElements.Length + 2];
-                                                                                        for (; imgindex < sideElements.Length; imgindex++) iitmp2[imgindex] = new NuLib.EquImage(sideElements[imgindex]);
+                                                                                        iitmp2 = new Term[sideElements.Length + 2];
+                                                                                        for (; imgindex < sideElements.Length; imgindex++) iitmp2[imgindex] = new Term(sideElements[imgindex]);
                                                                                         // imgindex now equals sideElements.Length. The
                                                                                         // post-increment leaves it pointing at the last
                                                                                         // slot, which is reserved for the operator.
-                                                                                        iitmp2[imgindex++] = new NuLib.EquImage(sels[0]);
-                                                                                        // The operator is stored as SImplus for DIFF and
-                                                                                        // SOLVE, and as SIminus for INVERT and DET below.
+                                                                                        iitmp2[imgindex++] = new Term(sels[0]);
+                                                                                        // The operator is binary (two children) for DIFF and
+                                                                                        // SOLVE, and unary for INVERT and DET below.
                                                                                         // Each command name travels as the operator text.
-                                                                                        iitmp2[imgindex] = new NuLib.EquImage(impv, NuLib.EquType.Operator, (int)NuLib.OpType.SImplus);
+                                                                                        iitmp2[imgindex] = new Term(impv, TermType.Operator, 2);
                                                                                         if (value == "SOLVE")
-                                                                                            iitmp2 = dec.NumericCalculation(iitmp2, pw);
+                                                                                            iitmp2 = Decision.NumericCalculation(iitmp2, ref pw).obj.ToTerms();
                                                                                         if (value == "DIFF")
-                                                                                            iitmp2 = dec.SymbolicCalculation(iitmp2, pw);
+                                                                                            iitmp2 = Decision.SymbolicCalculation(iitmp2, ref pw);
                                                                                     }
                                                                                     else
                                                                                     {
                                                                                         if (value == "EXPAND")
-                                                                                            iitmp2 = dec.SymbolicEI(sels, pw);
+                                                                                            iitmp2 = Decision.SymbolicCalculation(sels, ref pw);
                                                                                         else
                                                                                         {
                                                                                             if (value == "CALCULATE")
-                                                                                                iitmp2 = dec.NumericCalculation(sels, pw);
+                                                                                                iitmp2 = Decision.NumericCalculation(sels, ref pw).obj.ToTerms();
                                                                                             else
                                                                                             {
                                                                                                 // INVERT and DET reach this branch. The selection is
                                                                                                 // copied and the lower-case command operator is
                                                                                                 // appended, so the array has sels.Length + 1
                                                                                                 // elements.
-                                                                                                iitmp2 = new NuLib.EquImage[sels.Length + 1];
+                                                                                                iitmp2 = new Term[sels.Length + 1];
 
-                                                                                                for (; imgindex < sels.Length; imgindex++) iitmp2[imgindex] = new NuLib.EquImage(sels[imgindex]);
+                                                                                                for (; imgindex < sels.Length; imgindex++) iitmp2[imgindex] = new Term(sels[imgindex]);
 
-                                                                                                iitmp2[imgindex] = new NuLib.EquImage(impv, NuLib.EquType.Operator, (int)NuLib.OpType.SIminus);
+                                                                                                iitmp2[imgindex] = new Term(impv, TermType.Operator, 1);
 
-                                                                                                iitmp2 = dec.AutoCalculation(iitmp2, pw);
+                                                                                                // Numeric evaluation is tried first; symbolic
+                                                                                                // evaluation is the fallback when it throws.
+                                                                                                try
+                                                                                                {
+                                                                                                    iitmp2 = Decision.NumericCalculation(iitmp2, ref pw).obj.ToTerms();
+                                                                                                }
+                                                                                                catch
+                                                                                                {
+                                                                                                    iitmp2 = Decision.SymbolicCalculation(iitmp2, ref pw);
+                                                                                                }
                                                                                             }
                                                                                         }
                                                                                     }
 
                                                                                     MathControl mtemp = new MathControl();
-                                                                                    mtemp.IMG = iitmp2;
+                                                                                    mtemp.Terms = iitmp2;
 
                                                                                     mtemp.PrePainter();
                                                                                     // Elements below the source are pushed down by the
@@ -615,12 +622,12 @@ namespace BelreRex
                                                                                     // The result goes just under the source formula, 4
                                                                                     // pixels below its bottom, with both coordinates
                                                                                     // snapped to the grid.
-                                                                                    this.ElementCreater(mtemp, new Point(Grider(this.controls[this.current].Location.X), Grider(this.controls[this.current].Bottom + 4)), true, true, false);
+                                                                                    this.ElementCreater(mtemp, new Point(GlobalParams.Grider(this.controls[this.current].Location.X), GlobalParams.Grider(this.controls[this.current].Bottom + 4)), true, true, false, true);
                                                                                     mtemp.RePainter();
                                                                                 }
                                                                                 catch (Exception ex)
                                                                                 {
-                                                                                    MessageBox.Show(ex.Message, LangSelection.FTitle);
+                                                                                    MessageBox.Show(ex.Message, GlobalParams.Info.Title);
                                                                                     return;
                                                                                 }
                                                                                 // This is reached only when sels was not null and no
@@ -632,7 +639,7 @@ namespace BelreRex
 
                                                                         if (!calculated)
                                                                         {
-                                                                            MessageBox.Show(SSException.GetErrorText(Error.OPTWARNING97), LangSelection.FTitle);
+                                                                            MessageBox.Show(EvaluationException.GetErrorText(Errors.SelectExpression), GlobalParams.Info.Title);
                                                                             return;
                                                                         }
                                                                     }//end INVERT
@@ -686,10 +693,10 @@ namespace BelreRex
                                                                                                 // rather than an arrow followed by "=".
                                                                                                 stemp = stemp.Replace(":=", "←").Replace(":", "←");
                                                                                                 MathControl mtemp = new MathControl();
-                                                                                                this.ElementCreater(mtemp, new Point(MousePlace.X, MousePlace.Y));
-                                                                                                mtemp.IMG = new NuLib.String2ArrayOfEquImage().Convert(stemp);
-                                                                                                mtemp.watch[0] = mtemp.IMG.Length - 1;
-                                                                                                mtemp.watch[1] = (mtemp.IMG[mtemp.IMG.Length - 1].Type == NuLib.EquType.Text) ? mtemp.IMG[mtemp.IMG.Length - 1].Text.Length - 1 : 0;
+                                                                                                this.ElementCreater(mtemp, new Point(MousePlace.X, MousePlace.Y), true, true, true, true);
+                                                                                                mtemp.Terms = Converter.ToTerms(stemp);
+                                                                                                mtemp.watch[0] = mtemp.Terms.Length - 1;
+                                                                                                mtemp.watch[1] = (mtemp.Terms[mtemp.Terms.Length - 1].Type == TermType.Operand) ? mtemp.Terms[mtemp.Terms.Length - 1].Text.Length - 1 : 0;
                                                                                                 mtemp.Action("");
                                                                                                 ScrollControlToScreenBoundsSmooth(mtemp);
                                                                                                 return;
@@ -698,7 +705,7 @@ namespace BelreRex
                                                                                         }
 
                                                                                         TextControl tempt = new TextControl();
-                                                                                        this.ElementCreater(tempt, new Point(MousePlace.X, MousePlace.Y));
+                                                                                        this.ElementCreater(tempt, new Point(MousePlace.X, MousePlace.Y), true, true, true, true);
                                                                                         tempt.Text = stemp;
                                                                                         tempt.Action("");
                                                                                         ScrollControlToScreenBoundsSmooth(tempt);
@@ -709,7 +716,7 @@ namespace BelreRex
                                                                                         if (btemp != null)
                                                                                         {
                                                                                             PictureControl pc = new PictureControl();
-                                                                                            this.ElementCreater(pc, new Point(MousePlace.X, MousePlace.Y));
+                                                                                            this.ElementCreater(pc, new Point(MousePlace.X, MousePlace.Y), true, true, true, true);
                                                                                             pc.LoadImageBitmap(btemp);
                                                                                             return;
                                                                                         }
@@ -729,17 +736,17 @@ namespace BelreRex
                                                                                         // to the cursor. Only when none is hit (-1) does the
                                                                                         // grid cursor itself move one cell, and never past
                                                                                         // the left edge.
-                                                                                        int tempx = MousePlace.X - CanvasControl.gridSize;
-                                                                                        if (this.Grider(tempx) >= 0)
+                                                                                        int tempx = MousePlace.X - gridSize;
+                                                                                        if (GlobalParams.Grider(tempx) >= 0)
                                                                                         {
                                                                                             if (this.SetInputInControl(new Point(tempx, MousePlace.Y), false) == -1)
                                                                                             {
-                                                                                                MousePlace = new Point(Grider(tempx), Grider(MousePlace.Y));
+                                                                                                MousePlace = new Point(GlobalParams.Grider(tempx), GlobalParams.Grider(MousePlace.Y));
                                                                                                 CanvasResizer();
                                                                                                 // The repaint covers the old and new cursor cells:
                                                                                                 // two cells wide for horizontal moves, two cells
                                                                                                 // tall for vertical ones.
-                                                                                                this.Invalidate(new Rectangle(this.MousePlace.X - this.Xbar.Value, this.MousePlace.Y - this.Ybar.Value, CanvasControl.gridSize * 2, CanvasControl.gridSize));
+                                                                                                this.Invalidate(new Rectangle(this.MousePlace.X - this.Xbar.Value, this.MousePlace.Y - this.Ybar.Value, gridSize * 2, gridSize));
                                                                                             }
                                                                                         }
                                                                                         return;
@@ -748,14 +755,14 @@ namespace BelreRex
                                                                                     {
                                                                                         if (value == "RIGHT")
                                                                                         {
-                                                                                            int tempx = MousePlace.X + CanvasControl.gridSize;
+                                                                                            int tempx = MousePlace.X + gridSize;
                                                                                             // RIGHT and DOWN have no edge check because the
                                                                                             // canvas grows through CanvasResizer.
                                                                                             if (this.SetInputInControl(new Point(tempx, MousePlace.Y), true) == -1)
                                                                                             {
-                                                                                                MousePlace = new Point(Grider(tempx), Grider(MousePlace.Y));
+                                                                                                MousePlace = new Point(GlobalParams.Grider(tempx), GlobalParams.Grider(MousePlace.Y));
                                                                                                 CanvasResizer();
-                                                                                                this.Invalidate(new Rectangle(this.MousePlace.X - this.Xbar.Value - CanvasControl.gridSize, this.MousePlace.Y - this.Ybar.Value, CanvasControl.gridSize * 2, CanvasControl.gridSize));
+                                                                                                this.Invalidate(new Rectangle(this.MousePlace.X - this.Xbar.Value - gridSize, this.MousePlace.Y - this.Ybar.Value, gridSize * 2, gridSize));
                                                                                             }
                                                                                             return;
                                                                                         }
@@ -763,14 +770,14 @@ namespace BelreRex
                                                                                         {
                                                                                             if (value == "UP")
                                                                                             {
-                                                                                                int tempy = MousePlace.Y - CanvasControl.gridSize;
-                                                                                                if (this.Grider(tempy) >= 0)
+                                                                                                int tempy = MousePlace.Y - gridSize;
+                                                                                                if (GlobalParams.Grider(tempy) >= 0)
                                                                                                 {
                                                                                                     if (SetInputInControl(new Point(MousePlace.X, tempy), false) == -1)
                                                                                                     {
-                                                                                                        MousePlace = new Point(Grider(MousePlace.X), Grider(tempy));
+                                                                                                        MousePlace = new Point(GlobalParams.Grider(MousePlace.X), GlobalParams.Grider(tempy));
                                                                                                         CanvasResizer();
-                                                                                                        this.Invalidate(new Rectangle(this.MousePlace.X - this.Xbar.Value, this.MousePlace.Y - this.Ybar.Value, CanvasControl.gridSize, CanvasControl.gridSize * 2));
+                                                                                                        this.Invalidate(new Rectangle(this.MousePlace.X - this.Xbar.Value, this.MousePlace.Y - this.Ybar.Value, gridSize, gridSize * 2));
                                                                                                     }
                                                                                                 }
                                                                                                 return;
@@ -779,12 +786,12 @@ namespace BelreRex
                                                                                             {
                                                                                                 if (value == "DOWN")
                                                                                                 {
-                                                                                                    int tempy = MousePlace.Y + CanvasControl.gridSize;
+                                                                                                    int tempy = MousePlace.Y + gridSize;
                                                                                                     if (SetInputInControl(new Point(MousePlace.X, tempy), true) == -1)
                                                                                                     {
-                                                                                                        MousePlace = new Point(Grider(MousePlace.X), Grider(tempy));
+                                                                                                        MousePlace = new Point(GlobalParams.Grider(MousePlace.X), GlobalParams.Grider(tempy));
                                                                                                         CanvasResizer();
-                                                                                                        this.Invalidate(new Rectangle(this.MousePlace.X - this.Xbar.Value, this.MousePlace.Y - this.Ybar.Value - CanvasControl.gridSize, CanvasControl.gridSize, CanvasControl.gridSize * 2));
+                                                                                                        this.Invalidate(new Rectangle(this.MousePlace.X - this.Xbar.Value, this.MousePlace.Y - this.Ybar.Value - gridSize, gridSize, gridSize * 2));
                                                                                                     }
                                                                                                     return;
                                                                                                 }
@@ -796,14 +803,14 @@ namespace BelreRex
                                                                                                         // Backspace on empty space pulls everything below
                                                                                                         // the cursor up by one grid row, unless the cursor
                                                                                                         // is already in the top row.
-                                                                                                        if (MousePlace.Y - CanvasControl.gridSize >= 0)
+                                                                                                        if (MousePlace.Y - gridSize >= 0)
                                                                                                         {
-                                                                                                            ShiftY(-CanvasControl.gridSize, MousePlace.Y);
+                                                                                                            ShiftY(-gridSize, MousePlace.Y);
 
-                                                                                                            MousePlace = new Point(Grider(MousePlace.X), Grider(MousePlace.Y - CanvasControl.gridSize));
+                                                                                                            MousePlace = new Point(GlobalParams.Grider(MousePlace.X), GlobalParams.Grider(MousePlace.Y - gridSize));
                                                                                                             CanvasResizer();
 
-                                                                                                            this.Invalidate(new Rectangle(this.MousePlace.X - this.Xbar.Value, this.MousePlace.Y - this.Ybar.Value, CanvasControl.gridSize, CanvasControl.gridSize * 2));
+                                                                                                            this.Invalidate(new Rectangle(this.MousePlace.X - this.Xbar.Value, this.MousePlace.Y - this.Ybar.Value, gridSize, gridSize * 2));
                                                                                                         }
                                                                                                     }
                                                                                                     else
@@ -814,12 +821,12 @@ namespace BelreRex
                                                                                                             // ENTER on empty space pushes everything below down
                                                                                                             // one row and grows the vertical scroll range to
                                                                                                             // match.
-                                                                                                            ShiftY(CanvasControl.gridSize, MousePlace.Y);
+                                                                                                            ShiftY(gridSize, MousePlace.Y);
 
-                                                                                                            MousePlace = new Point(Grider(MousePlace.X), Grider(MousePlace.Y + CanvasControl.gridSize));
-                                                                                                            Ybar.Maximum += CanvasControl.gridSize;
+                                                                                                            MousePlace = new Point(GlobalParams.Grider(MousePlace.X), GlobalParams.Grider(MousePlace.Y + gridSize));
+                                                                                                            Ybar.Maximum += gridSize;
 
-                                                                                                            this.Invalidate(new Rectangle(this.MousePlace.X - this.Xbar.Value, this.MousePlace.Y - this.Ybar.Value - CanvasControl.gridSize, CanvasControl.gridSize, CanvasControl.gridSize * 2));
+                                                                                                            this.Invalidate(new Rectangle(this.MousePlace.X - this.Xbar.Value, this.MousePlace.Y - this.Ybar.Value - gridSize, gridSize, gridSize * 2));
                                                                                                         }
                                                                                                         else
                                                                                                         {
@@ -836,8 +843,8 @@ namespace BelreRex
                                                                                                                 if (value == "PLOT3|0" || value == "PLOT3|1") //создаем Plot
                                                                                                                 {
                                                                                                                     cc = new PlotControl();
-                                                                                                                    if (LangSelection.Platform == LangSelection.PlatformType.Mobile)
-                                                                                                                        cc.Size = new Size(LangSelection.ScreenFactor(350), LangSelection.ScreenFactor(233));
+                                                                                                                    if (GlobalParams.Platform == PlatformType.PPC)
+                                                                                                                        cc.Size = new Size(GlobalParams.ScreenFactorAccept(350), GlobalParams.ScreenFactorAccept(233));
                                                                                                                     else
                                                                                                                     {
                                                                                                                         // The plot's side is the canvas height on a
@@ -853,7 +860,7 @@ namespace BelreRex
                                                                                                                     cc = new MathControl();
                                                                                                                 }
 
-                                                                                                                this.ElementCreater(cc, new Point(MousePlace.X, MousePlace.Y));
+                                                                                                                this.ElementCreater(cc, new Point(MousePlace.X, MousePlace.Y), true, true, true, true);
                                                                                                                 // "#" is sent first to prepare the new element for
                                                                                                                 // input. The key itself is then replayed through
                                                                                                                 // Insert with the element now current.
@@ -883,7 +890,7 @@ namespace BelreRex
                                                                             }
                                                                             else
                                                                             {
-                                                                                if (LangSelection.Platform == LangSelection.PlatformType.PPC)
+                                                                                if (GlobalParams.Platform == PlatformType.PPC)
                                                                                 {
                                                                                     string onk = value;
 
@@ -908,8 +915,8 @@ namespace BelreRex
                                                                                             // "sqrt(", "nthroot(", "int(", "solve(", and back to
                                                                                             // "1". The separator, ".", "," and ";" all lead to
                                                                                             // "(", so the ring works for whichever separator
-                                                                                            // LangSelection.sep holds.
-                                                                                            case "1": { value = LangSelection.sep.ToString(); this.SmartInputUnDo(); break; }
+                                                                                            // GlobalParams.ArgumentsSeparator holds.
+                                                                                            case "1": { value = GlobalParams.ArgumentsSeparator.ToString(); this.SmartInputUnDo(); break; }
                                                                                             case ".":
                                                                                             case ",":
                                                                                             case ";": { value = "("; this.SmartInputUnDo(); break; }
@@ -1003,7 +1010,7 @@ namespace BelreRex
                                                                                         // element. COPY and CUT then do nothing.
                                                                                         if (((MathControl)controls[this.current]).sel[0] == -1)
                                                                                             return;
-                                                                                        ClipboardSetObject(new NuLib.ArrayOfEquImage2String().Convert(((MathControl)controls[this.current]).GetSelectedItems()));
+                                                                                        ClipboardSetObject(Converter.ToString(((MathControl)controls[this.current]).GetSelectedItems()));
                                                                                     }
                                                                                     else
                                                                                     {
@@ -1011,7 +1018,7 @@ namespace BelreRex
                                                                                         {
                                                                                             if (((PlotControl)controls[this.current]).math.sel[0] == -1)
                                                                                                 return;
-                                                                                            ClipboardSetObject(new NuLib.ArrayOfEquImage2String().Convert(((PlotControl)controls[this.current]).math.GetSelectedItems()));
+                                                                                            ClipboardSetObject(Converter.ToString(((PlotControl)controls[this.current]).math.GetSelectedItems()));
                                                                                         }
                                                                                         else
                                                                                         {
@@ -1047,9 +1054,9 @@ namespace BelreRex
                                                                                                 {
                                                                                                     //отправляем результат в формульное поле:
                                                                                                     if (controls[current] is MathControl) 
-                                                                                                        ((MathControl)controls[current]).Action(new NuLib.String2ArrayOfEquImage().Convert(stemp));
+                                                                                                        ((MathControl)controls[current]).Action(Converter.ToTerms(stemp));
                                                                                                     if (controls[current] is PlotControl) 
-                                                                                                        ((PlotControl)controls[current]).math.Action(new NuLib.String2ArrayOfEquImage().Convert(stemp));
+                                                                                                        ((PlotControl)controls[current]).math.Action(Converter.ToTerms(stemp));
                                                                                                 }
                                                                                             }
 
@@ -1067,7 +1074,7 @@ namespace BelreRex
                                                                                                 MathControl mtmp = ((MathControl)controls[current]);
                                                                                                 // Select-all spans item 0 through the last item of
                                                                                                 // the formula.
-                                                                                                mtmp.sel = new int[] { 0, mtmp.IMG.Length - 1 };
+                                                                                                mtmp.sel = new int[] { 0, mtmp.Terms.Length - 1 };
                                                                                                 mtmp.RePainter();
                                                                                                 return;
                                                                                             }
@@ -1076,7 +1083,7 @@ namespace BelreRex
                                                                                                 if (controls[current] is PlotControl)
                                                                                                 {
                                                                                                     PlotControl mtmp = ((PlotControl)controls[current]);
-                                                                                                    mtmp.math.sel = new int[] { 0, mtmp.math.IMG.Length - 1 };
+                                                                                                    mtmp.math.sel = new int[] { 0, mtmp.math.Terms.Length - 1 };
                                                                                                     mtmp.math.RePainter();
                                                                                                     return;
                                                                                                 }
@@ -1101,7 +1108,7 @@ namespace BelreRex
                                                                                             // selection mode, leaves a text element instead of
                                                                                             // adding a line. Regions and pictures are left on
                                                                                             // any ENTER.
-                                                                                            if ((value == "\r" || value == "ENTER") && ((controls[current] is TextControl && !LangSelection.ctrlKeyPressed && !LangSelection.shiftKeyPressed && selStatus == 0) || controls[current] is AreaControl || controls[current] is PictureControl))
+                                                                                            if ((value == "\r" || value == "ENTER") && ((controls[current] is TextControl && !GlobalParams.IsCtrlKeyPressed && !GlobalParams.IsShiftKeyPressed && selStatus == 0) || controls[current] is AreaControl || controls[current] is PictureControl))
                                                                                             {
                                                                                                 ControlUnfocus(); //for not anymore editing theis control
                                                                                                 return;
@@ -1109,7 +1116,7 @@ namespace BelreRex
                                                                                             else
                                                                                             {
                                                                                                 //autopower realization from formula:
-                                                                                                if (value == " " && controls[current] is MathControl && ((MathControl)controls[current]).IMG.Length == 1) //i.e. inside in its containment field
+                                                                                                if (value == " " && controls[current] is MathControl && ((MathControl)controls[current]).Terms.Length == 1) //i.e. inside in its containment field
                                                                                                 {
                                                                                                     int imtmp = ((MathControl)controls[this.current]).watch[1] + 1;
                                                                                                     // Autopower: when the formula holds a single item,
@@ -1118,7 +1125,7 @@ namespace BelreRex
                                                                                                     // the new value, which the text control created
                                                                                                     // below receives through the final Action call. For
                                                                                                     // example, text "ab" with watch[1] = 0 gives "a b".
-                                                                                                    value = ((MathControl)controls[this.current]).IMG[0].Text.Insert(imtmp, " ");
+                                                                                                    value = ((MathControl)controls[this.current]).Terms[0].Text.Insert(imtmp, " ");
                                                                                                     // The formula is logged as removed before its slot
                                                                                                     // is overwritten, so undo can bring it back. After
                                                                                                     // this step the slot at current holds a TextControl,
@@ -1128,11 +1135,11 @@ namespace BelreRex
                                                                                                     // pointing at the same index and now at the new text
                                                                                                     // control.
                                                                                                     controls[this.current] = new TextControl();
-                                                                                                    // The three false flags differ from the default
-                                                                                                    // ElementCreater call used elsewhere. The shown code
-                                                                                                    // does not reveal what each flag controls.
-                                                                                                    this.ElementCreater(controls[this.current], new Point(MousePlace.X, MousePlace.Y), false, false, false);
-                                                                                                    controls[this.current].Focus();
+                                                                                                    // The slot already holds the new control, so it is not
+                                                                                                    // added to the page, sorted or made current here; only
+                                                                                                    // its addition is recorded in the history.
+                                                                                                    this.ElementCreater(controls[this.current], new Point(MousePlace.X, MousePlace.Y), false, false, false, true);
+                                                                                                    controls[this.current].Focused = true;
                                                                                                 }
                                                                                             }
                                                                                         }
@@ -1147,7 +1154,7 @@ namespace BelreRex
                                                                                     // it to Smart.
                                                                                     if (controls[this.current] is MathControl)
                                                                                     {
-                                                                                        ((MathControl)controls[this.current]).fraction_type = torronex.FractionType.Raw;
+                                                                                        ((MathControl)controls[this.current]).fraction_type = FractionsType.Decimal;
                                                                                         controls[this.current].Action("=");
                                                                                     }
                                                                                 }
@@ -1157,14 +1164,14 @@ namespace BelreRex
                                                                                     {
                                                                                         if (controls[this.current] is MathControl)
                                                                                         {
-                                                                                            ((MathControl)controls[this.current]).fraction_type = torronex.FractionType.Solid;
+                                                                                            ((MathControl)controls[this.current]).fraction_type = FractionsType.Fraction;
                                                                                             controls[this.current].Action("=");
                                                                                         }
                                                                                     }
                                                                                     else
                                                                                     {
                                                                                         if ((value == "=") && (controls[this.current] is MathControl))
-                                                                                            ((MathControl)controls[this.current]).fraction_type = torronex.FractionType.Smart;
+                                                                                            ((MathControl)controls[this.current]).fraction_type = FractionsType.Auto;
                                                                                         // PASTE has already been handled above, so it is not
                                                                                         // passed on to the element again.
                                                                                         if (value != "PASTE")

@@ -2,14 +2,14 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace BelreRex
+namespace TalviMex.Control
 {
 	/// <summary>
 	/// Drawing panel that plots function graphs in 2D or 3D. Public fields hold the working view
 	/// state that Rotate, Scale and Transpose mutate, while OnPaint draws only from the underscored
 	/// copies taken by Actualize.
 	/// </summary>
-	public class Renderer : CommonControl
+	public partial class Renderer : CommonControl
 	{
 		public double scale_x,scale_y,scale_z;
 
@@ -101,8 +101,8 @@ namespace BelreRex
 			Init();
 		}
 
-		private CalculateAction ac;
-		public event CalculateAction CalculateThePlot
+		private CalculateActionEventHandler ac;
+		public event CalculateActionEventHandler CalculateThePlot
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 			add 
@@ -328,7 +328,7 @@ namespace BelreRex
 			double stepZy=_cny - _StartPoint3D.ry - (_ortZ3D.Y/cz);
 			// Length of the drawn x axis from the origin. Ticks are placed every lim pixels along
 			// it and repeated on all three axes.
-			int length = (int)Math.Sqrt( (_axisX3D.X-_StartPoint3D.X)*(_axisX3D.X-_StartPoint3D.X)+
+			int length = (int)System.Math.Sqrt( (_axisX3D.X-_StartPoint3D.X)*(_axisX3D.X-_StartPoint3D.X)+
 												(_axisX3D.Y-_StartPoint3D.Y)*(_axisX3D.Y-_StartPoint3D.Y)+	
 												(_axisX3D.Z-_StartPoint3D.Z)*(_axisX3D.Z-_StartPoint3D.Z) );
 			for (long i=lim; i<=length; i+=lim)
@@ -484,12 +484,12 @@ namespace BelreRex
 			rotate_y+=_b;
 			rotate_z+=_c;
 
-			double  sin_x = Math.Sin(_a*rad), 
-					cos_x = Math.Cos(_a*rad),
-					sin_y = Math.Sin(_b*rad), 
-					cos_y = Math.Cos(_b*rad),
-					sin_z = Math.Sin(_c*rad), 
-					cos_z = Math.Cos(_c*rad);
+			double  sin_x = System.Math.Sin(_a*rad), 
+					cos_x = System.Math.Cos(_a*rad),
+					sin_y = System.Math.Sin(_b*rad), 
+					cos_y = System.Math.Cos(_b*rad),
+					sin_z = System.Math.Sin(_c*rad), 
+					cos_z = System.Math.Cos(_c*rad);
 			if(v3d != null)
 			{
 				for (int l=v3d.Length-1; l>=0; --l)  

@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
+using TalviMex.Control;
+using TalviMex.Manager;
 
-namespace BelreRex
+namespace TalviMex.Math
 {
     /// <summary>
     /// Описывает поведение, совершаемое при обработке заметки, а также события, возникающие при этом.    
     /// </summary>    
-    internal class Evaluation
+    internal sealed partial class Evaluation
     {
         /// <summary>
         /// Тип проверки.
@@ -27,34 +30,14 @@ namespace BelreRex
         }
 
         /// <summary>
-        /// Набор элементов управления рабочего листа.
+        /// Набор элементов управления рабочего листа (the same list as Regions). The evaluation runs
+        /// from StartIndex to EndIndex of it.
         /// </summary>
-        public CommonControlsArrayList controls;
-        /// <summary>
-        /// Индекс элемента, вычисление которого следует выполнить первым.
-        /// </summary>
-        public int startIndex;
-        /// <summary>
-        /// Индекс элемента, вычисление которого следует выполнить последним.
-        /// </summary>
-        public int endIndex;
-
-        /// <summary>
-        /// Holds the Decision from the most recent calculation; each call creates a new one.
-        /// </summary>
-        internal Decision dec;
-
-        /// <summary>
-        /// Инициализирует новый экземпляр класса <see cref="BelreRex.Evaluation"/>.
-        /// </summary>
-        public Evaluation()
+        public List<CommonControl> Сontrols
         {
+            get { return Regions; }
+            set { Regions = value; }
         }
-
-        /// <summary>
-        /// Происходит после окончания вычислений.
-        /// </summary>
-        public event EvalAction onEval;
 
         /// <summary>
         /// Определяет наличие в наборе параметров, который может быть принят арифметическим выражением, искомого элемента. 
@@ -68,15 +51,15 @@ namespace BelreRex
         /// <returns>
         /// Возвращает значение <see langword="true"/>, если элемент найден; в противном случае - значение <see langword="false"/>.
         /// </returns>
-        public bool ParamContainsElement(ParamWizard param, NuLib.EquImage value)
+        public bool ParamContainsElement(Definition[] param, Term value)
         {
             // Scans from the end, so later definitions are checked first. A match needs the same
-            // type and text, and the same arity unless the parameter has no argument list.
-            for (int i = param.pars.Length - 1; i >= 0; i--)
+            // type (function or variable) and text, and the same arity.
+            for (int i = param.Length - 1; i >= 0; i--)
             {
-                if (param.pars[i].type == value.Type && param.pars[i].equ == value.Text)
+                if ((param[i].IsFunction ? TermType.Function : TermType.Variable) == value.Type && param[i].Name == value.Text)
                 {
-                    if (param.pars[i].var == null || param.pars[i].var.Length == value.ChildCount)
+                    if (param[i].Variables.Length == value.ChildCount)
                         return true;
                 }
             }
@@ -85,7 +68,7 @@ namespace BelreRex
 
         /// <summary>
         /// Осуществляет выполнение вычислений над арифметическим выражением, представленным в виде набора элементов типа <see cref="T:
-        /// NuLib.EquImage"/>.
+        /// TalviMex.Manager.Term"/>.
         /// </summary>
         /// <param name="value">
         /// Тип вычислений.
@@ -100,66 +83,62 @@ namespace BelreRex
         /// Возвращает значение <see langword="true"/>, если вычисление успешно завершено; в противном случае - значение <see
         /// langword="false"/>.
         /// </returns>
-        internal bool CalculationMath(CalculateType value, MathControl v, ParamWizard param)
+        internal bool CalculationMath(CalculateType value, MathControl v, Store param)
         {
-            NuLib.EquImage[] res = null, img;
-            // Only the expression part is evaluated; the last element, the = or — marker, is left
-            // out by localizing from the index before it.
-            img = NuLib.OPZAlg.Localizer(v.IMG, v.IMG.Length - 1)[0].arr;
+            Term[] res = null, img;
+            // Only the expression part is evaluated: the left operand of the = or — marker (the
+            // result, the units and the closing "@" come after it).
+            int index = Expression.IndexOf(v.Terms, new Term[] { new Term("=", TermType.Operator, 2), new Term("—", TermType.Operator, 2) });
+            img = Expression.Localizer(v.Terms, index)[0];
 
-            dec = new Decision(v);
             v.ErrorText = "";
 
             switch (value)
             {
                 case CalculateType.Numeric:
-                    // The global fraction mode is overridden for this control and restored
-                    // afterwards.
-                    torronex.FractionType saveOldFractionSaveMode = torronex.LangSelection.fraction_ISO;
-                    if (v.fraction_type != torronex.FractionType.NoMode)
-                        torronex.LangSelection.fraction_ISO = v.fraction_type;
+                    // The control's own fraction mode, when it has one, is used instead of the
+                    // global one; it is set on this evaluation's Store only.
+                    if (v.fraction_type != FractionsType.Undefined)
+                        param.FractionsTypeNumeric = v.fraction_type;
                     try
                     {
-                        res = dec.NumericCalculation(img, param);
+                        res = Decision.NumericCalculation(img, ref param).obj.ToTerms();
                         v.ShowResult(img, res, value);
-                        // This return skips the restore on line 345, so after a successful numeric
-                        // result the control's fraction mode stays global.
                         return true;
                     }
-                    catch (ControlException ex1)
+                    catch (RegionException ex1)
                     {
-                        // ControlException carries its own position and element, so the error is
+                        // RegionException carries its own position and element, so the error is
                         // marked on the element that failed.
                         v.dec_errorprovider_nu(ex1, ex1.Position, ex1.Element);
                     }
                     catch (Exception ex)
                     {
-                        v.ShowError(ex, img, param, value);
+                        v.ShowError(ex, img, param.Shared.ToArray(), value);
                     }                    
-                    torronex.LangSelection.fraction_ISO = saveOldFractionSaveMode;
                     break;
                 case CalculateType.Symbolic:
                     try
                     {
-                        res = dec.SymbolicEI(img, param);
+                        res = Decision.SymbolicCalculation(img, ref param);
                         v.ShowResult(img, res, value);
                         return true;
                     }
-                    catch (ControlException ex1)
+                    catch (RegionException ex1)
                     {
                         v.dec_errorprovider_nu(ex1, ex1.Position, ex1.Element);
                         break;
                     }
                     catch (Exception ex)
                     {
-                        v.ShowError(ex, img, param, value);
+                        v.ShowError(ex, img, param.Shared.ToArray(), value);
                         break;
                     }
             }
             return false;
         }
 
-        internal void CalculationPlot(PlotControl v, ParamWizard param)
+        internal void CalculationPlot(PlotControl v, Store param)
         {
             // If the plot was already evaluated and there are no pending prefs, the renderer's
             // current view is saved so it can be applied again after Reset.
@@ -180,27 +159,7 @@ namespace BelreRex
                 v.prefs = true;
             }
 
-            dec = new Decision(v);
-            try
-            {
-                // Plot2D keeps x unbound; other plot types keep x and y as free variables.
-                dec.img = dec.Common(dec.img, param, (v.PType != PlotType.Plot2D ? new NuLib.EquImage[] { new NuLib.EquImage("x", NuLib.EquType.Variable),
-                    new NuLib.EquImage("y", NuLib.EquType.Variable) } : new NuLib.EquImage[] { new NuLib.EquImage("x", NuLib.EquType.Variable) }));
-                v.math.values = dec.values;
-            }
-            catch (Exception err)
-            {
-                if (err.InnerException != null)
-                {
-                    // The inner exception message holds the failing element index as text; errors
-                    // on the free x variable itself are not reported.
-                    int epos = Convert.ToInt32(err.InnerException.Message);
-                    if (dec.img[epos].Text != "x" || dec.img[epos].Type != NuLib.EquType.Variable)
-                    {
-                        v.math.dec_errorprovider_nu(err, epos, dec.img[epos]);
-                    }
-                }
-            }
+            // The plot's formula is evaluated by FunctionLoader2D/3D, with x (and y) left free.
             // Reset clears the view, which is why the transform was saved before it.
             v.Reset();            
 
@@ -208,13 +167,13 @@ namespace BelreRex
             {
                 try
                 {
-                    v.ren.v3d = v.FunctionLoader3D(param, dec);
+                    v.ren.v3d = v.FunctionLoader3D(param);
                 }
                 catch (System.Threading.ThreadAbortException)
                 {
-                    v.dec_errorprovider_nu(new torronex.SSException(torronex.Error.EvalStoped), -1, null);
+                    v.dec_errorprovider_nu(new EvaluationException(Errors.ProcessingInterruptedByUser), -1, null);
                 }
-                catch (ControlException ex1)
+                catch (RegionException ex1)
                 {
                     v.dec_errorprovider_nu(ex1, ex1.Position, ex1.Element);
                 }
@@ -246,13 +205,13 @@ namespace BelreRex
 
                 try
                 {
-                    v.ren.v2d = v.FunctionLoader2D(param, dec);
+                    v.ren.v2d = v.FunctionLoader2D(param);
                 }
                 catch (System.Threading.ThreadAbortException)
                 {
-                    v.dec_errorprovider_nu(new torronex.SSException(torronex.Error.EvalStoped), -1, null);
+                    v.dec_errorprovider_nu(new EvaluationException(Errors.ProcessingInterruptedByUser), -1, null);
                 }
-                catch (ControlException ex1)
+                catch (RegionException ex1)
                 {
                     v.dec_errorprovider_nu(ex1, ex1.Position, ex1.Element);
                 }
@@ -268,28 +227,31 @@ namespace BelreRex
             v.RePainter();
         }
 
-        internal void Definition(MathControl v, ParamWizard param)
+        internal void CalculationDefinition(MathControl v, Store param)
         {
-            NuLib.EquImage[] calc = null;
-            torronex.FractionType saveOldFractionSaveMode = torronex.LangSelection.fraction_ISO;
+            Term[] calc = null;
             v.values = null;
             v.ErrorText = "";
-            if (v.fraction_type != torronex.FractionType.NoMode)
-                torronex.LangSelection.fraction_ISO = v.fraction_type;
+            if (v.fraction_type != FractionsType.Undefined)
+                param.FractionsTypeNumeric = v.fraction_type;
+            // The control's optimization says how far the answer of a definition is worked out.
+            param.Optimization = v.Optimize;
 
             try
             {
-                dec = new Decision(v);
-                calc = dec.Common(v.IMG, param);
-                v.values = dec.values;
+                // Preprocessing registers the definitions in param; the ones this control made
+                // are the local ones.
+                calc = Decision.Preprocessing(v.Terms, ref param);
+                v.values = param.Local.ToArray();
+                // The value is worked out once, so that an error in it is shown on the control.
                 if (calc != null && calc.Length > 0)
-                    new NuLib.Equation().Calculate(calc).ToEI();
+                    Numeric.Expression.Calculate(calc, param);
             }
             catch (System.Threading.ThreadAbortException)
             {
-                v.dec_errorprovider_nu(new torronex.SSException(torronex.Error.EvalStoped), -1, null);
+                v.dec_errorprovider_nu(new EvaluationException(Errors.ProcessingInterruptedByUser), -1, null);
             }
-            catch (ControlException ex1)
+            catch (RegionException ex1)
             {
                 v.dec_errorprovider_nu(ex1, ex1.Position, ex1.Element);
             }
@@ -297,16 +259,14 @@ namespace BelreRex
             {
                 // An undefined variable is reported only if it is not one of the definition's own
                 // argument names. Function parameters like f(x) may leave x undefined on purpose.
-                if (ex is NuLib.VariableNotDefinedException && v.values != null && v.values.pars != null && calc != null)
+                if (ex is Numeric.VariableNotDefinedException && v.values != null && calc != null)
                 {
                     bool def = true;
-                    for (int i = v.values.pars.Length - 1; i >= 0 && def != false; i--)
+                    for (int i = v.values.Length - 1; i >= 0 && def != false; i--)
                     {
-                        if (v.values.pars[i].var == null)
-                            continue;
-                        for (int j = v.values.pars[i].var.Length - 1; j >= 0 && def != false; j--)
+                        for (int j = v.values[i].Variables.Length - 1; j >= 0 && def != false; j--)
                         {
-                            if (v.values.pars[i].var[j] == ((NuLib.VariableNotDefinedException)ex).Variable)
+                            if (v.values[i].Variables[j].Text == ((Numeric.VariableNotDefinedException)ex).Variable)
                                 def = false;
                         }
                     }
@@ -321,35 +281,8 @@ namespace BelreRex
                     v.dec_errorprovider_nu(ex, -1, null);
                 }
             }
-            // The block is marked evaluated even after an error, and the fraction mode is always
-            // restored here.
+            // The block is marked evaluated even after an error.
             v.InDate = true;
-            torronex.LangSelection.fraction_ISO = saveOldFractionSaveMode;
-        }
-
-        /// <summary>
-        /// Collects parameters only from evaluated math blocks above index; since blocks are
-        /// scanned in order, a later definition of the same name comes after an earlier one.
-        /// </summary>
-        public ParamWizard GetPreviouslyDefinedParams(int index)
-        {
-            System.Collections.ArrayList list = new System.Collections.ArrayList();
-            MathControl value;
-            for (int i = 0; i < index; i++)
-            {
-                if (controls[i] is MathControl)
-                {
-                    value = (MathControl)controls[i];
-                    if (value.values != null && value.Evaluate)
-                    {
-                        for (int j = 0; j < value.values.pars.Length; j++)
-                        {
-                            list.Add(new Parametr(value.values.pars[j].equ, value.values.pars[j].ans, value.values.pars[j].var, value.values.pars[j].type));
-                        }
-                    }
-                }
-            }
-            return new ParamWizard((Parametr[])list.ToArray(typeof(Parametr)));
         }
 
         public void ReEvaluate()
@@ -358,24 +291,25 @@ namespace BelreRex
             MathControl v = null;
             // Blocks are evaluated top to bottom, each seeing only definitions above it; a block
             // that is both a definition and an equation is treated as a definition.
-            for (int i = startIndex; i <= endIndex; i++)
+            for (int i = StartIndex; i <= EndIndex && i < Сontrols.Count; i++)
             {
-                if( ( controls[i] is MathControl ) && ( (MathControl)controls[i] ).Evaluate == true )
+                if( ( Сontrols[i] is MathControl ) && ( (MathControl)Сontrols[i] ).Evaluate == true )
                 {
-                    v = (MathControl)controls[i];
+                    v = (MathControl)Сontrols[i];
                     if (DoINeedToBeRecalculated(v, EquCheckType.OnlyDefinitions))
                     {
                         v.SetEvaluationState(true);
-                        Definition(v, GetPreviouslyDefinedParams(i));
+                        CalculationDefinition(v, GetPreviouslyDefinedParams(i));
                         v.SetEvaluationState(false);
                     }
                     else if (DoINeedToBeRecalculated(v, EquCheckType.OnlyEquals))
                     {
-                        // The last element chooses the mode: = gives numeric, — gives symbolic,
-                        // and anything else is skipped.
-                        if (v.IMG[v.IMG.Length - 1].Text == "=")
+                        // The = or — marker chooses the mode: = gives numeric, — gives symbolic.
+                        int mode = -1;
+                        Expression.IndexOf(v.Terms, new Term[] { new Term("=", TermType.Operator, 2), new Term("—", TermType.Operator, 2) }, ref mode);
+                        if (mode == 0)
                             tipRasch = CalculateType.Numeric;
-                        else if (v.IMG[v.IMG.Length - 1].Text == "—")
+                        else if (mode == 1)
                             tipRasch = CalculateType.Symbolic;
                         else
                             continue;
@@ -384,17 +318,18 @@ namespace BelreRex
                         v.SetEvaluationState(false);
                     }
                 }
-                else if( ( controls[i] is PlotControl ) && ( (PlotControl)controls[i] ).Evaluate )
+                else if( ( Сontrols[i] is PlotControl ) && ( (PlotControl)Сontrols[i] ).Evaluate )
                 {
-                    v = ( (PlotControl)controls[i] ).math;
+                    v = ( (PlotControl)Сontrols[i] ).math;
                     v.SetEvaluationState(true);
-                    CalculationPlot((PlotControl)controls[i], GetPreviouslyDefinedParams(i));
+                    CalculationPlot((PlotControl)Сontrols[i], GetPreviouslyDefinedParams(i));
                     v.SetEvaluationState(false);
                 }
             }
 
-            if (onEval != null)
-                onEval("finished");
+            // Regions of plugins (RegionEvaluable) are evaluated after the controls; this also
+            // raises onEvaluation("finished").
+            ReEvaluateRegions();
         }
 
         public static bool DoINeedToBeRecalculated(CommonControl value, EquCheckType type)
@@ -407,18 +342,18 @@ namespace BelreRex
             else if (value is MathControl && ((MathControl)value).Evaluate)
             {
                 MathControl mc = (MathControl)value;
-                NuLib.EquImage[] arr;
+                Term[] arr;
 
                 if (type == EquCheckType.OnlyDefinitions)
-                    arr = new NuLib.EquImage[] { new NuLib.EquImage(":", NuLib.EquType.Operator, 2), new NuLib.EquImage("←", NuLib.EquType.Operator, 2) };
+                    arr = new Term[] { new Term(":", TermType.Operator, 2), new Term("←", TermType.Operator, 2) };
                 else if(type == EquCheckType.OnlyEquals)
-                    arr = new NuLib.EquImage[] { new NuLib.EquImage("=", NuLib.EquType.Operator, 2), new NuLib.EquImage("—", NuLib.EquType.Operator, 2) };
+                    arr = new Term[] { new Term("=", TermType.Operator, 2), new Term("—", TermType.Operator, 2) };
                 else
-                    arr = new NuLib.EquImage[] { new NuLib.EquImage(":", NuLib.EquType.Operator, 2), new NuLib.EquImage("←", NuLib.EquType.Operator, 2), new NuLib.EquImage("=", NuLib.EquType.Operator, 2), new NuLib.EquImage("—", NuLib.EquType.Operator, 2) };
+                    arr = new Term[] { new Term(":", TermType.Operator, 2), new Term("←", TermType.Operator, 2), new Term("=", TermType.Operator, 2), new Term("—", TermType.Operator, 2) };
 
                 // The block qualifies if it contains any of the binary operators for the chosen
                 // check type.
-                if (mc.IndexOf(arr) != -1)
+                if (Expression.IndexOf(mc.Terms, arr) != -1)
                     return true;
             }
             return false;

@@ -1,4 +1,4 @@
-namespace BelreRex
+namespace TalviMex.Control
 {
     /// <summary>
     /// Holds information about a cursor status.

@@ -1,11 +1,16 @@
 using System;
 using torronex;
 
-namespace NuLib{
+namespace TalviMex.Math.Numeric
+{
+    using Math = System.Math;
+    using TalviMex.Manager;
+    using NuLib;
+
 /// <summary>
 /// Бесконечное и порою неопределённое число.
 /// </summary>
-public class TInfinity{
+public class TInfinity : BaseEntry{
     /// <summary>
     /// This field and den are null when inf is not val. Only read them after checking that inf is
     /// val.
@@ -28,7 +33,7 @@ public class TInfinity{
         this.inf = InfType.val;
     }
     public TInfinity(TDouble value) : this(value.D){}
-    public TInfinity(TDrob D){
+    public TInfinity(TFraction D){
         this.num = D.num;
         this.den = D.den;
         this.inf = InfType.val;
@@ -43,19 +48,19 @@ public class TInfinity{
     }
     public static implicit operator TInfinity(double value){ return new TInfinity(value); }
     public static implicit operator TInfinity(TDouble value){ return new TInfinity(value); }
-    public static implicit operator TInfinity(TDrob value){ return new TInfinity(value); }
+    public static implicit operator TInfinity(TFraction value){ return new TInfinity(value); }
     /// <summary>
     /// A TComplex or a TMatrix cannot be converted to this type and raises the conversion error.
     /// </summary>
     public static implicit operator TInfinity(TNumber value){
         if(value.obj is TDouble){
             return (TInfinity)(TDouble)value.obj;
-        }else if(value.obj is TDrob){
-            return (TInfinity)(TDrob)value.obj;
+        }else if(value.obj is TFraction){
+            return (TInfinity)(TFraction)value.obj;
         }else if(value.obj is TInfinity){
             return (TInfinity)value.obj;
         }else{
-            throw new Exception(Error.TypeConversionError);
+            throw new EvaluationException(Errors.TypeConversionError);
         }
     }
 
@@ -84,10 +89,10 @@ public class TInfinity{
             }else if(c2.inf == InfType.mInf){   // -∞
                 return new TNumber(InfType._inf);
             }else if(c2.inf == InfType.val){    // 0, спец. 0.0 и все др.вещ.
-                return new TDrob(c1.num, c1.den) + new TDrob(c2.num, c2.den);
+                return new TFraction(c1.num, c1.den) + new TFraction(c2.num, c2.den);
             }
         }
-        throw new Exception(Error.Uncertainty);
+        throw new EvaluationException(Errors.Uncertainty);
     }
 
     /// <summary>
@@ -112,10 +117,10 @@ public class TInfinity{
             }else if(c2.inf == InfType.mInf){   // -∞
                 return new TNumber(InfType.inf);
             }else if(c2.inf == InfType.val){    // 0, спец. 0.0 и все др.вещ.
-                return new TDrob(c1.num, c1.den) - new TDrob(c2.num, c2.den);
+                return new TFraction(c1.num, c1.den) - new TFraction(c2.num, c2.den);
             }
         }
-        throw new Exception(Error.Uncertainty);
+        throw new EvaluationException(Errors.Uncertainty);
     }
 
     public static TNumber operator *(TInfinity c1, TInfinity c2){
@@ -169,10 +174,10 @@ public class TInfinity{
                     return new TNumber(c1.num.D > 0 ? InfType._inf : InfType.inf);
                 }
             }else if(c2.inf == InfType.val){    // 0, спец. 0.0 и все др.вещ.
-                return new TDrob(c1.num, c1.den) * new TDrob(c2.num, c2.den);
+                return new TFraction(c1.num, c1.den) * new TFraction(c2.num, c2.den);
             }
         }
-        throw new Exception(Error.Uncertainty);
+        throw new EvaluationException(Errors.Uncertainty);
     }
 
     /// <summary>
@@ -194,10 +199,10 @@ public class TInfinity{
             }else if(c2.inf == InfType.mInf){   // -∞
                 return new TNumber((TDouble)0);
             }else if(c2.inf == InfType.val){    // 0, спец. 0.0 и все др.вещ.
-                return new TDrob(c1.num, c1.den) / new TDrob(c2.num, c2.den);
+                return new TFraction(c1.num, c1.den) / new TFraction(c2.num, c2.den);
             }
         }
-        throw new Exception(Error.Uncertainty);
+        throw new EvaluationException(Errors.Uncertainty);
     }
 
     /// <summary>
@@ -221,10 +226,10 @@ public class TInfinity{
             }else if(c2.inf == InfType.mInf){   // -∞
                 return true;
             }else if(c2.inf == InfType.val){    // 0, спец. 0.0 и все др.вещ.
-                return new TDrob(c1.num, c1.den) > new TDrob(c2.num, c2.den);
+                return new TFraction(c1.num, c1.den) > new TFraction(c2.num, c2.den);
             }
         }
-        throw new Exception(Error.Uncertainty);
+        throw new EvaluationException(Errors.Uncertainty);
     }
 
     public static bool operator <(TInfinity c1, TInfinity c2){
@@ -244,10 +249,10 @@ public class TInfinity{
             }else if(c2.inf == InfType.mInf){   // -∞
                 return false;
             }else if(c2.inf == InfType.val){    // 0, спец. 0.0 и все др.вещ.
-                return new TDrob(c1.num, c1.den) < new TDrob(c2.num, c2.den);
+                return new TFraction(c1.num, c1.den) < new TFraction(c2.num, c2.den);
             }
         }
-        throw new Exception(Error.Uncertainty);
+        throw new EvaluationException(Errors.Uncertainty);
     }
 
     public static bool operator ==(TInfinity c1, TInfinity c2){
@@ -267,11 +272,11 @@ public class TInfinity{
     public override int GetHashCode(){ return base.GetHashCode(); }
 
     /// <summary>
-    /// Values that are not real are rejected up front. Only TInfinity, TDouble and TDrob exponents
+    /// Values that are not real are rejected up front. Only TInfinity, TDouble and TFraction exponents
     /// can be handled.
     /// </summary>
     public TNumber Power(TNumber value){
-        if(value.obj is TInfinity || value.obj is TDouble || value.obj is TDrob){
+        if(value.obj is TInfinity || value.obj is TDouble || value.obj is TFraction){
             TInfinity n = (TInfinity)value;
             if(this.inf == InfType.inf){    // ∞
                 if(n.inf == InfType.inf){    // ∞
@@ -316,11 +321,11 @@ public class TInfinity{
                         return new TNumber((TDouble)0);
                     }
                 }else if(n.inf == InfType.val){    // 0, спец. 0.0 и все др.вещ.
-                    return new TNumber(new TDrob(num, den)).Power(new TDrob(n.num, n.den));
+                    return new TNumber(new TFraction(num, den)).Power(new TFraction(n.num, n.den));
                 }
             }
         }
-        throw new Exception(Error.Uncertainty);
+        throw new EvaluationException(Errors.Uncertainty);
     }
 
     public TNumber Sign(){
@@ -343,7 +348,7 @@ public class TInfinity{
                 return new TNumber(this).Factorial();
             }
         }else{
-            throw new Exception(Error.Uncertainty);
+            throw new EvaluationException(Errors.Uncertainty);
         }
     }
     public TNumber Sin(){
@@ -351,28 +356,28 @@ public class TInfinity{
         if(inf != InfType.mInf && inf != InfType.inf){ // ∞
             return new TNumber(this).Sin();
         }else{
-            throw new Exception(Error.Uncertainty);
+            throw new EvaluationException(Errors.Uncertainty);
         }
     }
     public TNumber Cos(){
         if(inf != InfType.mInf && inf != InfType.inf){ // ∞
             return new TNumber(this).Cos();
         }else{
-            throw new Exception(Error.Uncertainty);
+            throw new EvaluationException(Errors.Uncertainty);
         }
     }
     public TNumber Tan(){
         if(inf != InfType.mInf && inf != InfType.inf){ // ∞
             return new TNumber(this).Tan();
         }else{
-            throw new Exception(Error.Uncertainty);
+            throw new EvaluationException(Errors.Uncertainty);
         }
     }
     public TNumber Cot(){
         if(inf != InfType.mInf && inf != InfType.inf){ // ∞
             return new TNumber(this).Cot();
         }else{
-            throw new Exception(Error.Uncertainty);
+            throw new EvaluationException(Errors.Uncertainty);
         }
     }
 
@@ -457,17 +462,17 @@ public class TInfinity{
 
     /// <summary>
     /// Unlike the overload below, this does not check inf. An infinite value passes null num and
-    /// den to TDrob.
+    /// den to TFraction.
     /// </summary>
     public double ToDouble(bool control){
-        return new TDrob(num, den).ToDouble(control);
+        return new TFraction(num, den).ToDouble(control);
     }
 
-    public double ToDouble(){
+    public override double ToDouble(){
         if(inf == InfType.val){
-            return new TDrob(num, den).ToDouble();
+            return new TFraction(num, den).ToDouble();
         }else{
-            throw new Exception(Error.ArgumentMustBeRealNumber);
+            throw new EvaluationException(Errors.ArgumentMustBeRealNumber);
         }
     }
 
@@ -476,14 +481,22 @@ public class TInfinity{
         return a.Convert(this.ToString());
     }
 
-    public override string ToString(){
+    public override string ToString(int decimalPlaces, int exponentialThreshold, FractionsType fractionType, bool trailingZeros){
         if(inf == InfType.mInf){    // -∞
             return "-∞";
         }else if(inf == InfType.inf){ // ∞
             return "∞";
         }else{
-            return new TDrob(num, den).ToString();
+            return new TFraction(num, den).ToString(decimalPlaces, exponentialThreshold, fractionType, trailingZeros);
         }
+    }
+
+    public override BaseEntry Com(BaseEntry value){
+        return (new TNumber(this) + (TNumber)value).obj;
+    }
+
+    public override BaseEntry Clone(){
+        return new TInfinity(this);
     }
 }
 }

@@ -1,0 +1,2 @@
+// One class, one name (PLAN.md decision 2): Expression names torronex.Function as Functions.
+global using Functions = torronex.Function;

@@ -1,0 +1,12 @@
+namespace TalviMex.Math.Symbolic
+{
+    /// <summary>
+    /// STAND-IN: the real class returns strings the code hides (PLAN.md decision 6). This one
+    /// decodes nothing and returns an empty string, so the rules that rest on those strings do not
+    /// fire.
+    /// </summary>
+    internal static class TextResources
+    {
+        public static string ai(int value) => string.Empty;
+    }
+}

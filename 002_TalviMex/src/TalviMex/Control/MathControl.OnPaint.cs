@@ -86,6 +86,9 @@ namespace TalviMex.Control
 
             if (text.Length == 0 || text == "#")
             {
+                // The empty units place of a result (the right operand of "@", just before it in
+                // postfix order) shows only while the region has focus.
+                if (!Focused && Inc + 1 < terms.Length && terms[Inc + 1].Text == "@") return;
                 CustomFillRectangle(e, curFontClr, 1 + mem[Inc].Size.Width / 3, mem[Inc].Size.Height * 2 / 9 + 2,
                     mem[Inc].Size.Width / 3, mem[Inc].Size.Height / 2 - 1, Inc);
                 return;

@@ -118,16 +118,26 @@ namespace TalviMex.Manager
                 case @"≠":
                 case @"≤":
                 case @"≥":
+                // definition and the other relation and logic signs of the formula editor
+                case @"←":
+                case @"≡":
+                case @"|":
+                case @"&":
+                case @"¤":
                     return 0;
 
                 // сложение/вычитание
                 case @"+":
                 case @"-":
+                case @"%":
+                case @"±":
+                case @"$":
                     return 1;
 
                 // умножение/деление
                 case @"*":
                 case @"/":
+                case @"†":
                     return 2;
 
                 // степень
@@ -161,6 +171,8 @@ namespace TalviMex.Manager
                 // унарные операторы
                 case @"d":
                 case @"→":
+                case @"!":
+                case @"~":
                     return 8;
 
                 // после проверки не подходит ни под один символ,

@@ -26,29 +26,29 @@ namespace SpecialFunctions
 			if(name == Functions.Gamma || name == "Gamma")
 			{
 				CheckArguments(count == 1);
-				result = Approximations.GammaFunction(args[0], context).obj.ToTerms();
+				result = ToTerms(Approximations.GammaFunction(args[0], context));
 			}
 			else if(name == Functions.Int)
 			{
 				CheckArguments(count == 4);
-				result = Approximations.NumericIntegration(args[0], args[1], args[2], args[3], context).obj.ToTerms();
+				result = ToTerms(Approximations.NumericIntegration(args[0], args[1], args[2], args[3], context));
 			}
 			else if(name == Functions.Solve)
 			{
 				CheckArguments(count == 2 || count == 4);
 				if(count == 4)
 				{
-					result = Approximations.NumericSolve(args[0], args[1], args[2], args[3], context).obj.ToTerms();
+					result = ToTerms(Approximations.NumericSolve(args[0], args[1], args[2], args[3], context));
 				}
 				else if(args[1][args[1].Length - 1].Text == Functions.Mat)
 				{
 					// A vector of unknowns: the system is solved by Newton's method.
-					result = Approximations.NumericSolve(args, ref context).obj.ToTerms();
+					result = ToTerms(Approximations.NumericSolve(args, ref context));
 				}
 				else
 				{
 					// One unknown: its roots in the program's default range.
-					result = Approximations.NumericSolve(args[0], args[1], context).obj.ToTerms();
+					result = ToTerms(Approximations.NumericSolve(args[0], args[1], context));
 				}
 			}
 			else if(name == Functions.If || name == "if")
@@ -107,6 +107,37 @@ namespace SpecialFunctions
 				return false;
 			}
 			return true;
+		}
+
+		/// <summary>
+		/// Hands a computed number back as terms the way Approximations.P2F hands numbers to the
+		/// evaluator: a real value is one operand with its sign and in decimals, a matrix its
+		/// elements so, then its rows, columns and mat. Other values keep their written form.
+		/// </summary>
+		private static Term[] ToTerms(TNumber value)
+		{
+			TMatrix matrix = value.obj as TMatrix;
+			if(matrix == null)
+			{
+				if(value.obj is TDouble || value.obj is TFraction)
+				{
+					return new Term[] {new Term(MathMethods.LongNumber(value.obj.ToDouble()), TermType.Operand, 0)};
+				}
+				return value.obj.ToTerms();
+			}
+			int rows = matrix.unit.GetLength(0), cols = matrix.unit.GetLength(1);
+			List<Term> res = new List<Term>();
+			for(int i = 0; i < rows; i++)
+			{
+				for(int j = 0; j < cols; j++)
+				{
+					res.AddRange(ToTerms(matrix.unit[i, j]));
+				}
+			}
+			res.Add(new Term(rows.ToString(), TermType.Operand, 0));
+			res.Add(new Term(cols.ToString(), TermType.Operand, 0));
+			res.Add(new Term(Functions.Mat, TermType.Function, rows * cols + 2));
+			return res.ToArray();
 		}
 
 		/// <summary>

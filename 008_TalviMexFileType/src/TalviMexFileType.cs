@@ -123,7 +123,7 @@ namespace TalviMexFileType {
                         }
                         else if (xtr.NodeType == XmlNodeType.Text) {
                             if (xtr_element == "state") {
-                                context.pageState = Convert.ToBoolean(xtr.Value) ? WorksheetEditStatus.CanEdit : WorksheetEditStatus.ReadOnly;
+                                context.pageState = Convert.ToBoolean(xtr.Value) ? WorksheetEditStatus.Editable : WorksheetEditStatus.ReadOnly;
                             }
                             else if (xtr_element == "shortcut") {
                                 context.Shortcut = xtr.Value;
@@ -190,13 +190,13 @@ namespace TalviMexFileType {
                                         // are not converted.
                                         namingType = (nametype == 0) ? GlobalParams.namingEuro : GlobalParams.namingWorld;
                                     }
-                                    else if (xtr_element == "digitsAfterDecimalPoint") {
+                                    else if (xtr_element == "digitsafterdecimalpoint") {
                                         parsingContext.DecimalPlaces = Convert.ToInt32(xtr.Value);
                                     }
-                                    else if (xtr_element == "exponentThreshold") {
+                                    else if (xtr_element == "exponentthreshold") {
                                         parsingContext.ExponentialThreshold = Convert.ToInt32(xtr.Value);
                                     }
-                                    else if (xtr_element == "fractionDisplaceType") {
+                                    else if (xtr_element == "fractiondisplacetype") {
                                         switch (xtr.Value) {
                                             case "vertical":
                                                 parsingContext.FractionType = FractionsType.Vertical;
@@ -445,14 +445,14 @@ namespace TalviMexFileType {
                             if (xtr.GetAttribute("single") == "true") {
                                 if (!String.IsNullOrEmpty(xtr.GetAttribute("name")))
                                    region.Label = xtr.GetAttribute("name");
-                                region.Collapsed = true;
+                                region.collapsed = true;
                                 region.Single = true;
                             }
                             else if (xtr.GetAttribute("end") != "true") { // end-tag for areas not needed
                                 if (!String.IsNullOrEmpty(xtr.GetAttribute("name")))
                                     region.Label = xtr.GetAttribute("name");
                                 if (!String.IsNullOrEmpty(xtr.GetAttribute("editable")))
-                                    region.Evaluable = Convert.ToBoolean(xtr.GetAttribute("editable"));
+                                    region.evaluate = Convert.ToBoolean(xtr.GetAttribute("editable"));
                                 if (!String.IsNullOrEmpty(xtr.GetAttribute("password")))
                                     hide = Convert.ToBoolean(xtr.GetAttribute("password"));
 
@@ -462,8 +462,8 @@ namespace TalviMexFileType {
                                 else if (!String.IsNullOrEmpty(xtr.GetAttribute("collapse")))
                                     collapsed = Convert.ToBoolean(xtr.GetAttribute("collapse"));
 
-                                region.Collapsed = collapsed;
-                                region.Top = true;
+                                region.collapsed = collapsed;
+                                region.top = true;
                             }
                             region.Location = new Point(0, locationY + offset.Y);
                             regions.Add(region);
@@ -564,7 +564,7 @@ namespace TalviMexFileType {
 
                                         if (region is RegionEvaluable) {
                                             SubstituteTermsGroup substituteTerms = new SubstituteTermsGroup();
-                                            var afterEvalTerms = ReadRegionTranslate(xtr, namingType, TalviMex.Control.Worksheet.AssemblyFileName(info.Plugin), ref substituteTerms, (RegionEvaluable)region);
+                                            var afterEvalTerms = ReadRegionTranslate(xtr, namingType, Worksheet.AssemblyFileName(info.Plugin), ref substituteTerms, (RegionEvaluable)region);
 
                                             if (((RegionEvaluable)region).Description != null)
                                                 ((RegionEvaluable)region).Description.SetCurrentValue();
@@ -848,7 +848,7 @@ namespace TalviMexFileType {
             // above reduces the size.
             writer.Formatting = Formatting.Indented;
             writer.WriteStartDocument(true);
-            writer.WriteProcessingInstruction("TalviMex Studio", String.Concat("*ver.: ", GlobalParams.Info.Title, "; *date: ", GlobalParams.Info.Version.ToString(), "\""));
+            writer.WriteProcessingInstruction("TalviMex", String.Concat("*ver.: ", GlobalParams.Info.Title, "; *date: ", GlobalParams.Info.Version.ToString(), "\""));
             writer.WriteStartElement("file");
 
             if (context.outside) {
@@ -1175,7 +1175,9 @@ namespace TalviMexFileType {
 
             if (voidTerms.Length > 0) {
                 writer.WriteStartElement("speed");
-                writer.WriteAttributeString("type", ((OptimizationType)((RegionEvaluable)e.Current).Optimization).ToString().ToLower());
+                // Written under the names ReadRegionTranslate reads: "no", "opt", and any other for MinOpt.
+                OptimizationType optimization = ((RegionEvaluable)e.Current).Optimization;
+                writer.WriteAttributeString("type", optimization == OptimizationType.NoOpt ? "no" : optimization == OptimizationType.AutoOpt ? "opt" : "min");
 
                 WriteTerms(writer, e, voidTerms);
                 writer.WriteEndElement();
@@ -1213,7 +1215,7 @@ namespace TalviMexFileType {
                         break;
                     case TermType.Variable:
                         writer.WriteAttributeString("type", "u");
-                        isLeft = !Worksheet.IsDefinedByUser(e, terms[i], e.CurrentIndex) && TermInfo.IsPreserved(terms[i], GlobalParams.NamingType, ref terminfo);
+                        isLeft = !Worksheet.IsDefinedByUser(e, terms[i], e.CurrentIndex) && TermInfo.IsPreserved(terms[i], GlobalParams.NamingType, out terminfo);
                         if (isLeft)
                             writer.WriteAttributeString("protected", "true");
                         writer.WriteAttributeString("cntn", terms[i].ChildCount.ToString());
@@ -1282,8 +1284,8 @@ namespace TalviMexFileType {
         }
 
         void IPlugin.Initialize() {
-            // The only dependency declared is TalviMex.Manager from version 0.90.
-            this.dependences = new AssemblyInfo[] { new AssemblyInfo("TalviMex.Manager", new Version(0, 90), new Guid("f7fb009b-4f9e-4793-9c8f-41f7a2d2f3fd")) };
+            // The only dependency declared is the host program (GlobalParams.Info's GUID) from version 0.90.
+            this.dependences = new AssemblyInfo[] { new AssemblyInfo("TalviMex.Manager", new Version(0, 90), new Guid("2a2c1842-e921-404c-8a25-2ddf13b8fc5c")) };
             this.handleTypes = new FileType[] {
                 new FileType(
                     "CalcSaveFile", 

@@ -34,9 +34,8 @@ namespace TalviMex.Control
             get 
             {
                 System.Windows.Forms.IDataObject data = System.Windows.Forms.Clipboard.GetDataObject();
-                // GetDataObject may return null when the clipboard is empty, and then this line
-                // throws.
-                return data.GetDataPresent(System.Windows.Forms.DataFormats.UnicodeText);
+                // GetDataObject may return null when the clipboard is empty: nothing to paste.
+                return data != null && data.GetDataPresent(System.Windows.Forms.DataFormats.UnicodeText);
             }
         }
 

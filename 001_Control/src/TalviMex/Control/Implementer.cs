@@ -34,10 +34,10 @@ namespace TalviMex.Control
         {
             get
             {
-                // Only bitmap data is accepted; other clipboard formats such as a file list make
-                // this false.
+                // Only bitmap data is accepted; other clipboard formats such as a file list, or an
+                // empty clipboard (no data object), make this false.
                 IDataObject clipboardData = Clipboard.GetDataObject();
-                return clipboardData.GetDataPresent(DataFormats.Bitmap);
+                return clipboardData != null && clipboardData.GetDataPresent(DataFormats.Bitmap);
             }
         }
 

@@ -450,7 +450,7 @@ namespace TalviMex.Control
         {
             IDataObject clipboardObj = Clipboard.GetDataObject();
 
-            if (clipboardObj.GetDataPresent(DataFormats.Bitmap))
+            if (clipboardObj != null && clipboardObj.GetDataPresent(DataFormats.Bitmap))
             {
                 var image = (Bitmap)clipboardObj.GetData(DataFormats.Bitmap);
                 if (image != null)

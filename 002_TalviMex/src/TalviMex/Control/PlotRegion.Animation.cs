@@ -227,29 +227,19 @@ namespace TalviMex.Control
             {
                 List<Vertex2D[][]> frames2D = new List<Vertex2D[][]>();
                 List<Vertex3D[][,]> frames3D = new List<Vertex3D[][,]>();
-                Term[] formula = this.math.Terms;
-                try
+                for (int k = 0; k < FrameCount; k++)
                 {
-                    for (int k = 0; k < FrameCount; k++)
+                    // The variable is defined for the frame as a definition above the plot would
+                    // define it (the latest definition of a name wins), in a copy of the store.
+                    using (Store frame = new Store(store.Shared))
                     {
-                        Term[] terms = new Term[formula.Length];
-                        for (int i = formula.Length - 1; i >= 0; i--)
-                        {
-                            terms[i] = new Term(formula[i]);
-                            if (terms[i].Type == TermType.Operand && terms[i].Text == userFunction)
-                                terms[i].Text = MathMethods.LongNumber(FirstFrameValue + k * FrameValueStep);
-                        }
-                        // Calculate2D/Calculate3D read the formula from the editor.
-                        this.math.Terms = terms;
+                        frame.FractionsTypeNumeric = store.FractionsTypeNumeric;
+                        frame.AppendDefinition(userFunction, new Term[] { new Term(MathMethods.LongNumber(FirstFrameValue + k * FrameValueStep), TermType.Operand, 0) }, new Term[0]);
                         if (ren.PType == PlotType.Plot3D)
-                            frames3D.Add(Calculate3D(store));
+                            frames3D.Add(Calculate3D(frame));
                         else
-                            frames2D.Add(Calculate2D(store));
+                            frames2D.Add(Calculate2D(frame));
                     }
-                }
-                finally
-                {
-                    this.math.Terms = formula;
                 }
                 CuttingPlanesAngleA = frames2D.ToArray();
                 CuttingPlanesAngleB = frames3D.ToArray();

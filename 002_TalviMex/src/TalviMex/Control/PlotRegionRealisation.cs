@@ -700,7 +700,8 @@ namespace TalviMex.Control {
                 if (termsw[i][termsw[i].Length - 1].Text == Functions.Mat && termsw[i][termsw[i].Length - 1].Type == TermType.Function) {
                     points.AddRange(GetMatrixPoints2D(termsw[i], ans, width, height, rx, ry, x_min, y_min));
                 } else {
-                    points.AddRange(GetFunctionPoints2D(termsw[i], ans, width, height, rx, ry, x_min, y_min));
+                    // Null means the error has been shown; that part draws nothing.
+                    points.AddRange(GetFunctionPoints2D(termsw[i], ans, width, height, rx, ry, x_min, y_min) ?? new PlotPoint[0][]);
                 }
             }
             return points.ToArray();
@@ -864,9 +865,10 @@ namespace TalviMex.Control {
             System.Collections.Generic.List<PlotPoint3D[,]> result = new System.Collections.Generic.List<PlotPoint3D[,]>();
             for (int i = 0; i < simple; i++) {
                 if (termsw[i][termsw[i].Length - 1].Text == Functions.Mat && termsw[i][termsw[i].Length - 1].Type == TermType.Function) {
-                    result.AddRange(GetMatrixPoints3D(termsw[i], ans));
+                    result.AddRange(GetMatrixPoints3D(termsw[i], ans) ?? new PlotPoint3D[0][,]);
                 } else {
-                    result.AddRange(GetFunctionPoints3D(termsw[i], ans));
+                    // Null means the error has been shown; that part draws nothing.
+                    result.AddRange(GetFunctionPoints3D(termsw[i], ans) ?? new PlotPoint3D[0][,]);
                 }
 
             }

@@ -105,8 +105,9 @@ namespace TalviMex.Control
                 GlobalParams.StringsGUI[(int)StringsGUI.StringID.textregion_MenuItem],
                  new ButtonAction(this.createPlainText)
             );
-            // This only sets the text shown beside the command.
-            item.ShortcutKeyDisplayString = "Ctrl+T";
+            // This only sets the text shown beside the command (Implementer.2.cs's: Ctrl+T is the
+            // picture plugin's blank picture).
+            item.ShortcutKeyDisplayString = "Ctrl+Shift+T";
             item.Behavior = MenuButtonBehavior.CreateNewRegion;
             item.Icon = GlobalParams.GetImageFromResources(
                 Assembly.GetExecutingAssembly(), "newregion.ico"

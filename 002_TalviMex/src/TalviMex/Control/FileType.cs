@@ -36,7 +36,7 @@ namespace TalviMex.Control {
 		/// </summary>
 		public string JoinExtensions(){
 			string extList = string.Empty;
-			foreach (string ext in Extensions) extList += "*." + ext + ";";
+			foreach (string ext in Extensions) extList += "*" + ext + ";";
 			return extList.TrimEnd(';');
 		}
 	}

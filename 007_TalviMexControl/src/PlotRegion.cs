@@ -276,7 +276,9 @@ namespace TalviMex.Control
 
         void IPlugin.Initialize()
         {
-            this.dependence = new AssemblyInfo[] { new AssemblyInfo("PlotRegion", new Version(0, 90), new Guid("{07F05E4A-2284-4BEA-8BA8-CF4E6142D818}")) };
+            // The host application at version 0.90 or later is required, identified by its GUID
+            // (GlobalParams.Info).
+            this.dependence = new AssemblyInfo[] { new AssemblyInfo("PlotRegion", new Version(0, 90), new Guid("2a2c1842-e921-404c-8a25-2ddf13b8fc5c")) };
             // The plug-in contributes one top-level menu, which holds both region-creating
             // entries.
             MenuButton[] buttonArray = new MenuButton[1];

@@ -54,7 +54,7 @@ namespace TalviMex.Tests
             return (bool)picture.GetType().GetProperty("ReadOnly").GetValue(picture);
         }
 
-        static Bitmap Image(RegionBase picture)
+        internal static Bitmap Image(RegionBase picture)
         {
             return (Bitmap)picture.GetType().GetProperty("Image").GetValue(picture);
         }
@@ -140,7 +140,7 @@ namespace TalviMex.Tests
         }
 
         /// <summary>A worksheet with a definition, a result, a text and a picture.</summary>
-        static CanvasControl Worksheet()
+        internal static CanvasControl Worksheet()
         {
             CanvasControl canvas = new CanvasControl();
             MathControl definition = new MathControl();

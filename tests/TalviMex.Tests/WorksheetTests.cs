@@ -41,6 +41,11 @@ namespace TalviMex.Tests
         /// </summary>
         void Type(params string[] keys)
         {
+            Type(canvas, keys);
+        }
+
+        internal static void Type(CanvasControl canvas, params string[] keys)
+        {
             foreach (string key in keys)
             {
                 canvas.Insert(key);
@@ -59,13 +64,13 @@ namespace TalviMex.Tests
             return Assert.IsType<MathControl>(canvas.CanvasControls[index]);
         }
 
-        static string Text(Term[] terms)
+        internal static string Text(Term[] terms)
         {
             return string.Join(" ", terms.Select(t => t.Text));
         }
 
         /// <summary>The right side of the region's "=": its result.</summary>
-        static string Result(MathControl region)
+        internal static string Result(MathControl region)
         {
             int sign = Manager.Expression.IndexOf(region.Terms, new[] { new Term("=", TermType.Operator, 2) });
             Assert.NotEqual(-1, sign);

@@ -19,9 +19,21 @@ namespace torronex
 		}
 		static private readonly object namesLock = new object();
 		/// <summary>
+		/// Properties whose function GlobalParams.BuiltInFunctions lists under another name: the
+		/// property's name in lower case, then the world name of the built-in function.
+		/// </summary>
+		static private readonly string[,] builtInNames = {
+			{ "tg", "tan" }, { "ctg", "cot" }, { "sh", "sinh" }, { "ch", "cosh" }, { "th", "tanh" },
+			{ "cth", "coth" }, { "arsh", "asinh" }, { "arch", "acosh" }, { "arth", "atanh" },
+			{ "arcth", "acoth" }, { "arcsin", "asin" }, { "arccos", "acos" }, { "arctg", "atan" },
+			{ "arcctg", "acot" } };
+		/// <summary>
 		/// The current language's function names. Nothing loads them at run time, so while there
 		/// are none the table is made from the names of this class's properties in lower case,
-		/// each at the index its property reads.
+		/// each at the index its property reads. A function that GlobalParams.BuiltInFunctions
+		/// lists (what dynamic assistance offers) takes the name it has there under the current
+		/// naming (GlobalParams.NamingType), e.g. Tg "tan", Sin "sin" or "sen". Before the
+		/// language is loaded there is no such list: the names are then not kept.
 		/// </summary>
 		static private string[] Names
 		{
@@ -34,6 +46,8 @@ namespace torronex
 						// While the table is empty each property returns "function" and its
 						// index, which tells where its name goes.
 						LangSelection.FunctionName = new string[0];
+						bool builtIn = TalviMex.Manager.GlobalParams.StringsFunctionsDescription != null;
+						string[] world = builtIn ? TalviMex.Manager.GlobalParams.TypeWORLD : new string[0];
 						string[] names = new string[0];
 						foreach ( System.Reflection.PropertyInfo p in typeof( Function ).GetProperties( System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public ) )
 						{
@@ -41,8 +55,13 @@ namespace torronex
 							if ( names.Length <= i )
 								Array.Resize( ref names, i + 1 );
 							names[i] = p.Name.ToLowerInvariant();
+							for ( int k = 0 ; k < builtInNames.GetLength( 0 ) ; k++ )
+								if ( builtInNames[k, 0] == names[i] ) names[i] = builtInNames[k, 1];
+							int w = Array.IndexOf( world, names[i] );
+							if ( w >= 0 ) names[i] = TalviMex.Manager.GlobalParams.BuiltInFunctions[w].Text;
 						}
-						LangSelection.FunctionName = names;
+						LangSelection.FunctionName = builtIn ? names : null;
+						return names;
 					}
 					return LangSelection.FunctionName;
 				}

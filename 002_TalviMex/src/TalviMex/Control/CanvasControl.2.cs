@@ -908,6 +908,9 @@ namespace TalviMex.Control
             }
 
             this.PageStatusManager(false);
+            // Raises MouseUp, as OnMouseDown and OnMouseMove raise theirs: the host offers a
+            // region's context menu on it.
+            base.OnMouseUp(e);
         }
 
         /// <summary>Перемещает выбранный элемент при выполнении `MouseUp`</summary>

@@ -852,6 +852,13 @@ namespace TalviMex.Control
                         ReCalc(cInd, cInd);
                     }
                 }
+                else if (sender is RegionEvaluable)
+                {
+                    // A region of a plugin (e.g. a plot region) is evaluated alone, with the
+                    // definitions above it.
+                    int iRegion = controls.IndexOf(sender);
+                    ReCalc(iRegion, iRegion);
+                }
 
                 if (e == CalculateType.Ending)
                 {

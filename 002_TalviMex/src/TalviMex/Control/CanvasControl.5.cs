@@ -313,6 +313,14 @@ namespace TalviMex.Control
                         writer.WriteEndElement();
                         writer.WriteEndElement();
                     }
+                    else
+                    {
+                        // A region of a plugin writes its own content in an element named after
+                        // the plugin's file, as the worksheet file plugin (008) writes it.
+                        writer.WriteStartElement(AssemblyFileName(current));
+                        current.ToXml(writer, new FileParsingContext());
+                        writer.WriteEndElement();
+                    }
                     writer.WriteEndElement();
                 }
             }

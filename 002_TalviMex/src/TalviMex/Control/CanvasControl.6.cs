@@ -200,8 +200,8 @@ namespace TalviMex.Control
                                         if (t == "functions")
                                         {
                                             // The functions type stays local and is passed to each
-                                            // expression reader. Precision, angle and fractions,
-                                            // by contrast, go straight into the globals and are
+                                            // expression reader. Precision, angle, fractions and
+                                            // recalculation, by contrast, go straight into the globals and are
                                             // not restored afterwards.
                                             funtions_type = Convert.ToInt32(reader.Value);
                                         }
@@ -240,6 +240,10 @@ namespace TalviMex.Control
                                                     GlobalParams.FractionsTypeNumeric = FractionsType.Auto;
                                                     break;
                                             }
+                                        }
+                                        else if (t == "recalculation")
+                                        {
+                                            GlobalParams.IsAutoReCalc = Convert.ToBoolean(reader.Value);
                                         }
                                     }
                                 }
@@ -779,6 +783,20 @@ namespace TalviMex.Control
                                     a.Selected = (!outside) ? true : false;
                                     a.RePainter();
                                 }
+                            }
+                            // A plugin region (SaveToXML names its element after the plugin's file) reads its
+                            // own content; a picture of the picture plugin reads the built-in picture's raw too.
+                            else if (reader.NodeType == XmlNodeType.Element && CustomRegionPlugins.Exists(info => info.Enabled && AssemblyFileName(info.Plugin) == reader.Name.ToLower()))
+                            {
+                                GlobalParams.FontHeight = font_size;
+                                GlobalParams.ControlColors = new Color[] { Color.FromArgb(color), GlobalParams.ControlColors[1], Color.FromArgb(background_color), GlobalParams.ControlColors[3], GlobalParams.ControlColors[4] };
+                                CommonControl region = ((IPluginCustomRegion)CustomRegionPlugins.Find(info => info.Enabled && AssemblyFileName(info.Plugin) == reader.Name.ToLower()).Plugin).CreateNew();
+                                region.Size = new Size(width, height);
+                                region.Border = border;
+                                cn = ElementCreater(region, new Point(left + mousePlace.X, top + mousePlace.Y), true, false, false, !outside);
+                                region.FromXml(reader, new FileParsingContext());
+                                region.Selected = !outside;
+                                region.RePainter();
                             }
                             else if (reader.NodeType == XmlNodeType.Element && reader.Name.ToLower() == "picture")
                             {

@@ -1060,8 +1060,9 @@ namespace TalviMex.Control
 
 				// Rubber-band test against rc using the same collapsed-area offsets as painting.
 				// Regions listed in selected_controls_ctrl end in the opposite state of the hit
-				// test. The other regions follow it.
-				if (value == SelectionType.Testing)
+				// test. The other regions follow it. Testing changes no region: it only collects
+				// the selected ones.
+				if (value == SelectionType.ByRectangle)
 				{
 					bool needSelect =
 						rc.Left <= (ctrl.Right - Xbar.Value) &&

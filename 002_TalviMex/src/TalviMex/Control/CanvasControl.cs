@@ -576,7 +576,8 @@ namespace TalviMex.Control
 
             if (e.KeyData == (Keys.P | Keys.Shift | Keys.Control)) Insert("π");
             else if (e.KeyData == (Keys.Z | Keys.Shift | Keys.Control)) Insert("∞");
-            else if (e.Control && e.KeyValue == 190) Insert("—");
+            // KeyCode, not KeyValue: under Mono KeyValue carries the modifier bits too.
+            else if (e.Control && (int)e.KeyCode == 190) Insert("—");
             else if (e.KeyData == (Keys.Space | Keys.Control))
             {
                 // Ctrl+Space accepts the highlighted suggestion if the list is open, and opens the
@@ -584,7 +585,7 @@ namespace TalviMex.Control
                 if (this.vl.Visible) Insert("ENTER");
                 else ShowDynamicAssistance(null);
             }
-            else if (e.Control && e.KeyValue == 220) Insert(Function.Nthroot + "(");
+            else if (e.Control && (int)e.KeyCode == 220) Insert(Function.Nthroot + "(");
             else if (e.KeyData == (Keys.LButton | Keys.ShiftKey | Keys.Space | Keys.Control)) Insert(Function.Transpose + "(");
             else if (e.KeyData == (Keys.LButton | Keys.RButton | Keys.ShiftKey | Keys.Space | Keys.Control)) Insert("≠");
             else if (e.KeyData == (Keys.Back | Keys.ShiftKey | Keys.Space | Keys.Control)) Insert("†");
@@ -735,6 +736,13 @@ namespace TalviMex.Control
                                 // the page.
                                 return;
                             }
+                        }
+                        // A plot region of the plot plugin zooms the same way over its canvas.
+                        if (controls[i] is PlotRegion && controls[i].Focused && pageState == CanvasEditStatus.Editable)
+                        {
+                            if (((PlotRegion)controls[i]).Zoom(new Point(pnt.X - controls[i].Location.X + Xbar.Value - 4,
+                                            pnt.Y - controls[i].Location.Y + Ybar.Value - 4), wheel))
+                                return;
                         }
                     }
                 }

@@ -557,19 +557,20 @@ namespace TalviMex.Control
 
                                                                                         // Layout of the built expression: side elements
                                                                                         // first, then the one selected element, then the
-                                                                                        // operator named after the command (lower-case
+                                                                                        // function named after the command (lower-case
                                                                                         // "diff" or "solve"). The array length is
                                                                                         // sideElements.Length + 2.
                                                                                         iitmp2 = new Term[sideElements.Length + 2];
                                                                                         for (; imgindex < sideElements.Length; imgindex++) iitmp2[imgindex] = new Term(sideElements[imgindex]);
                                                                                         // imgindex now equals sideElements.Length. The
                                                                                         // post-increment leaves it pointing at the last
-                                                                                        // slot, which is reserved for the operator.
+                                                                                        // slot, which is reserved for the function.
                                                                                         iitmp2[imgindex++] = new Term(sels[0]);
-                                                                                        // The operator is binary (two children) for DIFF and
-                                                                                        // SOLVE, and unary for INVERT and DET below.
-                                                                                        // Each command name travels as the operator text.
-                                                                                        iitmp2[imgindex] = new Term(impv, TermType.Operator, 2);
+                                                                                        // The function takes two arguments for DIFF and
+                                                                                        // SOLVE, and one for INVERT and DET below: the
+                                                                                        // evaluator's Functions.Diff, Solve (plugins),
+                                                                                        // Invert and Det, which bear the command's name.
+                                                                                        iitmp2[imgindex] = new Term(impv, TermType.Function, 2);
                                                                                         if (value == "SOLVE")
                                                                                             iitmp2 = Decision.NumericCalculation(iitmp2, ref pw).obj.ToTerms();
                                                                                         if (value == "DIFF")
@@ -586,14 +587,14 @@ namespace TalviMex.Control
                                                                                             else
                                                                                             {
                                                                                                 // INVERT and DET reach this branch. The selection is
-                                                                                                // copied and the lower-case command operator is
+                                                                                                // copied and the lower-case command function is
                                                                                                 // appended, so the array has sels.Length + 1
                                                                                                 // elements.
                                                                                                 iitmp2 = new Term[sels.Length + 1];
 
                                                                                                 for (; imgindex < sels.Length; imgindex++) iitmp2[imgindex] = new Term(sels[imgindex]);
 
-                                                                                                iitmp2[imgindex] = new Term(impv, TermType.Operator, 1);
+                                                                                                iitmp2[imgindex] = new Term(impv, TermType.Function, 1);
 
                                                                                                 // Numeric evaluation is tried first; symbolic
                                                                                                 // evaluation is the fallback when it throws.

@@ -515,7 +515,19 @@ namespace TalviMex.Control
                 }
                 else if (terms[Inc].Type == TermType.Bracket)
                 {
-                    if (terms[Inc].Text == "(")
+                    // The invisible bracket "{" (a fraction's part, an exponent, and in symbolic
+                    // results also a factor: 2*{x^2}, {a+b}*{a-b}) is drawn as parentheses around
+                    // a sum or difference, unless it is a fraction's part or an exponent, whose
+                    // place shows it. Its parent is the first later term that takes more
+                    // operands than were pushed after it.
+                    Term enclosed = terms[finish[finishNum - 1].Priority];
+                    bool shown = terms[Inc].Text == "{" && enclosed.Type == TermType.Operator && MathMethods.Priority(enclosed.Text) <= 1;
+                    int above = 0, parent = Inc + 1;
+                    for (; shown && parent < terms.Length && terms[parent].ChildCount <= above; parent++)
+                        above += 1 - terms[parent].ChildCount;
+                    if (shown && parent < terms.Length && (terms[parent].Text == "/" || terms[parent].Text == "^" && above == 0))
+                        shown = false;
+                    if (terms[Inc].Text == "(" || shown)
                     {
                         // The parentheses take 4 px on each side and 1 px above and below the
                         // enclosed term.
@@ -526,6 +538,15 @@ namespace TalviMex.Control
                         Point[] points = new Point[1];
                         points[0] = new Point(4, center - finish[finishNum - 1].Center + 1);
                         DrawWizard(width, height, points, Inc, center + 1);
+                        mem[Inc].Text = "(";
+                    }
+                    else if (terms[Inc].Text == "{")
+                    {
+                        // Around anything else it takes no room: its box is the enclosed term's,
+                        // so it is measured, walked and selected like any term, and nothing of it
+                        // is drawn.
+                        Point[] points = new Point[1];
+                        DrawWizard(finish[finishNum - 1].Size.Width, finish[finishNum - 1].Size.Height, points, Inc, finish[finishNum - 1].Center);
                     }
                 }
             }

@@ -59,7 +59,7 @@ namespace TalviMex.Control
                     case TermType.Operator: PaintOperator(e); break;
                     case TermType.Function: PaintFunction(e); break;
                     case TermType.Bracket:
-                        if (terms[Inc].Text == "(") PaintBrackets(e, 0, mem[Inc].Size.Width - 4, 0, mem[Inc].Size.Height, Inc);
+                        if (mem[Inc].Text == "(") PaintBrackets(e, 0, mem[Inc].Size.Width - 4, 0, mem[Inc].Size.Height, Inc);
                         break;
                 }
             }
@@ -344,8 +344,12 @@ namespace TalviMex.Control
             Pen p = pen[curLineClr];
             int x = e.ClipRectangle.X + mem[memNo].Location.X;
             int y = e.ClipRectangle.Y + mem[memNo].Location.Y + top;
-            e.Graphics.DrawArc(p, x + left + 1, y, 6, height - 1, 100, 160);
-            e.Graphics.DrawArc(p, x + right - 4, y, 6, height - 1, -80, 160);
+            // Each arc ends at the ellipse's points of parametric angle 100° and 260°. GDI+ takes
+            // the angles from the centre, which on this narrow ellipse would leave a tall bracket
+            // (a matrix) shorter than its content, so they are converted.
+            float start = (float)(System.Math.Atan2((height - 1) * System.Math.Sin(System.Math.PI * 100 / 180), 6 * System.Math.Cos(System.Math.PI * 100 / 180)) * 180 / System.Math.PI);
+            e.Graphics.DrawArc(p, x + left + 1, y, 6, height - 1, start, 2 * (180 - start));
+            e.Graphics.DrawArc(p, x + right - 4, y, 6, height - 1, start - 180, 2 * (180 - start));
         }
 
         /// <summary>

@@ -41,11 +41,16 @@ namespace TalviMex.Control
         public override void FromXml(XmlTextReader reader, FileParsingContext parsingContext)
         {
             string endElement = reader.Name;
+            // The file's settings (its decimal places, exponent threshold and fraction mode) hold
+            // for the region unless it states its own fraction mode.
+            DecimalPlaces = parsingContext.DecimalPlaces;
+            ExponentialThreshold = parsingContext.ExponentialThreshold;
             switch (reader.GetAttribute("fraction-type"))
             {
                 case "auto": fraction_type = FractionsType.Auto; break;
                 case "fraction": fraction_type = FractionsType.Fraction; break;
                 case "none": fraction_type = FractionsType.Decimal; break;
+                default: fraction_type = parsingContext.FractionType; break;
             }
             if (!string.IsNullOrEmpty(reader.GetAttribute("evaluate")))
                 Evaluate = Convert.ToBoolean(reader.GetAttribute("evaluate"));

@@ -134,8 +134,9 @@ namespace TalviMex.Control
 
         public bool InEvaluation
         {
-            // The control counts as evaluating while the flag is set or the timer is running.
-            get { return inEvaluation || inEvaluationTimer.Enabled ; }
+            // The control shows as evaluating once the timer has set the flag, so an evaluation
+            // shorter than the timer's delay draws no frame (and leaves none behind).
+            get { return inEvaluation; }
             set
             {
                 if (value)

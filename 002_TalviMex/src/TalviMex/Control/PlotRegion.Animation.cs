@@ -9,12 +9,17 @@ namespace TalviMex.Control
     /// <summary>
     /// What the plot plugin (007) asks of a plot region: the kind of plot to start with, the
     /// animation over one variable of the formula (frames computed with that variable set to each
-    /// of a row of values, stepped by a shared timer), and the pictures for export.
+    /// of a row of values, stepped by a shared timer), and the pictures for export; and the wheel
+    /// zoom the worksheet gives it.
     /// </summary>
     public partial class PlotRegion
     {
-        /// <summary>The values the animation variable takes, one frame each: -10, -9, ..., 10.</summary>
-        const double FirstFrameValue = -10;
+        /// <summary>
+        /// The values the animation variable takes, one frame each: 0, 1, ..., 20. (A negative
+        /// number would reach the evaluator as a sign, an operator, and operators go through the
+        /// hidden strings.)
+        /// </summary>
+        const double FirstFrameValue = 0;
         const double FrameValueStep = 1;
         const int FrameCount = 21;
 
@@ -173,6 +178,25 @@ namespace TalviMex.Control
         public void SetDefaultCoordSys()
         {
             SetDefaultCoordSys(true);
+        }
+
+        /// <summary>
+        /// The mouse wheel at point (in the region's coordinates): over the canvas it zooms the
+        /// plot by 10% a notch, as the worksheet zooms a PlotControl, and a 2D plot is evaluated
+        /// again for its new range. Returns false elsewhere, where the page scrolls instead.
+        /// </summary>
+        public bool Zoom(Point point, int wheel)
+        {
+            if (GetRegionType(point) != "@RG")
+                return false;
+            double factor = wheel > 0 ? 1.1 : 0.9;
+            ren.Scale(factor, factor, factor);
+            ren.Actualize();
+            if (ren.PType == PlotType.Plot2D)
+                EvaluateClick();
+            RefreshCanvas();
+            RePainter();
+            return true;
         }
 
         /// <summary>Asks for the region to be evaluated again.</summary>

@@ -46,7 +46,8 @@ namespace TalviMex.Control
                     Bold = Convert.ToBoolean(reader.GetAttribute("bold"));
                     Underline = Convert.ToBoolean(reader.GetAttribute("underline"));
                     Italic = Convert.ToBoolean(reader.GetAttribute("italic"));
-                    link = reader.GetAttribute("href");
+                    // No href is no link: the region's empty link, not null.
+                    link = reader.GetAttribute("href") ?? "";
                     if (!string.IsNullOrEmpty(reader.GetAttribute("font-name")))
                         FontName = reader.GetAttribute("font-name");
                     SetText(reader.ReadString(), lang);

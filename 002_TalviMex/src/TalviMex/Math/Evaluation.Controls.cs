@@ -102,7 +102,9 @@ namespace TalviMex.Math
                         param.FractionsTypeNumeric = v.fraction_type;
                     try
                     {
-                        res = Decision.NumericCalculation(img, ref param).obj.ToTerms();
+                        // The result is written with the region's decimal places and exponent
+                        // threshold (its context menu sets them) and the fraction mode in force.
+                        res = Decision.NumericCalculation(img, ref param).obj.ToTerms(v.DecimalPlaces, v.ExponentialThreshold, param.FractionsTypeNumeric, false);
                         v.ShowResult(img, res, value);
                         return true;
                     }

@@ -484,6 +484,8 @@ namespace TalviMex.Manager
                 cur_namingType = value;
                 foreach (TermInfo inf in BuiltInFunctions)  
                      inf.NameGuid = cur_namingType ;
+                // torronex.Function takes these names again on its next use.
+                torronex.LangSelection.FunctionName = null;
                 // Only plugins that are enabled at this moment are switched. A plugin enabled
                 // later keeps its old naming until NamingType changes again.
                 foreach (PluginInfo inf in Plugins)

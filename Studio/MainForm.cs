@@ -17,7 +17,6 @@ namespace TalviMex
         const string SheetFilter = "TalviMex Studio (*.sm)|*.sm";
 
         CanvasControl canvas;
-        string fileName;
 
         public MainForm()
         {
@@ -28,7 +27,8 @@ namespace TalviMex
             ToolStripMenuItem file = new ToolStripMenuItem("File");
             file.DropDownItems.Add("New", null, (sender, e) => SetCanvas(new CanvasControl(), null));
             file.DropDownItems.Add("Open...", null, (sender, e) => Open());
-            file.DropDownItems.Add("Save", null, (sender, e) => Save(fileName));
+            // The worksheet keeps the name of its file, also when a link opens another one in its place.
+            file.DropDownItems.Add("Save", null, (sender, e) => Save(string.IsNullOrEmpty(canvas.selfFile) ? null : canvas.selfFile));
             file.DropDownItems.Add("Save As...", null, (sender, e) => Save(null));
             menu.Items.Add(file);
             foreach (PluginInfo info in CanvasControl.CustomRegionPlugins)
@@ -57,7 +57,7 @@ namespace TalviMex
             canvas.MouseUp += Canvas_MouseUp;
             Controls.Add(canvas);
             canvas.BringToFront();
-            fileName = name;
+            canvas.selfFile = name ?? string.Empty;
             Text = (name == null ? string.Empty : Path.GetFileName(name) + " - ") + GlobalParams.Info.Title;
             canvas.Focus();
         }
@@ -208,8 +208,12 @@ namespace TalviMex
                     IPluginOpenFileTypes plugin = (IPluginOpenFileTypes)PluginFor(context, FileBehavior.Open);
                     if (plugin == null)
                     {
+                        // OpenXML shows its own error.
                         if (!opened.OpenXML(dialog.FileName, true, false))
-                            throw new EvaluationException(Errors.FileHasWrongFormat);
+                        {
+                            opened.Dispose();
+                            return;
+                        }
                     }
                     else
                     {
@@ -220,12 +224,13 @@ namespace TalviMex
                         opened.PageModel = context.PageModel;
                         foreach (CommonControl region in regions)
                             opened.AddPluginRegion(region, region.Location, false, false);
+                        opened.ReCalcInThread(0, opened.CanvasControls.Count - 1);
                     }
                 }
                 catch (Exception e)
                 {
                     opened.Dispose();
-                    MessageBox.Show(this, EvaluationException.GetErrorText(Errors.FileHasWrongFormat) + Environment.NewLine + e.Message, GlobalParams.Info.Title);
+                    MessageBox.Show(this, e is EvaluationException ? e.Message : EvaluationException.GetErrorText(Errors.FileHasWrongFormat) + Environment.NewLine + e.Message, GlobalParams.Info.Title);
                     return;
                 }
                 SetCanvas(opened, dialog.FileName);
@@ -256,7 +261,7 @@ namespace TalviMex
             // An export is not the worksheet's file: Save goes on writing the file it was opened from or saved to.
             if (plugin == null || PluginFor(context, FileBehavior.Open) != null)
             {
-                fileName = name;
+                canvas.selfFile = name;
                 Text = Path.GetFileName(name) + " - " + GlobalParams.Info.Title;
             }
         }

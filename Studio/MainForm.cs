@@ -36,6 +36,12 @@ namespace TalviMex
                     foreach (MenuButton button in ((IPluginCustomRegion)info.Plugin).MenuItems)
                         menu.Items.Add(MenuItem(button, null));
             SetCanvas(new CanvasControl(), null);
+            // What a plot's export reports: the file written, or why it failed.
+            StatusStrip status = new StatusStrip();
+            ToolStripStatusLabel statusText = new ToolStripStatusLabel();
+            status.Items.Add(statusText);
+            PlotRegion.StatusChanged += (region, text) => statusText.Text = text;
+            Controls.Add(status);
             Controls.Add(menu);
             MainMenuStrip = menu;
             // The worksheet scrolls through its own OnMouseWheel, which is not the Control override.
@@ -83,6 +89,14 @@ namespace TalviMex
                 item.Click += (sender, e) =>
                 {
                     MenuButtonArgs args = new MenuButtonArgs { MenuButton = button, CurrentRegion = region };
+                    // A button that saves names the file types it writes; the path chosen goes with it.
+                    if (!string.IsNullOrEmpty(button.SaveFileFilter))
+                        using (SaveFileDialog dialog = new SaveFileDialog { Filter = button.SaveFileFilter })
+                        {
+                            if (dialog.ShowDialog(this) != DialogResult.OK)
+                                return;
+                            args.DialogPath = dialog.FileName;
+                        }
                     button.Action(args);
                     if (region != null)
                         region.Invalidate();
@@ -129,8 +143,11 @@ namespace TalviMex
             // The worksheet pastes its own data, text and pictures; anything else is offered to the plugins.
             if (keyData == (Keys.Control | Keys.V) && canvas.Focused)
             {
+                // Reading the clipboard lets the key's release through under X11, so the paste is sent from here.
                 IDataObject data = Clipboard.GetDataObject();
-                if (data != null && !data.GetDataPresent("MemoryStream") && !data.GetDataPresent(DataFormats.Text) && !data.GetDataPresent(DataFormats.Bitmap))
+                if (data == null || data.GetDataPresent("MemoryStream") || data.GetDataPresent(DataFormats.Text) || data.GetDataPresent(DataFormats.Bitmap))
+                    canvas.Insert("PASTE");
+                else
                 {
                     foreach (PluginInfo info in CanvasControl.CustomRegionPlugins)
                     {
@@ -144,8 +161,8 @@ namespace TalviMex
                             break;
                         }
                     }
-                    return true;
                 }
+                return true;
             }
             return base.ProcessCmdKey(ref msg, keyData);
         }

@@ -49,7 +49,14 @@ namespace TalviMex.Tests
             for (int i = 1; i <= 5; i++)
                 Mouse("OnMouseMove", new Point(from.X + (to.X - from.X) * i / 5, from.Y + (to.Y - from.Y) * i / 5));
             Mouse("OnMouseUp", to);
-            Type();
+            // As after a key: until the evaluation and the smooth move have ended.
+            DateTime until = DateTime.Now.AddSeconds(30);
+            do
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+                Assert.True(DateTime.Now < until, "evaluation did not end");
+            } while (canvas.IsEvalutionInProgress || !CommonControl.ReadyToChangeLocation());
         }
 
         void Mouse(string handler, Point at)

@@ -569,6 +569,41 @@ namespace TalviMex.Control
                 }
             }
         }
+
+        /// <summary>
+        /// Puts the highlighted completion in place of the name at the caret of the current
+        /// formula; a function comes with its brackets and argument places. Returns false and
+        /// changes nothing when the highlighted item does not start with that name (the list
+        /// still shows while other terms are typed).
+        /// </summary>
+        private bool AcceptDynamicAssistanceItem()
+        {
+            if (current == -1 || !(controls[current] is MathControl) || vl.SelectedIndex == -1 || !(vl.Items[vl.SelectedIndex] is DynamicAssistanceItem))
+                return false;
+            MathControl mc = (MathControl)controls[current];
+            DynamicAssistanceItem item = (DynamicAssistanceItem)vl.Items[vl.SelectedIndex];
+            string typed = mc.Terms[mc.watch[0]].Text.TrimStart('\'');
+            if (typed == "#" || !item.Name.TrimStart('\'').StartsWith(typed, StringComparison.OrdinalIgnoreCase))
+                return false;
+            HideDynamicAssistance();
+            if (item.IsFunction && mc.Terms[mc.watch[0]].Type != TermType.Function)
+            {
+                // The typed name gives way to the placeholder, which the function then fills.
+                mc.SetTermText(mc.watch[0], "#", TermType.Number);
+                mc.watch[1] = 0;
+                mc.Action(item.Name + "(" + new string(GlobalParams.ArgumentsSeparator, System.Math.Max(0, item.ChildCount - 1)));
+            }
+            else
+            {
+                mc.SetTermText(mc.watch[0], item.Name);
+                mc.watch[1] = item.Name.Length - 1;
+                mc.InDate = false;
+                mc.PrePainter();
+                mc.RePainter();
+            }
+            return true;
+        }
+
         /// <summary>
         /// Shows or updates the completion list. The list is rebuilt only while it is hidden. While
         /// it is visible, only the selection and size follow the text being typed.

@@ -30,6 +30,19 @@ namespace TalviMex.Control
             }
             else
             {
+                // While the completion list is open, ENTER (sent by Ctrl+Space) and TAB (sent by a
+                // double click on the list) put its highlighted item in place of the name typed;
+                // Ctrl+Space with nothing to take closes the list.
+                if (vl.Visible && (value == "TAB" || value == "ENTER"))
+                {
+                    if (AcceptDynamicAssistanceItem())
+                        return;
+                    if (value == "ENTER")
+                    {
+                        HideDynamicAssistance();
+                        return;
+                    }
+                }
                 if (value.StartsWith("insert|"))
                 {
                     try
@@ -252,6 +265,33 @@ namespace TalviMex.Control
                                 if (current == -1 && (value == "{" || value == "}" || value == ")" || value == "#" || value == "\""))
                                 {
                                     Insert("INSERTTEXT");  //Для удобства можно сразу вставить текст
+                                    return;
+                                }
+
+                                // BOLD, ITALIC and UNDERLINE toggle the style of the text being
+                                // edited, or of each selected text; the changes to a selection
+                                // form one undo step. Other regions have no such style.
+                                if (value == "BOLD" || value == "ITALIC" || value == "UNDERLINE")
+                                {
+                                    CommonControl[] targets = current != -1 ? new CommonControl[] { controls[current] } : selected_controls.ToArray();
+                                    if (current == -1)
+                                        this.StartCacheHistory();
+                                    foreach (CommonControl target in targets)
+                                    {
+                                        TextControl text = target as TextControl;
+                                        if (text == null)
+                                            continue;
+                                        if (value == "BOLD")
+                                            text.Bold = !text.Bold;
+                                        else if (value == "ITALIC")
+                                            text.Italic = !text.Italic;
+                                        else
+                                            text.Underline = !text.Underline;
+                                        text.PrePainter();
+                                        text.RePainter();
+                                    }
+                                    if (current == -1)
+                                        this.ContinueHistory(UnReDoType.Control);
                                     return;
                                 }
 

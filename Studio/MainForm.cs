@@ -144,7 +144,10 @@ namespace TalviMex
             if (keyData == (Keys.Control | Keys.V) && canvas.Focused)
             {
                 // Reading the clipboard lets the key's release through under X11, so the paste is sent from here.
-                IDataObject data = Clipboard.GetDataObject();
+                IDataObject data;
+                // Mono's X11 clipboard throws on some data of other programs: nothing is pasted then.
+                try { data = Clipboard.GetDataObject(); }
+                catch (Exception) { return true; }
                 if (data == null || data.GetDataPresent("MemoryStream") || data.GetDataPresent(DataFormats.Text) || data.GetDataPresent(DataFormats.Bitmap))
                     canvas.Insert("PASTE");
                 else

@@ -1,6 +1,6 @@
 ENG
 English
-169965307910
+169565310250
 //541
 Item 0
 Item 1
@@ -15,7 +15,7 @@ Item 9
 Item 10
 Item 11
 Item 12
-Read only
+Editable
 Item 14
 Item 15
 Item 16
@@ -544,121 +544,121 @@ Item 538
 Exponential threshold
 Angular velocity
 //115
-Built-in function sign
-Built-in function min
-Built-in function max
-Built-in function abs
-Built-in function sin
-Built-in function cos
-Built-in function tan
-Built-in function cot
-Built-in function ln
-Built-in function sinh
-Built-in function cosh
-Built-in function tanh
-Built-in function coth
-Built-in function asin
-Built-in function acos
-Built-in function atan
-Built-in function acot
-Built-in function asinh
-Built-in function acosh
-Built-in function atanh
-Built-in function acoth
-Built-in function floor
-Built-in function frac
-Built-in function ceiling
-Built-in function round
-Built-in function trunc
-Built-in function atan2
-Built-in function atan2b
-Built-in function cbrt
-Built-in function Gamma
-Built-in function signGamma
-Built-in function lambertW
-Built-in function erf
-Built-in function erfc
-Built-in function Ei
-Built-in function besselJ
-Built-in function besselI
-Built-in function besselY
-Built-in function besselK
-Built-in function Ai
-Built-in function BiryAiry
-Built-in function BairyAi1
-Built-in function beta
-Built-in function binomial
-Built-in function expectation
-Built-in function E
-Built-in function P
-Built-in function Q
-Built-in function Z
-Built-in function root
-Built-in function c
-Built-in function dens
-Built-in function distr
-Built-in function distr
-Built-in function midpoints
-Built-in function interv
-Built-in function linest
-Built-in function logest
-Built-in function slope
-Built-in function intercept
-Built-in function correl
-Built-in function covar
-Built-in function covar
-Built-in function residual
-Built-in function chisq.test
-Built-in function F.test
-Built-in function t.test
-Built-in function z.test
-Built-in function correction
-Built-in function unnegative
-Built-in function margins
-Built-in function if
-Built-in function unit
-Built-in function convert
-Built-in function sinc
-Built-in function threshold
-Built-in function round
-Built-in function move
-Built-in function num2text
-Built-in function text2num
-Built-in function assert
-Built-in function test
-Built-in function r2d
-Built-in function d2r
-Built-in function valid
-Built-in function align
-Built-in function hr
-Built-in function vr
-Built-in function hmn
-Built-in function vmn
-Built-in function hmx
-Built-in function vmx
-Built-in function ri
-Built-in function deg
-Built-in function rad
-Built-in function poincare
-Built-in function approx
-Built-in function
-Built-in function
-Built-in function
-Built-in function
-Built-in function
-Built-in function
-Built-in function
-Built-in function
-Built-in function
-Built-in function
-Built-in function
-Built-in function
-Built-in function
-Built-in function
-Built-in function
-Built-in function
-Built-in function
-Built-in function zeta
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
+ (built-in function)
 //94
 Empty operands
 Empty operators
@@ -678,7 +678,7 @@ The variable of integration is not specified
 The limits of integration must be real
 Real roots do not exist
 Systems of inequalities are not supported
-File not found
+File not found: 
 Error in the initialization of the XMCD file
 Can not display control
 Can not recognize the XMCD file

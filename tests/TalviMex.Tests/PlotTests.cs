@@ -118,6 +118,54 @@ namespace TalviMex.Tests
             }
         }
 
+        /// <summary>
+        /// As a user does it: a 2D plot from the menu on a worksheet in a form, the keys typed
+        /// into it, then a click on empty space (no Enter), which commits the plot as it commits
+        /// a formula.
+        /// </summary>
+        static void TypeIntoPlotAndClickElsewhere(Action<CanvasControl, PlotRegion> check, params string[] keys)
+        {
+            Form form = new Form();
+            CanvasControl worksheet = new CanvasControl();
+            form.ClientSize = new Size(800, 600);
+            worksheet.Dock = DockStyle.Fill;
+            form.Controls.Add(worksheet);
+            form.Show();
+            try
+            {
+                MenuButton plots = ((IPluginCustomRegion)Plugin().Plugin).MenuItems[0];
+                MenuButtonArgs args = new MenuButtonArgs { MenuButton = plots.Children[0] };
+                plots.Children[0].Action(args);
+                PlotRegion region = Assert.IsType<PlotRegion>(args.CurrentRegion);
+                worksheet.AddPluginRegion(region, new Point(18, 18), true, true);
+                WorksheetTests.Type(worksheet, keys);
+                WorksheetTests.Type(worksheet, "mouse|700|550");
+                check(worksheet, region);
+            }
+            finally
+            {
+                form.Dispose();
+            }
+        }
+
+        [Fact]
+        public void PlotLeftByAClickElsewhereIsEvaluated()
+        {
+            TypeIntoPlotAndClickElsewhere((worksheet, region) => AssertSinePlot(region), "s", "i", "n", "(", "x");
+        }
+
+        [Fact]
+        public void PlotOfAnUndefinedFunctionShowsTheErrorOnTheWorksheet()
+        {
+            TypeIntoPlotAndClickElsewhere((worksheet, region) =>
+            {
+                // The worksheet takes the plot's error: its text on the region, the failing name
+                // marked in the plot's formula.
+                Assert.NotEqual(string.Empty, region.ErrorText);
+                Assert.Equal("foo", region.math.Terms[region.math.error].Text);
+            }, "f", "o", "o", "(", "x");
+        }
+
         static void AssertSinePlot(PlotRegion region)
         {
             Renderer canvas = region.GetCanvas();

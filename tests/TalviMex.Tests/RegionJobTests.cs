@@ -133,5 +133,106 @@ namespace TalviMex.Tests
             Assert.Equal("target page", Region<TextControl>(0).Text);
             Assert.Single(canvas.CanvasControls);
         }
+
+        /// <summary>A click on the worksheet (client coordinates), as the mouse gives it.</summary>
+        void Click(int x, int y)
+        {
+            Type("mouse|" + x + "|" + y);
+        }
+
+        [Fact]
+        public void AnAreaCollapsesOverItsRegionsAndASeparatorInsideDoesNotEndIt()
+        {
+            Click(100, 100);
+            Type("INSERTAREA");
+            AreaControl top = Region<AreaControl>(0);
+            AreaControl bottom = Region<AreaControl>(1);
+            Assert.True(top.top);
+            Assert.False(bottom.top);
+            Assert.Equal(top.Location.Y + 50, bottom.Location.Y);
+
+            // Inside the area: a separator and a definition; below it, a result.
+            Click(100, top.Location.Y + 22);
+            Type("INSERTSEPARATOR");
+            Assert.True(Region<AreaControl>(1).Single);
+            Click(100, top.Location.Y + 40);
+            Type("a", ":", "2", "\r");
+            Click(100, bottom.Location.Y + 54);
+            // (Enter adds the result's empty units place, "# @".)
+            Type("a", "=", "\r");
+            Assert.Equal(5, canvas.CanvasControls.Count);
+            MathControl result = Region<MathControl>(4);
+            Assert.Equal("2", WorksheetTests.Result(result).Split(' ')[0]);
+
+            // The box at the left of the top bar collapses the area.
+            Click(top.Location.X + 9, top.Location.Y + 8);
+            Assert.True(top.collapsed);
+            RegionsEnumerator regions = new RegionsEnumerator(canvas.CanvasControls);
+            bool[] visible = new bool[5];
+            while (regions.MoveNext())
+            {
+                visible[regions.CurrentIndex] = regions.Visible;
+                if (regions.Current == result)
+                    Assert.Equal(50, regions.TopCorrection);
+            }
+            Assert.Equal(new[] { true, false, false, false, true }, visible);
+            // What the area hides takes no clicks: just below the collapsed bar is empty worksheet.
+            MathControl hidden = Region<MathControl>(2);
+            Click(hidden.Location.X + 8, top.Location.Y + 26);
+            Assert.False(hidden.Focused);
+            Assert.Equal("2", WorksheetTests.Result(result).Split(' ')[0]);
+
+            Click(top.Location.X + 9, top.Location.Y + 8);
+            Assert.False(top.collapsed);
+        }
+
+        /// <summary>A mouse event of the worksheet (client coordinates), as the window sends it.</summary>
+        void Mouse(string handler, MouseButtons button, int x, int y)
+        {
+            typeof(System.Windows.Forms.Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(MouseEventArgs) }, null)
+                .Invoke(canvas, new object[] { new MouseEventArgs(button, 1, x, y, 0) });
+            Type();
+        }
+
+        [Fact]
+        public void APictureResizesByItsCornerTakesTheRightClickAndIsPasted()
+        {
+            // The picture plugin's blank picture (menu "Picture"); a drag of its lower right corner
+            // makes it larger.
+            Click(100, 100);
+            IPluginCustomRegion plugin = (IPluginCustomRegion)GlobalParams.Plugins.Single(p => System.IO.Path.GetFileName(p.Location) == "Picture.dll").Plugin;
+            MenuButtonArgs args = new MenuButtonArgs { MenuButton = plugin.MenuItems[0].Children[0] };
+            args.MenuButton.Action(args);
+            CommonControl picture = args.CurrentRegion;
+            canvas.AddPluginRegion(picture);
+            Size before = picture.Size;
+            Point corner = new Point(picture.Right - 6, picture.Bottom - 6);
+            Mouse("OnMouseDown", MouseButtons.Left, corner.X, corner.Y);
+            Mouse("OnMouseMove", MouseButtons.Left, corner.X + 40, corner.Y + 30);
+            Mouse("OnMouseUp", MouseButtons.Left, corner.X + 40, corner.Y + 30);
+            Assert.True(picture.Size.Width > before.Width && picture.Size.Height > before.Height, before + " -> " + picture.Size);
+
+            // A right click reaches the window (MouseUp), which offers the plugin's context menu
+            // for the region that a click there focuses.
+            Click(500, 500);
+            Assert.False(picture.Focused);
+            MouseButtons released = MouseButtons.None;
+            canvas.MouseUp += (sender, e) => released = e.Button;
+            Mouse("OnMouseUp", MouseButtons.Right, picture.Location.X + 20, picture.Location.Y + 20);
+            Assert.Equal(MouseButtons.Right, released);
+            Click(picture.Location.X + 20, picture.Location.Y + 20);
+            Assert.True(picture.Focused);
+
+            // Copied and pasted at another place, it comes back with its image and its new size.
+            Click(500, 500);
+            Type("SELECTALL", "COPY");
+            Click(500, 500);
+            Type("PASTE");
+            Assert.Equal(2, canvas.CanvasControls.Count);
+            CommonControl pasted = canvas.CanvasControls.Single(c => c != picture);
+            Assert.Equal(picture.GetType(), pasted.GetType());
+            Assert.Equal(picture.Size, pasted.Size);
+            Assert.Equal(PluginTests.Image(picture).Size, PluginTests.Image(pasted).Size);
+        }
     }
 }

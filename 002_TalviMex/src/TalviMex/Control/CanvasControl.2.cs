@@ -120,7 +120,9 @@ namespace TalviMex.Control
                 for (int i = 0; i < controlCount; i++)
                 {
                     control = controls[i];
-                    if (control is AreaControl)
+                    // A separator (Single) opens and closes no area: like any region, it is
+                    // hidden inside a collapsed one.
+                    if (control is AreaControl && !((AreaControl)control).Single)
                     {
                         AreaControl ac = (AreaControl)control;
                         // The closing marker of a collapsed area ends the skip. The hidden height
@@ -255,6 +257,14 @@ namespace TalviMex.Control
                                             e.Y - (control.Location.Y - commonDelta) - 4, 0
                                         )
                                     );
+                                    // The worksheet's own controls take the focus in their
+                                    // OnMouseDown; a plugin's region (e.g. a picture) leaves it
+                                    // to the worksheet.
+                                    if (!control.Focused)
+                                    {
+                                        control.Focused = true;
+                                        control.RePainter();
+                                    }
                                 }
 
                                 DeleteRedCross();
@@ -707,7 +717,7 @@ namespace TalviMex.Control
                                     }
                                     CommonControl not_selected_control = controls[not_selected_control_index];
 
-                                    if (not_selected_control is AreaControl)
+                                    if (not_selected_control is AreaControl && !((AreaControl)not_selected_control).Single)
                                     {
                                         AreaControl ac = (AreaControl)not_selected_control;
                                         // The same collapsed-area skipping as in the click search.
@@ -965,7 +975,7 @@ namespace TalviMex.Control
             for (; i < controlCount; i++)
             {
                 c = controls[i];
-                if (c is AreaControl)
+                if (c is AreaControl && !((AreaControl)c).Single)
                 {
                     AreaControl ac = (AreaControl)c;
                     if (delta != -1 && !ac.top)

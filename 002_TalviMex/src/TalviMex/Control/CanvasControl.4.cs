@@ -194,6 +194,8 @@ namespace TalviMex.Control
                 mc = (MathControl)sender;
             else if (sender is PlotControl)
                 mc = ((PlotControl)sender).math;
+            else if (sender is PlotRegion)
+                mc = ((PlotRegion)sender).math;
 
             mc.InEvaluation = false;
 

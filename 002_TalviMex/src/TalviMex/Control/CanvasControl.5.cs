@@ -406,6 +406,9 @@ namespace TalviMex.Control
             control.setControlEvaluationState += new ControlEvaluationStateEventHandler(SetEvaluation_onShowResult);
             control.onControlFocusChanged += new ControlFocusChangedEventHandler(v_FocusChanged);
             control.onShowAvailableTermsList += new AvailableTermsListEventHandler(ShowDynamicAssistance);
+            // A plugin's region (e.g. a plot) reports its evaluation errors as kernel messages.
+            if (control is RegionEvaluable)
+                ((RegionEvaluable)control).AddKernelMessage(new KernelMessageEventHandler(v_errorprovider));
             if (control is AreaControl)
             {
                 ((AreaControl)control).collapsedChanged += new CollapseStatusEventHandler(v1_collapsedChanged);

@@ -130,7 +130,9 @@ namespace TalviMex.Control
 
 					sz = ctrl.Size;
 
-					if (isArea)
+					// A separator (Single) opens and closes no area: like any region, it is
+					// hidden inside a collapsed one.
+					if (isArea && !((AreaControl)ctrl).Single)
 					{
 						AreaControl AreaCtrl = (AreaControl)ctrl;
 						// The closing area of a collapsed pair is never drawn. It only ends the
@@ -836,7 +838,7 @@ namespace TalviMex.Control
 			{
 				CommonControl ctrl = this.controls[i];
 
-				if (ctrl is AreaControl)
+				if (ctrl is AreaControl && !((AreaControl)ctrl).Single)
 				{
 					AreaControl AreaCtrl = (AreaControl)ctrl;
 					if ((areaTopPos != -1) && !AreaCtrl.top)
@@ -1043,7 +1045,7 @@ namespace TalviMex.Control
 			{
 				CommonControl ctrl = this.controls[i];
 				bool isArea = ctrl is AreaControl;
-				if (isArea)
+				if (isArea && !((AreaControl)ctrl).Single)
 				{
 					AreaControl areaCtrl = (AreaControl)ctrl;
 					if ((areaTopPos != -1) && !areaCtrl.top)

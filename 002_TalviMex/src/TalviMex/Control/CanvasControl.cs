@@ -797,7 +797,7 @@ namespace TalviMex.Control
             if( controls[i] is AreaControl )
             {
               AreaControl ac = (AreaControl)controls[i];
-              if( aStart != -1 && !ac.top )
+              if( aStart != -1 && !ac.top && !ac.Single )
               {
                 delta += ac.Location.Y - aStart;
                 aStart = -1;

@@ -355,10 +355,11 @@ namespace TalviMex.Control
                                         {
                                             if (current == -1 || selected_controls.Count > 0)
                                             {
-                                                // A separator is a single region bar. Unlike
-                                                // INSERTAREA, it is not wrapped in a cached history
-                                                // step.
+                                                // A separator is a single region bar (Single: it
+                                                // opens and closes no area). Unlike INSERTAREA, it is
+                                                // not wrapped in a cached history step.
                                                 AreaControl temp = new AreaControl();
+                                                temp.Single = true;
                                                 temp.Size = new Size(CanvasSize.Width, GlobalParams.ScreenFactorAccept(17));
                                                 this.ElementCreater(temp, new Point(this.Xbar.Value, this.MousePlace.Y), true, true, true, true);
                                                 temp.RePainter();

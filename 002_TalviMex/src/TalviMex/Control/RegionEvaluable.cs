@@ -196,9 +196,10 @@ namespace TalviMex.Control
 			}
 		}
 		/// <summary>
-		/// Gets or sets the text of the error which evaluating resulted in
+		/// Gets or sets the text of the error which evaluating resulted in (the worksheet sets and
+		/// shows it through CommonControl.ErrorText)
 		/// </summary>
-		public virtual string ErrorText
+		public override string ErrorText
 		{
 			get
 			{

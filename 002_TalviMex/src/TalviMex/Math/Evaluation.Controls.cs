@@ -336,9 +336,10 @@ namespace TalviMex.Math
 
         public static bool DoINeedToBeRecalculated(CommonControl value, EquCheckType type)
         {
-            if( value is PlotControl && ( (PlotControl)value ).Evaluate )
+            if( ( value is PlotControl && ( (PlotControl)value ).Evaluate ) || value is PlotRegion )
             {
-                // A plot counts as an equation but never as a definition.
+                // A plot (PlotControl, or a plot plugin's PlotRegion) counts as an equation but
+                // never as a definition.
                 return type != EquCheckType.OnlyDefinitions;
             }
             else if (value is MathControl && ((MathControl)value).Evaluate)

@@ -1,6 +1,6 @@
 ENG
 English
-169565310250
+169565310350
 //541
 Item 0
 Item 1
@@ -527,17 +527,17 @@ Item 521
 Item 522
 Item 523
 Item 524
-Export
-Animation
-Animated GIF
+Animate over
+Animation speed
+Recalculate
 Current frame
 Item 529
 Freeze
 Once
 Looped
-Back and forth
-Animation mode
-Reverse animation
+Stop
+Auto-rotation
+Reverse
 Item 536
 Item 537
 Item 538

@@ -1,4 +1,3 @@
-using System;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -15,31 +14,12 @@ namespace TalviMex.Tests
     /// CanvasControl.Insert as its keyboard handling sends them; the mouse through its own mouse
     /// handlers, as the window calls them.
     /// </summary>
-    public class EditingJobTests : IDisposable
+    public class EditingJobTests : WorksheetTestBase
     {
-        readonly Form form;
-        readonly CanvasControl canvas;
-
-        public EditingJobTests()
-        {
-            Started.Ensure();
-            form = new Form();
-            canvas = new CanvasControl();
-            form.ClientSize = new Size(800, 600);
-            canvas.Dock = DockStyle.Fill;
-            form.Controls.Add(canvas);
-            form.Show();
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             GlobalParams.IsCtrlKeyPressed = false;
-            form.Dispose();
-        }
-
-        void Type(params string[] keys)
-        {
-            WorksheetTests.Type(canvas, keys);
+            base.Dispose();
         }
 
         /// <summary>A left-button press, moves in five steps, and the release.</summary>
@@ -50,13 +30,7 @@ namespace TalviMex.Tests
                 Mouse("OnMouseMove", new Point(from.X + (to.X - from.X) * i / 5, from.Y + (to.Y - from.Y) * i / 5));
             Mouse("OnMouseUp", to);
             // As after a key: until the evaluation and the smooth move have ended.
-            DateTime until = DateTime.Now.AddSeconds(30);
-            do
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(10);
-                Assert.True(DateTime.Now < until, "evaluation did not end");
-            } while (canvas.IsEvalutionInProgress || !CommonControl.ReadyToChangeLocation());
+            Settle(canvas);
         }
 
         void Mouse(string handler, Point at)
@@ -106,7 +80,7 @@ namespace TalviMex.Tests
             Drag(Middle(a), new Point(Middle(a).X + 300, Middle(a).Y));
             GlobalParams.IsCtrlKeyPressed = false;
             Assert.Equal(4, canvas.CanvasControls.Count);
-            Assert.Equal(new[] { "a 1 ←", "a 1 ←", "b 2 ←", "b 2 ←" }, canvas.CanvasControls.Select(c => WorksheetTests.Text(((MathControl)c).Terms)).OrderBy(t => t));
+            Assert.Equal(new[] { "a 1 ←", "a 1 ←", "b 2 ←", "b 2 ←" }, canvas.CanvasControls.Select(c => Text(((MathControl)c).Terms)).OrderBy(t => t));
             Assert.False(a.Selected || b.Selected);
 
             // DELETE removes the selected copies only.
@@ -153,7 +127,7 @@ namespace TalviMex.Tests
             Type("SELECTALL", "DELETE");
             Assert.Empty(canvas.CanvasControls);
             Type("UNDO");
-            Assert.Equal(new[] { "a 1 ←", "b 2 ←" }, canvas.CanvasControls.Select(c => WorksheetTests.Text(((MathControl)c).Terms)));
+            Assert.Equal(new[] { "a 1 ←", "b 2 ←" }, canvas.CanvasControls.Select(c => Text(((MathControl)c).Terms)));
             Type("REDO");
             Assert.Empty(canvas.CanvasControls);
         }
@@ -165,7 +139,7 @@ namespace TalviMex.Tests
             Type("SELECTALL", "COPY", "mouse|60|400", "PASTE");
             Assert.Equal(4, canvas.CanvasControls.Count);
             CommonControl[] pasted = canvas.CanvasControls.Where(c => c.Selected).ToArray();
-            Assert.Equal(new[] { "a 1 ←", "b 2 ←" }, pasted.Select(c => WorksheetTests.Text(((MathControl)c).Terms)));
+            Assert.Equal(new[] { "a 1 ←", "b 2 ←" }, pasted.Select(c => Text(((MathControl)c).Terms)));
             Assert.True(pasted.All(c => c.Location.Y >= 400 - canvas.gridSize));
 
             // CUT takes the pasted (selected) ones away again; PASTE brings them back elsewhere.
@@ -178,7 +152,7 @@ namespace TalviMex.Tests
             Clipboard.SetText("c:=3");
             Type("mouse|400|400", "PASTE");
             MathControl formula = Assert.IsType<MathControl>(canvas.CanvasControls.Single(c => c.Focused));
-            Assert.Equal("c 3 ←", WorksheetTests.Text(formula.Terms));
+            Assert.Equal("c 3 ←", Text(formula.Terms));
             Clipboard.SetText("two words");
             Type("mouse|400|500", "PASTE");
             Assert.Equal("two words", canvas.CanvasControls.OfType<TextControl>().Single().Text);

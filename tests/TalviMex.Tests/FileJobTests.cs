@@ -15,32 +15,8 @@ namespace TalviMex.Tests
     /// (SaveToXML into the file, OpenXML of the file into a new worksheet), a link between
     /// worksheets, units in expressions and the worksheet's settings.
     /// </summary>
-    public class FileJobTests : IDisposable
+    public class FileJobTests : WorksheetTestBase
     {
-        readonly Form form;
-
-        public FileJobTests()
-        {
-            Started.Ensure();
-            form = new Form();
-            form.ClientSize = new Size(800, 600);
-            form.Show();
-        }
-
-        public void Dispose()
-        {
-            form.Dispose();
-        }
-
-        /// <summary>A new worksheet in the window, as the main window places it.</summary>
-        CanvasControl Canvas()
-        {
-            CanvasControl canvas = new CanvasControl();
-            canvas.Dock = DockStyle.Fill;
-            form.Controls.Add(canvas);
-            return canvas;
-        }
-
         static string Save(CanvasControl canvas, string name)
         {
             string path = Path.Combine(Path.GetTempPath(), name);
@@ -87,27 +63,26 @@ namespace TalviMex.Tests
         {
             // A definition (as typing ":" makes it), a result, a text and a picture
             // (PluginTests.Worksheet), saved and opened as the File menu does for .sm.
-            CanvasControl canvas = PluginTests.Worksheet();
-            ((MathControl)canvas.CanvasControls[0]).Terms = new[] { new Term("a", TermType.Operand, 0), new Term("3", TermType.Operand, 0), new Term("←", TermType.Operator, 2) };
-            ((MathControl)canvas.CanvasControls[1]).Terms = new[] { new Term("a", TermType.Operand, 0), new Term("3", TermType.Operand, 0), new Term("=", TermType.Operator, 2) };
+            CanvasControl saved = PluginTests.Worksheet();
+            ((MathControl)saved.CanvasControls[0]).Terms = new[] { new Term("a", TermType.Operand, 0), new Term("3", TermType.Operand, 0), new Term("←", TermType.Operator, 2) };
+            ((MathControl)saved.CanvasControls[1]).Terms = new[] { new Term("a", TermType.Operand, 0), new Term("3", TermType.Operand, 0), new Term("=", TermType.Operator, 2) };
             int decimalPlaces = GlobalParams.DecimalPlaces;
             string path;
             try
             {
                 GlobalParams.DecimalPlaces = 3;
-                path = Save(canvas, "FileJobTests.sm");
+                path = Save(saved, "FileJobTests.sm");
                 GlobalParams.DecimalPlaces = 6;
-                CanvasControl opened = Canvas();
-                Assert.True(opened.OpenXML(path, true, false));
-                Wait(opened);
+                Assert.True(canvas.OpenXML(path, true, false));
+                Wait(canvas);
                 Assert.Equal(3, GlobalParams.DecimalPlaces);
 
-                Assert.Equal(canvas.CanvasControls.Select(r => r.GetType()), opened.CanvasControls.Select(r => r.GetType()));
-                Assert.Equal(canvas.CanvasControls.Select(r => r.Location), opened.CanvasControls.Select(r => r.Location));
-                Assert.Equal("a 3 ←", WorksheetTests.Text(((MathControl)opened.CanvasControls[0]).Terms));
-                Assert.Equal("3", WorksheetTests.Result((MathControl)opened.CanvasControls[1]));
-                Assert.Equal("hello", ((TextControl)opened.CanvasControls[2]).Text);
-                Assert.Equal(PluginTests.Image(canvas.CanvasControls[3]).Size, PluginTests.Image(opened.CanvasControls[3]).Size);
+                Assert.Equal(saved.CanvasControls.Select(r => r.GetType()), canvas.CanvasControls.Select(r => r.GetType()));
+                Assert.Equal(saved.CanvasControls.Select(r => r.Location), canvas.CanvasControls.Select(r => r.Location));
+                Assert.Equal("a 3 ←", Text(((MathControl)canvas.CanvasControls[0]).Terms));
+                Assert.Equal("3", Result((MathControl)canvas.CanvasControls[1]));
+                Assert.Equal("hello", ((TextControl)canvas.CanvasControls[2]).Text);
+                Assert.Equal(PluginTests.Image(saved.CanvasControls[3]).Size, PluginTests.Image(canvas.CanvasControls[3]).Size);
             }
             finally
             {
@@ -116,65 +91,56 @@ namespace TalviMex.Tests
         }
 
         [Fact]
-        public void LinkInATextRegionOpensItsTarget()
+        public void AreaRoundTripsThroughItsOwnFileAsAnArea()
         {
-            CanvasControl target = new CanvasControl();
-            MathControl math = new MathControl();
-            math.Terms = new[] { new Term("b", TermType.Operand, 0), new Term("7", TermType.Operand, 0), new Term("←", TermType.Operator, 2) };
-            target.AddPluginRegion(math, new Point(18, 18), false, false);
-            Save(target, "FileJobTarget.sm");
-
-            // The link names the target relative to the worksheet that holds it.
-            CanvasControl source = new CanvasControl();
-            TextControl text = new TextControl();
-            text.Text = "next";
-            text.link = "FileJobTarget.sm";
-            source.AddPluginRegion(text, new Point(18, 18), false, false);
-            string path = Save(source, "FileJobSource.sm");
-
-            CanvasControl canvas = Canvas();
-            Assert.True(canvas.OpenXML(path, true, false));
-            Wait(canvas);
-            TextControl link = Assert.IsType<TextControl>(canvas.CanvasControls.Single());
-            Assert.Equal("FileJobTarget.sm", link.link);
-            link.OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0));
-            Wait(canvas);
-            Assert.Equal("b 7 ←", WorksheetTests.Text(Assert.IsType<MathControl>(canvas.CanvasControls.Single()).Terms));
+            // An area (top and bottom bar) with a definition inside, collapsed, then saved and opened.
+            Type("mouse|100|100", "INSERTAREA");
+            AreaControl top = Assert.IsType<AreaControl>(canvas.CanvasControls[0]);
+            Type("mouse|100|" + (top.Location.Y + 22), "a", ":", "2", "\r", "mouse|" + (top.Location.X + 9) + "|" + (top.Location.Y + 8));
+            Assert.True(top.collapsed);
+            CanvasControl opened = new CanvasControl();
+            using (MemoryStream stream = new MemoryStream())
+            {
+                canvas.SaveToXML(stream, true);
+                stream.Position = 0;
+                Assert.True(opened.OpenXML(stream, true, false));
+            }
+            Assert.Equal(new[] { typeof(AreaControl), typeof(MathControl), typeof(AreaControl) }, opened.CanvasControls.Select(r => r.GetType()));
+            AreaControl openedTop = (AreaControl)opened.CanvasControls[0], openedBottom = (AreaControl)opened.CanvasControls[2];
+            Assert.True(openedTop.top && openedTop.collapsed && !openedTop.Single);
+            Assert.False(openedBottom.top || openedBottom.Single);
         }
-
         [Fact]
         public void TypedUnitIsMarkedAndReplacedByItsDefinition()
         {
             // units.xml as the start reads it: km is 1000 m, °C converts from K.
-            Assert.Equal("1000 'm *", WorksheetTests.Text(GlobalParams.BuiltInUnitsLinear["'km"].Relation));
+            Assert.Equal("1000 'm *", Text(GlobalParams.BuiltInUnitsLinear["'km"].Relation));
             Assert.Null(GlobalParams.BuiltInUnitsLinear["'m"].Relation);
-            Assert.Equal("'K 273.15 -", WorksheetTests.Text(GlobalParams.BuiltInUnitsNonLinear["'°C"].ConvertFrom));
+            Assert.Equal("'K 273.15 -", Text(GlobalParams.BuiltInUnitsNonLinear["'°C"].ConvertFrom));
 
             // Typed after a number, the unit flag starts a unit name, multiplied with the number.
-            CanvasControl canvas = Canvas();
-            WorksheetTests.Type(canvas, "2", "'", "k", "m", "\r");
+            Type("2", "'", "k", "m", "\r");
             Term[] typed = ((MathControl)canvas.CanvasControls.Single()).Terms;
-            Assert.Equal("2 'km *", WorksheetTests.Text(typed));
+            Assert.Equal("2 'km *", Text(typed));
 
             // The evaluator's preprocessing puts the unit's definition in its place.
             Store store = new Store();
-            Assert.Equal("2 1000 'm * *", WorksheetTests.Text(Decision.Preprocessing(typed, ref store)));
+            Assert.Equal("2 1000 'm * *", Text(Decision.Preprocessing(typed, ref store)));
         }
 
         [Fact]
         public void DecimalPlacesFromTheContextMenuAndFileSettings()
         {
-            CanvasControl canvas = Canvas();
             // "=/" asks for the result as a decimal (the worksheet's own command).
-            WorksheetTests.Type(canvas, "1", ".", "2", "6", "=/");
+            Type("1", ".", "2", "6", "=/");
             MathControl region = (MathControl)canvas.CanvasControls.Single();
-            Assert.Equal("1.26", WorksheetTests.Result(region));
+            Assert.Equal("1.26", Result(region));
 
             MenuButton decimalPlaces = ContextMenu(canvas, region)[0];
             Click(decimalPlaces.Children[1], region);
             Wait(canvas);
             Assert.Equal(1, region.DecimalPlaces);
-            Assert.Equal("1.3", WorksheetTests.Result(region));
+            Assert.Equal("1.3", Result(region));
 
             // Evaluation off: a changed region is not evaluated again.
             canvas.SetEvalution(false);

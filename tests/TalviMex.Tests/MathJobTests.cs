@@ -1,9 +1,6 @@
-using System;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
-using System.Threading;
-using System.Windows.Forms;
 using TalviMex.Control;
 using TalviMex.Manager;
 using Xunit;
@@ -14,65 +11,12 @@ namespace TalviMex.Tests
     /// Math regions, numeric and symbolic evaluation, the commands on the current formula and the
     /// built-in functions, through CanvasControl.Insert as its keyboard handling feeds it.
     /// </summary>
-    public class MathJobTests : IDisposable
+    public class MathJobTests : WorksheetTestBase
     {
-        readonly Form form;
-        readonly CanvasControl canvas;
-
-        public MathJobTests()
-        {
-            Started.Ensure();
-            form = new Form();
-            canvas = new CanvasControl();
-            form.ClientSize = new Size(800, 600);
-            canvas.Dock = DockStyle.Fill;
-            form.Controls.Add(canvas);
-            form.Show();
-        }
-
-        public void Dispose()
-        {
-            form.Dispose();
-        }
-
-        /// <summary>One Insert per key; between keys, waits for the evaluation thread and any smooth move.</summary>
-        void Type(params string[] keys)
-        {
-            foreach (string key in keys)
-            {
-                canvas.Insert(key);
-                DateTime until = DateTime.Now.AddSeconds(30);
-                do
-                {
-                    Application.DoEvents();
-                    Thread.Sleep(10);
-                    Assert.True(DateTime.Now < until, "evaluation did not end");
-                } while (canvas.IsEvalutionInProgress || !CommonControl.ReadyToChangeLocation());
-            }
-        }
-
         /// <summary>Leaves the region and starts the next one lower down.</summary>
         void Next()
         {
             Type("\r", "DOWN", "DOWN");
-        }
-
-        MathControl Region(int index)
-        {
-            return Assert.IsType<MathControl>(canvas.CanvasControls[index]);
-        }
-
-        static string Text(Term[] terms)
-        {
-            return string.Join(" ", terms.Select(t => t.Text));
-        }
-
-        /// <summary>The right side of the region's "=" or "—".</summary>
-        static string Result(MathControl region, string sign)
-        {
-            int i = Manager.Expression.IndexOf(region.Terms, new[] { new Term(sign, TermType.Operator, 2) });
-            Assert.NotEqual(-1, i);
-            return Text(Manager.Expression.Localizer(region.Terms, i)[1]);
         }
 
         static double Number(MathControl region)

@@ -1,4 +1,3 @@
-using System;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -14,38 +13,14 @@ namespace TalviMex.Tests
     /// Dynamic assistance, text, picture and area regions on the worksheet, through
     /// CanvasControl.Insert and its key handling as the main window's keyboard reaches them.
     /// </summary>
-    public class RegionJobTests : IDisposable
+    public class RegionJobTests : WorksheetTestBase
     {
-        readonly Form form;
-        readonly CanvasControl canvas;
-
-        public RegionJobTests()
-        {
-            Started.Ensure();
-            form = new Form();
-            canvas = new CanvasControl();
-            form.ClientSize = new Size(800, 600);
-            canvas.Dock = DockStyle.Fill;
-            form.Controls.Add(canvas);
-            form.Show();
-        }
-
-        public void Dispose()
-        {
-            form.Dispose();
-        }
-
-        void Type(params string[] keys)
-        {
-            WorksheetTests.Type(canvas, keys);
-        }
-
         /// <summary>A key with modifiers, as the canvas's OnKeyDown receives it.</summary>
         void Key(Keys keyData)
         {
             typeof(System.Windows.Forms.Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(canvas, new object[] { new KeyEventArgs(keyData) });
-            Type();
+            Settle(canvas);
         }
 
         T Region<T>(int index) where T : CommonControl
@@ -68,7 +43,7 @@ namespace TalviMex.Tests
             Key(Keys.Control | Keys.Space);
             Assert.False(list.Visible);
             Type("=");
-            Assert.Equal("5", WorksheetTests.Result(Region<MathControl>(1)));
+            Assert.Equal("5", Result(Region<MathControl>(1)));
 
             // A function comes with its brackets: tan(0) = 0.
             Type("\r", "DOWN", "t", "a");
@@ -76,7 +51,7 @@ namespace TalviMex.Tests
             Key(Keys.Control | Keys.Space);
             Type("0", "=");
             Assert.Equal("tan", Region<MathControl>(2).Terms.First(t => t.Type == TermType.Function).Text);
-            Assert.Equal("0", WorksheetTests.Result(Region<MathControl>(2)));
+            Assert.Equal("0", Result(Region<MathControl>(2)));
         }
 
         [Fact]
@@ -162,7 +137,7 @@ namespace TalviMex.Tests
             Type("a", "=", "\r");
             Assert.Equal(5, canvas.CanvasControls.Count);
             MathControl result = Region<MathControl>(4);
-            Assert.Equal("2", WorksheetTests.Result(result).Split(' ')[0]);
+            Assert.Equal("2", Result(result).Split(' ')[0]);
 
             // The box at the left of the top bar collapses the area.
             Click(top.Location.X + 9, top.Location.Y + 8);
@@ -180,7 +155,7 @@ namespace TalviMex.Tests
             MathControl hidden = Region<MathControl>(2);
             Click(hidden.Location.X + 8, top.Location.Y + 26);
             Assert.False(hidden.Focused);
-            Assert.Equal("2", WorksheetTests.Result(result).Split(' ')[0]);
+            Assert.Equal("2", Result(result).Split(' ')[0]);
 
             Click(top.Location.X + 9, top.Location.Y + 8);
             Assert.False(top.collapsed);
@@ -191,7 +166,7 @@ namespace TalviMex.Tests
         {
             typeof(System.Windows.Forms.Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(MouseEventArgs) }, null)
                 .Invoke(canvas, new object[] { new MouseEventArgs(button, 1, x, y, 0) });
-            Type();
+            Settle(canvas);
         }
 
         [Fact]

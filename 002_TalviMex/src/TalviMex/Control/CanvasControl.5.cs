@@ -291,10 +291,11 @@ namespace TalviMex.Control
                     else if (current is AreaControl)
                     {
                         writer.WriteStartElement("area");
-                        // Area regions are always saved with these fixed values, whatever the
-                        // control's state.
-                        writer.WriteAttributeString("single", "true");
-                        writer.WriteAttributeString("is-collapsed", "true");
+                        // A bar saves its own kind (separator, top bar by its collapse icon) and
+                        // collapse; name and show-name are always saved with these fixed values.
+                        writer.WriteAttributeString("single", ((AreaControl)current).Single.ToString().ToLower());
+                        writer.WriteAttributeString("is-collapsed", ((AreaControl)current).collapsed.ToString().ToLower());
+                        writer.WriteAttributeString("show-icon", ((AreaControl)current).top.ToString().ToLower());
                         writer.WriteAttributeString("name", "");
                         writer.WriteAttributeString("show-name", "false");
                         writer.WriteEndElement();

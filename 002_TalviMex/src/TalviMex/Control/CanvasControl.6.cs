@@ -775,6 +775,8 @@ namespace TalviMex.Control
                                 AreaControl a = new AreaControl();
                                 {
                                     a.collapsed = collapsed;
+                                    a.Single = single;
+                                    a.top = Convert.ToBoolean(reader.GetAttribute("show-icon"));
                                     // Areas get a fixed size and always sit at x = 0. Only the
                                     // vertical position comes from the file.
                                     a.Size = new Size(150, 17);

@@ -82,48 +82,20 @@ namespace TalviMex.Tests
         [Fact]
         public void PlotTypedOnTheWorksheetIsEvaluatedThere()
         {
-            Form form = new Form();
-            CanvasControl worksheet = new CanvasControl();
-            form.ClientSize = new Size(800, 600);
-            worksheet.Dock = DockStyle.Fill;
-            form.Controls.Add(worksheet);
-            form.Show();
-            try
+            // sin(x) and Enter typed into the plot; the worksheet evaluates it.
+            TypeIntoPlot((worksheet, region) =>
             {
-                // From the menu, placed as the main window places it, then sin(x) and Enter typed
-                // into it; the worksheet evaluates the plot. Between keys, waits until the worksheet
-                // is idle, pumping messages (its evaluation thread reports through Invoke).
-                MenuButton plots = ((IPluginCustomRegion)Plugin().Plugin).MenuItems[0];
-                MenuButtonArgs args = new MenuButtonArgs { MenuButton = plots.Children[0] };
-                plots.Children[0].Action(args);
-                PlotRegion region = Assert.IsType<PlotRegion>(args.CurrentRegion);
-                worksheet.AddPluginRegion(region, new Point(18, 18), true, true);
-                foreach (string key in new[] { "s", "i", "n", "(", "x", "\r" })
-                {
-                    worksheet.Insert(key);
-                    DateTime until = DateTime.Now.AddSeconds(30);
-                    do
-                    {
-                        Application.DoEvents();
-                        Thread.Sleep(10);
-                        Assert.True(DateTime.Now < until, "evaluation did not end");
-                    } while (worksheet.IsEvalutionInProgress || !CommonControl.ReadyToChangeLocation());
-                }
                 Assert.Equal(new[] { "x", Functions.Sin }, region.Terms.Select(t => t.Text));
                 AssertSinePlot(region);
-            }
-            finally
-            {
-                form.Dispose();
-            }
+            }, "s", "i", "n", "(", "x", "\r");
         }
 
         /// <summary>
-        /// As a user does it: a 2D plot from the menu on a worksheet in a form, the keys typed
-        /// into it, then a click on empty space (no Enter), which commits the plot as it commits
-        /// a formula.
+        /// As a user does it: a 2D plot from the menu, placed on a worksheet in a form as the main
+        /// window places it, then the keys typed into it, waiting between keys until the worksheet
+        /// is idle (WorksheetTestBase.Type).
         /// </summary>
-        static void TypeIntoPlotAndClickElsewhere(Action<CanvasControl, PlotRegion> check, params string[] keys)
+        static void TypeIntoPlot(Action<CanvasControl, PlotRegion> check, params string[] keys)
         {
             Form form = new Form();
             CanvasControl worksheet = new CanvasControl();
@@ -138,8 +110,7 @@ namespace TalviMex.Tests
                 plots.Children[0].Action(args);
                 PlotRegion region = Assert.IsType<PlotRegion>(args.CurrentRegion);
                 worksheet.AddPluginRegion(region, new Point(18, 18), true, true);
-                WorksheetTests.Type(worksheet, keys);
-                WorksheetTests.Type(worksheet, "mouse|700|550");
+                WorksheetTestBase.Type(worksheet, keys);
                 check(worksheet, region);
             }
             finally
@@ -151,19 +122,20 @@ namespace TalviMex.Tests
         [Fact]
         public void PlotLeftByAClickElsewhereIsEvaluated()
         {
-            TypeIntoPlotAndClickElsewhere((worksheet, region) => AssertSinePlot(region), "s", "i", "n", "(", "x");
+            // A click on empty space (no Enter) commits the plot as it commits a formula.
+            TypeIntoPlot((worksheet, region) => AssertSinePlot(region), "s", "i", "n", "(", "x", "mouse|700|550");
         }
 
         [Fact]
         public void PlotOfAnUndefinedFunctionShowsTheErrorOnTheWorksheet()
         {
-            TypeIntoPlotAndClickElsewhere((worksheet, region) =>
+            TypeIntoPlot((worksheet, region) =>
             {
                 // The worksheet takes the plot's error: its text on the region, the failing name
                 // marked in the plot's formula.
                 Assert.NotEqual(string.Empty, region.ErrorText);
                 Assert.Equal("foo", region.math.Terms[region.math.error].Text);
-            }, "f", "o", "o", "(", "x");
+            }, "f", "o", "o", "(", "x", "mouse|700|550");
         }
 
         static void AssertSinePlot(PlotRegion region)

@@ -14,3 +14,4 @@ global using Functions = torronex.Function;
 global using HistoryStepBase = TalviMex.Control.UnReDO_Common;
 global using PlotPoint = TalviMex.Control.Vertex2D;
 global using PlotPoint3D = TalviMex.Control.Vertex3D;
+global using CommonAction = TalviMex.Control.CommonActionEventHandler;

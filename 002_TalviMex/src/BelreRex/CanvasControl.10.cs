@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using NuLib;
-using SyLib;
+using TalviMex.Control;
 
 namespace BelreRex
 {

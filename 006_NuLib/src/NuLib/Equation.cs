@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using torronex;
+using TalviMex.Math.Numeric;
 namespace NuLib
 {
 	/// <summary>
@@ -225,7 +226,7 @@ namespace NuLib
                         // The "$" token marks an empty operator place. It is always rejected and
                         // reports its position.
                         case "$":
-                        	throw (new Exception(Error.EmptyOperators,
+                        	throw (new Exception(Error.EmptyOperators.ToString(),
 			                     new Exception(i.ToString())));
                         default:
                             CallOperatorException(value);
@@ -348,7 +349,7 @@ namespace NuLib
                 else if(value.Text==Function.Xy2pol)
                 	finish[finishNum-1] = finish[finishNum-1].xy2pol();
                 else if(value.Text==Function.Polyroots)
-                	finish[finishNum-1] = finish[finishNum-1].Polyroots();
+                	finish[finishNum-1] = finish[finishNum-1].PolyRoots();
                 else if(value.Text==Function.Exp)
                 	finish[finishNum-1] = new TNumber(Math.E).Power(finish[finishNum-1]);
                 else if(value.Text==Function.Max)
@@ -519,7 +520,7 @@ namespace NuLib
                         	// "#" marks an empty element place and gets its own error message. Any
                         	// other unknown symbol is reported by name.
                         	if(v=="#")
-                        		throw (new Exception(Error.EmptyElements,
+                        		throw (new Exception(Error.EmptyElements.ToString(),
 			                     new Exception(i.ToString())));
                             throw (new Exception(v+Error.NotDefined,
 			                     new Exception(i.ToString())));

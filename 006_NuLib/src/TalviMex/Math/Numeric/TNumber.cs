@@ -26,6 +26,10 @@ namespace TalviMex.Math.Numeric
             : this(new TDouble(D))
         { }
 
+        public TNumber(int D)
+            : this((double)D)
+        { }
+
         /// <summary>
         /// A fraction with denominator 1 is stored as its numerator alone, so 4/1 becomes the real
         /// 4. This keeps whole values on the TDouble path in every dispatch.

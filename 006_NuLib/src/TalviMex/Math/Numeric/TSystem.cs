@@ -32,6 +32,7 @@ public class TSystem : BaseEntry{
     /// </summary>
     public TSystem(TSystem value) : this(value.matrix) {}
     public TSystem(TNumber value) : this(new TNumber[]{(TNumber)value}){}
+    public TSystem(TMatrix[] matrix) : this(Array.ConvertAll(matrix, m => m == null ? null : new TNumber(m))){}
     public static implicit operator TSystem(double value){ return new TSystem(value); }
     public static implicit operator TSystem(TDouble value){ return new TSystem(value); }
     public static implicit operator TSystem(TFraction value){ return new TSystem(value); }

@@ -54,9 +54,10 @@ namespace TalviMex.Control
 
         public PictureRegion(PictureRegion value) : base(value){
             ReadOnly = value.ReadOnly;
-            // The new region shares the source's bitmap, so strokes drawn on either region end up
-            // in both.
-            LoadImageBitmap(value.Image, false);
+            ratio = value.ratio;
+            // The new region gets its own copy of the source's bitmap, so strokes drawn on one
+            // region stay in that region.
+            LoadImageBitmap(new Bitmap(value.Image), false);
         }
 
         public override void InitLayout()
@@ -197,14 +198,14 @@ namespace TalviMex.Control
                     }
                     else if (sizeDirection == SizeChangeDirection.Vertical)
                     {
-                        newSize = new Size(Size.Width, Size.Height + (e.Y - sizeStart.Y));
+                        newSize = new Size(Size.Width, System.Math.Max(20, Size.Height + (e.Y - sizeStart.Y)));
                         // A single-edge drag changes the proportions, so ratio is refreshed for
                         // later corner drags and for InitLayout.
                         ratio = (double)(newSize.Height) / (double)(newSize.Width);
                     }
                     else if (sizeDirection == SizeChangeDirection.Horizontal)
                     {
-                        newSize = new Size(Size.Width + (e.X - sizeStart.X), Size.Height);
+                        newSize = new Size(System.Math.Max(20, Size.Width + (e.X - sizeStart.X)), Size.Height);
                         ratio = (double)(newSize.Height) / (double)(newSize.Width);
                     }
                    
@@ -244,6 +245,7 @@ namespace TalviMex.Control
 		{
             try
             {
+                Image = null;
                 LoadBackgroundImage();
                 Invalidate();
                 if (!(ClearCapturedLines))
@@ -422,6 +424,7 @@ namespace TalviMex.Control
                     {
                         ImageFileStream = new MemoryStream(image.Length);
                         ImageFileStream.Write(image, 0, image.Length);
+                        ImageFileStream.Position = 0;
                     }
                 }
                 else if (reader.NodeType == XmlNodeType.EndElement && 

@@ -192,6 +192,7 @@ namespace BelreRex
         {
             try
             {
+                BackGroundImage = null;
                 LoadBackgroundImage();
                 RePainter();
             }
@@ -251,7 +252,8 @@ namespace BelreRex
         {
             try
             {
-                BackGroundImage = new Bitmap(ImageFileName);
+                using (Bitmap loadedImage = new Bitmap(ImageFileName))
+                    BackGroundImage = new Bitmap(loadedImage);
                 GraphicsHandle = Graphics.FromImage(BackGroundImage);
                 // The control is sized to the image plus the same ScreenFactor(8) margin that the
                 // paint check subtracts. A 192x92 image therefore gives a 200x100 control, and

@@ -162,7 +162,7 @@ namespace BelreRex
 								// Areas span the full width, so only their vertical position
 								// follows the drag.
 								if(cc is AreaControl)
-									cc.Location = new Point(Xbar.Value, Grider(selected[0].Top + Ybar.Value + 2));
+									cc.Location = new Point(Xbar.Value, Grider(selected[0].Top + currentDelta + Ybar.Value + 2));
 								else
 									cc.Location = new Point(Grider(selected[0].Left + Xbar.Value + 2), Grider(selected[0].Top + currentDelta + Ybar.Value + 2));
 
@@ -444,6 +444,9 @@ namespace BelreRex
 						this.ControlPaint(current,
 						new PaintEventArgs(this._graphics,
 						new Rectangle(((current.Location.X - Xbar.Value ) + 4), (((current.Location.Y    - delta) - Ybar.Value ) + 4), (current.Size.Width), (current.Size.Height))));
+						// A failed element is removed from the list and a full repaint is queued.
+						if (i >= controls.Count || controls[i] != current)
+							break;
 
 						if (current.Border)
 							this._graphics.DrawRectangle(this.pen_black,

@@ -120,6 +120,7 @@ namespace BelreRex
 
                             Collection<EquImage> images = new Collection<EquImage>();
                             Stack<int> parentId = new Stack<int>();
+                            int mathDepth = Reader.Depth;
                             try
                             {
                                 // The parser builds the tokens in prefix order. They are turned
@@ -232,7 +233,9 @@ namespace BelreRex
                                 // A failed formula adds one to the error count and skips the rest
                                 // of the element, so importing goes on with the next child.
                                 errorsCount++;
-                                Reader.Skip();
+                                while (Reader.Depth > mathDepth && Reader.Read())
+                                {
+                                }
                                 continue;
                             }
                         }
@@ -734,6 +737,8 @@ namespace BelreRex
                     // fails can leave that file partly written.
                     if (SaveToXMCD(fileStream))
                         edited = UnReDoPoint;
+                    else
+                        return false;
                 }
                 return true;
             }

@@ -56,7 +56,7 @@ namespace BelreRex {
 		private UnReDoStatus unReDoStatus;
 		private CanvasStatus fullPageStatus;
 		private int unReDoPoint = -1;
-		private int UnReDoMaximum;
+		private int UnReDoMaximum = -1;
 		private torronex.Collection<UnReDO_Canvas> UnReDO = new torronex.Collection<UnReDO_Canvas>();
 		private string hash;
 		private torronex.Collection<CommonControl> cacheControls = new torronex.Collection<CommonControl>();
@@ -169,7 +169,7 @@ namespace BelreRex {
 					unReDoStatus = UnReDoStatus.FullHistory;
 				else if (unReDoPoint > -1)
 					unReDoStatus = UnReDoStatus.NoForward;
-				else if (UnReDoMaximum > 0 && unReDoPoint < UnReDoMaximum)
+				else if (UnReDoMaximum >= 0 && unReDoPoint < UnReDoMaximum)
 					unReDoStatus = UnReDoStatus.NoBack;
 				else
 					unReDoStatus = UnReDoStatus.NoHistory;

@@ -836,7 +836,10 @@ namespace BelreRex
                                 // A NaN or an unmoved start point means the secant failed, so no
                                 // root is recorded for this bracket.
                                 if (double.IsNaN(X1) || X1 == (X2 - 1d / TIME_SPEED))
+                                {
+                                    nposit = posit;
                                     continue;
+                                }
                                 bool tru = true;
                                 for (int j = 0; j < stack.ToArray().Length; j++)
                                 {

@@ -162,6 +162,7 @@ namespace BelreRex
                                     // Skips past the inserted argument, so names inside it are not
                                     // substituted a second time.
                                     k += enter[l].arr.Length - 1;
+                                    break;
                                 }
                             }
                         }

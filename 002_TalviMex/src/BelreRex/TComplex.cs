@@ -475,9 +475,9 @@ namespace BelreRex
 		/// <returns>TNumber</returns>
 		public TNumber ACot()
 		{
-			// The constant π/2 is in radians, so in degree mode it does not match the scaled ATan
-			// result.
-			return (TNumber)(Math.PI/2) - ATan();
+			// In degree mode the constant π/2 is scaled by Decision.cpr to match the ATan result.
+			TComplex cp = (LangSelection.corner_ISO == CornerType.Gradus)?Decision.cpr : 1;
+			return (TNumber)(Math.PI/2)*(TNumber)cp - ATan();
 		}
 
 		/// <summary>

@@ -92,16 +92,15 @@ namespace BelreRex {
         }
 
         /// <summary>
-        /// Element-wise when the shapes are equal and not 1x1. A 1x1 operand is broadcast as a
-        /// scalar. Other shape mixes throw, and so do two 1x1 matrices, which fall through to the
-        /// else branch.
+        /// Element-wise when the shapes are equal, two 1x1 matrices included. A 1x1 operand is
+        /// broadcast as a scalar. Other shape mixes throw.
         /// </summary>
         public static TNumber operator +(TMatrix c1, TMatrix c2)
         {
             TMatrix a = new TMatrix(new TComplex[Math.Max(c1.unit.GetLength(0), c2.unit.GetLength(0)), Math.Max(c1.unit.GetLength(1), c2.unit.GetLength(1))]);
             if ((c1.unit.GetLength(0) == c2.unit.GetLength(0)) && (c1.unit.GetLength(1) == c2.unit.GetLength(1)))
             {
-                if ((c1.unit.GetLength(0) != 1) || (c1.unit.GetLength(1) != 1))
+                if ((c1.unit.GetLength(0) != 1) || (c1.unit.GetLength(1) != 1) || (c2.unit.Length == 1))
                 {
                     for (int i = 0; i < a.unit.GetLength(1); i++)
                     {
@@ -608,8 +607,8 @@ namespace BelreRex {
             }
             else if (num.D == 0.0)
             {
-                // This writes into matrix.unit, which is this.unit itself, so a zero power
-                // overwrites this matrix with the identity.
+                // The identity is written into a new array, so this matrix keeps its elements.
+                matrix.unit = new TComplex[this.unit.GetLength(0), this.unit.GetLength(1)];
                 for (int j = 0; j < this.unit.GetLength(1); j++)
                 {
                     for (int k = 0; k < this.unit.GetLength(0); k++)

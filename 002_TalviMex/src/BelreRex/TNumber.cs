@@ -719,13 +719,12 @@ namespace BelreRex
                         // The value −p/2 would make MD = sqrt(p + 2s) zero, and MD is a divisor
                         // below, so that root has to be avoided.
                         TComplex SCubeF = (TComplex)(new TNumber(0) - p / (TComplex)2);
-                        // Takes the first resolvent root whose real and imaginary numerators and
-                        // denominators all differ from those of −p/2. All four parts must differ
-                        // for a root to be taken, so a root that matches in only one part is also
-                        // skipped.
-                        for (int i = 0; i < 3; i++) if (Cube.unit[i, 0].Re.num.D != SCubeF.Re.num.D && Cube.unit[i, 0].Re.den.D != SCubeF.Re.den.D && Cube.unit[i, 0].Im.num.D != SCubeF.Im.num.D && Cube.unit[i, 0].Im.den.D != SCubeF.Im.den.D) { SCube = Cube.unit[i, 0]; break; }
+                        // Takes the first resolvent root that differs from −p/2 in at least one of
+                        // its real and imaginary numerators and denominators. Only a root that
+                        // matches −p/2 in all four parts is skipped.
+                        for (int i = 0; i < 3; i++) if (Cube.unit[i, 0].Re.num.D != SCubeF.Re.num.D || Cube.unit[i, 0].Re.den.D != SCubeF.Re.den.D || Cube.unit[i, 0].Im.num.D != SCubeF.Im.num.D || Cube.unit[i, 0].Im.den.D != SCubeF.Im.den.D) { SCube = Cube.unit[i, 0]; break; }
                         // No usable resolvent root: the method throws instead of dividing by zero.
-                        if (SCube==null) throw new Exception(LangSelection.LanguageCanvas[57]);
+                        if ((object)SCube==null) throw new Exception(LangSelection.LanguageCanvas[57]);
                         // решение двух квадратных уравнений
                         TComplex MD = (TComplex)new TNumber((TNumber)p + (TNumber)2 * (TNumber)SCube).Power(new TDrob(1, 2));
                         //

@@ -214,7 +214,7 @@ namespace BelreRex
 			if(currentLang!=s)
 			{
 				currentLang=s;
-				text=langText[currentLang].ToString();
+				text=langText.ContainsKey(currentLang)?langText[currentLang].ToString():text;
 				PrePainter();
 				RePainter();
 			}
@@ -449,12 +449,11 @@ namespace BelreRex
 				{
 					if(Text.Length> 0 && watch>0)									//и если текст не нулевой, положение курсора не первое
 					{
-						// The removed length is the selection width plus one, but only the width
-						// when the text is shorter than that. With sl of 2 and 5 on a 10-char text
-						// it removes 4 characters starting at index 1.
-						int Textlenght=(Text.Length<sl[1]-sl[0]+1)?sl[1]-sl[0]:sl[1]-sl[0]+1;
-						Text=Text.Remove(((sl[0]-1)<0)?0:sl[0]-1,Textlenght);		//удалить символ(ы) с позиции watch-1 на кол-во цифер выделенных слов
-						watch-=Textlenght;											//уменьшить положение курсора на длины выделенных слов
+						// The removed length is the selection width. With sl of 2 and 5 on a
+						// 10-char text it removes 3 characters starting at index 2.
+						int Textlenght=sl[1]-sl[0];
+						Text=Text.Remove(sl[0],Textlenght);		//удалить символ(ы) с позиции watch-1 на кол-во цифер выделенных слов
+						watch=sl[0];											//поставить курсор в начало выделения
 					}
 				}
                 #endregion
@@ -556,15 +555,13 @@ namespace BelreRex
 				else
 				{
                     // Typed input replaces a mouse selection: the selected span is removed before
-                    // insertion, by the same length rule as for delete.
+                    // insertion.
                     if (sl[0] != -1 && sl[1] != -1 && sl[0] != sl[1])
                     {
-                        int Textlenght = (Text.Length < sl[1] - sl[0] + 1) ? sl[1] - sl[0] : sl[1] - sl[0] + 1;
-                        Text = Text.Remove(((sl[0] - 1) < 0) ? 0 : sl[0] - 1, Textlenght);
-                        watch -= Textlenght;
+                        Text = Text.Remove(sl[0], sl[1] - sl[0]);
+                        watch = sl[0];
                     }
 					#endregion
-					// watch is clamped at 0 because the removal above can drive it negative.
 					Text=Text.Insert(((watch>=0)?watch:0),value);	//вставить символ или слово в текст на позиции watch
 					watch+=value.Length;												//увеличить положение курсора на кол-во вставленных символов
 				}

@@ -285,7 +285,7 @@ namespace BelreRex
                                 }
                             }
                         }
-                        else opz[1].arr = arr2;
+                        else if (arr2 != null) opz[1].arr = arr2;
                     }
                     if (!fail)
                     {
@@ -311,14 +311,17 @@ namespace BelreRex
                     // Searches from the newest entry backwards. A function matches only when its
                     // name and its argument count both agree. A match is overwritten in place;
                     // otherwise a new slot is appended at the end.
+                    EquImage target = opz[0].arr[opz[0].arr.Length - 1].Type == EquType.Function &&
+                        opz[0].arr[opz[0].arr.Length - 1].Text == Function.El ?
+                        opz[0].arr[0] : opz[0].arr[opz[0].arr.Length - 1];
                     for (i2 = values.pars.Length - 1; i2 >= 0; i2--)
                     {
-                        if (opz[0].arr[0].Type == values.pars[i2].type)
+                        if (target.Type == values.pars[i2].type)
                         {
                             if (values.pars[i2].type != EquType.Function ||
-                                opz[0].arr[0].ChildCount == values.pars[i2].var.Length)
+                                target.ChildCount == values.pars[i2].var.Length)
                             {
-                                if (opz[0].arr[0].Text == values.pars[i2].equ)
+                                if (target.Text == values.pars[i2].equ)
                                 {
                                     values.pars[i2].ans = opz[1].arr;
                                     remove = true;
@@ -385,14 +388,14 @@ namespace BelreRex
                                             throw new ControlException(Error.WUndefinedValue, 0,
                                                                 opz[0].arr[0], currentControl);
                                         }
-                                        else if (col < 0 || row < 0 || ij != (int)ij || ji != (int)ji)
+                                        else if (col < 0 || row < 0 || ij < 0 || ji < 0 || ij != (int)ij || ji != (int)ji)
                                         {
                                             int kl = -1;
-                                            if (col <= ij)
+                                            if (col <= ij || ij < 0)
                                             {
                                                 kl = opz[0].arr.Length - 3;
                                             }
-                                            else if (row <= ji)
+                                            else if (row <= ji || ji < 0)
                                             {
                                                 kl = opz[0].arr.Length - 2;
                                             }

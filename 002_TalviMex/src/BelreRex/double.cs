@@ -253,7 +253,7 @@ namespace BelreRex
 			if( (Math.Round(this.D) == this.D) && this.D >= 0)
 			{
 				double i_each = 1;
-				for(double i = 1; i <= this.D; i++)
+				for(double i = 1; i <= this.D && !double.IsInfinity(i_each); i++)
 					i_each *= i;
 				return new TDouble(i_each);
 			}
@@ -295,9 +295,9 @@ namespace BelreRex
 		/// </summary>
 		public TDouble Trunc()
 		{
-			// The cast truncates toward zero, so -2.7 becomes -2; values outside the Int32 range
-			// do not fit this cast.
-			return (double)(Int32)D;
+			// Math.Truncate rounds toward zero, so -2.7 becomes -2; values outside the Int32 range
+			// are truncated as well.
+			return Math.Truncate(D);
 		}
 		#endregion
 

@@ -218,7 +218,7 @@ namespace NuLib
             }
 
             // Anzahl der Schritte pro Testintervall
-            int max = 200 / (b - a);
+            int max = Math.Abs(b - a) > 200 ? Math.Sign(b - a) : 200 / (b - a);
             // Anzahl der gesamten Schritte
             int all = (b - a) * max;
 
@@ -254,7 +254,7 @@ namespace NuLib
 
             double exactness = Math.Pow(10, -LangSelection.num_ISO);
 
-            for (i = 0; i < all; i++)
+            for (i = 0; i <= all; i++)
             {
                 try
                 {
@@ -300,9 +300,10 @@ namespace NuLib
                                 }
 
                                 // A result that is NaN or never moved from its start point is
-                                // dropped.
+                                // dropped; origin still takes this sample's sign.
                                 if (double.IsNaN(result3) || result3 == result2 - 1 / (double)max)
                                 {
+                                    origin = predecessor;
                                     continue;
                                 }
 

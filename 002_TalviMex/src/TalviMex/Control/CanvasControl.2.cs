@@ -348,6 +348,10 @@ namespace TalviMex.Control
                     if (!((TextControl)controls[Opereted]).RemoveText())
                     {
                         controls.RemoveAt(Opereted);
+                        if (current > Opereted)
+                        {
+                            current--;
+                        }
                     }
                 }
             }
@@ -846,7 +850,7 @@ namespace TalviMex.Control
                                 // Xbar.Value. Only their vertical position follows the drop.
                                 if (parent is AreaControl)
                                 {
-                                    parent.Location = new Point(Xbar.Value, GlobalParams.Grider(selected[0].Top + Ybar.Value + 2));
+                                    parent.Location = new Point(Xbar.Value, GlobalParams.Grider(selected[0].Top + currentDelta + Ybar.Value + 2));
                                 }
                                 else
                                 {

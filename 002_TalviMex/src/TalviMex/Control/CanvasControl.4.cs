@@ -635,10 +635,10 @@ namespace TalviMex.Control
                 if (mc.watch[0] >= 0 && mc.mem != null && mc.mem.Length > mc.watch[0])
                 {
                     str = mc.Terms[mc.watch[0]].Text;
-                }
 
-                ((System.Windows.Forms.Control)vl).Location = new Point(mc.Location.X + mc.mem[mc.watch[0]].Location.X + 2 - Xbar.Value,
-                    mc.Location.Y + mc.mem[mc.watch[0]].Location.Y + mc.mem[mc.watch[0]].Size.Height + 5 - Ybar.Value);
+                    ((System.Windows.Forms.Control)vl).Location = new Point(mc.Location.X + mc.mem[mc.watch[0]].Location.X + 2 - Xbar.Value,
+                        mc.Location.Y + mc.mem[mc.watch[0]].Location.Y + mc.mem[mc.watch[0]].Size.Height + 5 - Ybar.Value);
+                }
 
                 // A formula ending in a "←" or ":" definition offers the parameter names of its
                 // left side, f(x, y) for example, as completions.
@@ -757,6 +757,8 @@ namespace TalviMex.Control
                                 i--;
                             }
                             AddedItems.RemoveAt(i);
+                            i--;
+                            continue;
                         }
 
                         // Functions that share a name but differ in argument count are drawn with

@@ -477,14 +477,15 @@ public sealed partial class CanvasControl : Control {
 
 
     /// <summary>
-    /// Only one evaluation thread runs at a time; any call made while one is running is dropped.
+    /// Only one evaluation thread runs at a time; any call made while one is running, or while an
+    /// aborted one has not yet ended, is dropped.
     /// Bounds accept indexes up to controls.Count, which is one past the last index.
     /// </summary>
     public void ReCalcInThread(int startIndex, int endIndex) {
 
         if (pageState != CanvasEditStatus.Editable || startIndex > controls.Count || startIndex < 0 || endIndex > controls.Count || endIndex < 0) return;
 
-        if (evalThread == null) {
+        if (evalThread == null && (abortedEvalThread == null || !abortedEvalThread.IsAlive)) {
 
             // While controls are still moving, the range is stored and the run is started later,
             // when movement ends.
@@ -518,6 +519,8 @@ public sealed partial class CanvasControl : Control {
 
     }
 
+    private Thread abortedEvalThread = null;
+
     /// <summary>
     /// After Thread.Abort the evaluation thread gets a ThreadAbortException. The page is then reset
     /// to Editable right away, without waiting for the thread to end.
@@ -526,6 +529,7 @@ public sealed partial class CanvasControl : Control {
    
         if (evalThread != null) {
 
+            abortedEvalThread = evalThread;
             evalThread.Abort();
             Evaluation_onEval("abort");
         

@@ -154,7 +154,7 @@ namespace TalviMex.Control
                 // saved history allows only redo. With -1 for both, there is no history at all.
                 if (unReDoPoint > -1 && unReDoPoint < UnReDoMaximum) unReDoStatus = UnReDoStatus.FullHistory;
                 else if (unReDoPoint > -1) unReDoStatus = UnReDoStatus.NoForward;
-                else if (UnReDoMaximum > 0 && unReDoPoint < UnReDoMaximum) unReDoStatus = UnReDoStatus.NoBack;
+                else if (UnReDoMaximum >= 0 && unReDoPoint < UnReDoMaximum) unReDoStatus = UnReDoStatus.NoBack;
                 else unReDoStatus = UnReDoStatus.NoHistory;
             }
         }
@@ -192,7 +192,7 @@ namespace TalviMex.Control
         private UnReDoStatus unReDoStatus = UnReDoStatus.NoHistory;
         CanvasStatus fullPageStatus = null;
 
-        private int UnReDoMaximum;
+        private int UnReDoMaximum = -1;
         private int unReDoPoint;
 
         private List<UnReDO_Canvas> UnReDO;
@@ -374,19 +374,27 @@ namespace TalviMex.Control
                         ec1.PrePainter();
                         Bitmap bmp1 = ec1.MakeImage();
                         Bitmap bmp2 = GetDefinitionImage(item.Name, item.Variables, item.Answer);
-                        // The description box and the definition picture are stacked into one
-                        // image. The 1-pixel frame is cropped from the description so the two
-                        // images join cleanly. For example, a 200×40 description over a 150×60
-                        // picture gives 198×98.
-                        Bitmap bmp = new Bitmap(System.Math.Max(bmp1.Width - 2, bmp2.Width), bmp1.Height - 2 + bmp2.Height);
-                        using (Graphics gBmp = Graphics.FromImage(bmp))
+                        if (bmp2 == null)
                         {
-                            gBmp.Clear(SystemColors.Info);
-                            gBmp.DrawImage(bmp1, 0, 0, new Rectangle(1, 1, bmp1.Width - 2, bmp1.Height - 2), GraphicsUnit.Pixel);
-                            gBmp.DrawImage(bmp2, 0, bmp1.Height - 2);
+                            vlDesc.Image = null;
+                            vlDesc.Text = description;
                         }
-                        vlDesc.Image = bmp;
-                        vlDesc.Text = string.Empty;
+                        else
+                        {
+                            // The description box and the definition picture are stacked into one
+                            // image. The 1-pixel frame is cropped from the description so the two
+                            // images join cleanly. For example, a 200×40 description over a 150×60
+                            // picture gives 198×98.
+                            Bitmap bmp = new Bitmap(System.Math.Max(bmp1.Width - 2, bmp2.Width), bmp1.Height - 2 + bmp2.Height);
+                            using (Graphics gBmp = Graphics.FromImage(bmp))
+                            {
+                                gBmp.Clear(SystemColors.Info);
+                                gBmp.DrawImage(bmp1, 0, 0, new Rectangle(1, 1, bmp1.Width - 2, bmp1.Height - 2), GraphicsUnit.Pixel);
+                                gBmp.DrawImage(bmp2, 0, bmp1.Height - 2);
+                            }
+                            vlDesc.Image = bmp;
+                            vlDesc.Text = string.Empty;
+                        }
                     }
                     else
                     {

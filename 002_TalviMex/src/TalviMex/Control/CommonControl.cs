@@ -291,7 +291,7 @@ namespace TalviMex.Control
             dblclick.Interval = 300;
             dblclick.Tick += new EventHandler(dblclick_Tick);
 
-            lctchange.Enabled = false;
+            if (ctrlsInMove == 0) lctchange.Enabled = false;
             lctchange.Interval = 20;
             lctSpan = new TimeSpan(0, 0, 0, 0, 20);
         }

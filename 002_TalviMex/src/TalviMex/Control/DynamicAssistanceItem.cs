@@ -437,10 +437,11 @@ namespace TalviMex.Control
 
             // Draws the 16-pixel source icon scaled into a 12-pixel square inset 3 pixels from the
             // row corner.
-            e.Graphics.DrawImage(img,
-                new Rectangle(e.ClipRectangle.X + GlobalParams.ScreenFactorAccept(3), e.ClipRectangle.Y + GlobalParams.ScreenFactorAccept(3), GlobalParams.ScreenFactorAccept(12), GlobalParams.ScreenFactorAccept(12)),
-                new Rectangle(0, 0, GlobalParams.ScreenFactorAccept(16), GlobalParams.ScreenFactorAccept(16)),
-                GraphicsUnit.Pixel);
+            if (img != null)
+                e.Graphics.DrawImage(img,
+                    new Rectangle(e.ClipRectangle.X + GlobalParams.ScreenFactorAccept(3), e.ClipRectangle.Y + GlobalParams.ScreenFactorAccept(3), GlobalParams.ScreenFactorAccept(12), GlobalParams.ScreenFactorAccept(12)),
+                    new Rectangle(0, 0, GlobalParams.ScreenFactorAccept(16), GlobalParams.ScreenFactorAccept(16)),
+                    GraphicsUnit.Pixel);
         }
     }
 }

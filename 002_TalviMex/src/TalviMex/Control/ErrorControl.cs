@@ -45,7 +45,7 @@ namespace TalviMex.Control {
 		/// <summary>Getter and setter for image property</summary>
 		public Bitmap Image {
 			get {return img;}
-			set {img = value; Invalidate();}
+			set {img = value; PrePainter(); Invalidate();}
 		}
 		/// <summary>Getter and setter for border property</summary>
 		public bool Border {

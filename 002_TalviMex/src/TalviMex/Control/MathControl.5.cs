@@ -479,10 +479,9 @@ namespace TalviMex.Control
                         SaveUnits();
                         this.Action(CalculationSpliter(), null, ctype);
                     }
-                    // This only triggers when watch[0] is strictly greater than the length, so
-                    // watch[0] equal to the length passes through and indexes terms out of range
-                    // below.
-                    if (this.terms.Length < watch[0])
+                    // This triggers when watch[0] is equal to or greater than the length, so the
+                    // cursor is moved back onto an existing term before it is used below.
+                    if (this.terms.Length <= watch[0])
                     {
                         if (this.terms.Length >= 2)
                         {

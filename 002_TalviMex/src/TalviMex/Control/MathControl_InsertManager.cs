@@ -1164,15 +1164,17 @@ namespace TalviMex.Control
                                 // With the caret before the operator, the operand is put first and
                                 // the whole subtree is multiplied by it: the layout becomes x,
                                 // subtree, '*'.
-                                int froword = FirstElement(this.watch[0]);
+                                int froword = FirstElement(this.watch[0]), frend = this.watch[0];
                                 this.watch[0] = froword;
                                 fix = 0;
                                 for (; fix < froword; fix++)
                                     temp[x++] = terms[fix];
                                 temp[x++] = termempty;
-                                while (x < temp.Length - 1)
+                                while (froword <= frend)
                                     temp[x++] = terms[froword++];
                                 temp[x++] = new Term("*", TermType.Operator, 2);
+                                while (x < temp.Length)
+                                    temp[x++] = terms[froword++];
                                 this.terms = temp;
                                 this.watch[1] = termempty.Text.Length - 1;
                             }

@@ -55,7 +55,7 @@ namespace TalviMex.Control
 								{
 									// Two terms match on arity either when both have no children
 									// or when their child arrays have equal length.
-									if ((mem[position[0]].pm == null && mem[Inc].pm == null) || (mem[position[0]].pm.Length == mem[Inc].pm.Length))
+									if ((mem[position[0]].pm == null && mem[Inc].pm == null) || (mem[position[0]].pm != null && mem[Inc].pm != null && mem[position[0]].pm.Length == mem[Inc].pm.Length))
 									{
 										ActiveTerm = new Term(mem[position[0]].Text, mem[position[0]].Type, mem[position[0]].pm != null ? mem[position[0]].pm.Length : 0);
 										break;

@@ -172,10 +172,11 @@ namespace TalviMex.Control {
 		#region User Interface
 
 		/// <summary>
-		/// The argument is not used; the current bitmap is copied into a new one of the same size.
+		/// The argument is not used; the current bitmap is replaced by a blank one of the same size.
 		/// </summary>
 		public void Clear (bool ClearCapturedLines) {
 			try {
+				BackGroundImage = null;
 				LoadBackgroundImage ();
 				RePainter ();
 			} catch (Exception) {

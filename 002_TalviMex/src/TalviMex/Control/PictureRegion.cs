@@ -112,6 +112,7 @@ namespace TalviMex.Control
         {
             // Releasing the button ends a stroke.
             draw = false;
+            sizing = false;
         }
         public override void OnMouseMove(MouseEventArgs e)
         {

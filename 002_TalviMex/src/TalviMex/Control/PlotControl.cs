@@ -623,9 +623,9 @@ internal Vertex3D[][,] Calculate3DPointsMat(Term[] newIMG, TalviMex.Math.Store s
 		}
 		else
 		{
-			// Unlike the 2D version, a bad column count makes the whole result null. AddRange in
-			// the caller would then throw on it.
-			arrV = null;
+			// As in the 2D version, a bad column count leaves the set null and nothing is
+			// drawn.
+			arrV[0] = null;
 		}
 	}
 	catch { }

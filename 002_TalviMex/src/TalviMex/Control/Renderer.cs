@@ -77,6 +77,7 @@ namespace TalviMex.Control
 
         private bool mousePressed = false;
         private Point lastMousePosition = new Point();
+        private Point mouseDownPosition = new Point();
 
         /// <summary>
         /// Desktop color
@@ -183,10 +184,12 @@ namespace TalviMex.Control
             RType = value.RType;
             METype = value.METype;
 
-            axisX = value.axisX; axisY = value.axisY; axisZ = value.axisZ;
+            axisX = new P3D(value.axisX.X, value.axisX.Y, value.axisX.Z); axisY = new P3D(value.axisY.X, value.axisY.Y, value.axisY.Z); axisZ = new P3D(value.axisZ.X, value.axisZ.Y, value.axisZ.Z);
             limits_x = value.limits_x; limits_y = value.limits_y; limits_z = value.limits_z;
-            limitX = value.limitX; limitY = value.limitY; limitZ = value.limitZ;
+            limitX = new P3D(value.limitX.X, value.limitX.Y, value.limitX.Z); limitY = new P3D(value.limitY.X, value.limitY.Y, value.limitY.Z); limitZ = new P3D(value.limitZ.X, value.limitZ.Y, value.limitZ.Z);
             InitializeMembers();
+            origin3D = new P3D(value.origin3D.X, value.origin3D.Y, value.origin3D.Z);
+            Actualize();
         }
         #endregion
 
@@ -227,7 +230,11 @@ namespace TalviMex.Control
         public System.Drawing.Color Color_Canvas
         {
             get { return canvasColor; }
-            set { canvasColor = value; }
+            set
+            {
+                canvasColor = value;
+                canvasBrush = new SolidBrush(canvasColor);
+            }
         }
         #endregion
 
@@ -716,6 +723,7 @@ namespace TalviMex.Control
         {
             mousePressed = true;
             lastMousePosition = new System.Drawing.Point(e.X, e.Y);
+            mouseDownPosition = lastMousePosition;
         }
         public override void OnMouseMove(MouseEventArgs e)
         {
@@ -785,7 +793,7 @@ namespace TalviMex.Control
             {
                 // A press and release at the same spot is not treated as a drag. This throws
                 // NullReferenceException if no handler was ever added with AddReCalculate.
-                if (lastMousePosition.X != e.X || lastMousePosition.Y != e.Y)
+                if (mouseDownPosition.X != e.X || mouseDownPosition.Y != e.Y)
                     reCalculate(CalculateType.Numeric, null);
             }
             mousePressed = false;

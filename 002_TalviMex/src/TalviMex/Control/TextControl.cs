@@ -407,7 +407,6 @@ namespace TalviMex.Control
 			// added after each word stands in for the break character.
 			string str = text.Replace("\r", " \r ");
 			int plc = watch;
-			g = Graphics.FromImage(new Bitmap(1, 1));
 			Point pnt = new Point(0, 0);
 			string[] items = str.Split(' ');
 			int n = 0;
@@ -480,11 +479,11 @@ namespace TalviMex.Control
 			{
 				if (sl[0] != -1 && sl[1] != -1 && sl[0] != sl[1])
 				{
-					if (Text.Length > 0 && watch > 0)
+					if (Text.Length > 0)
 					{
-						int m = Text.Length >= sl[1] - sl[0] + 1 ? sl[1] - sl[0] + 1 : sl[1] - sl[0];
-						Text = Text.Remove(sl[0] - 1 >= 0 ? sl[0] - 1 : 0, m);
-						watch -= m;
+						int m = sl[1] - sl[0];
+						Text = Text.Remove(sl[0] >= 0 ? sl[0] : 0, m);
+						watch = sl[0];
 					}
 				}
 				else if (value == "\b" || value == "BACK")

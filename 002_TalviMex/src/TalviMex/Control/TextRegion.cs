@@ -409,12 +409,15 @@ namespace TalviMex.Control
         /// </summary>
         public int MousePlace(int x, int y)
         {
-            string text = this.currentText.Replace("\r", "\n");
+            string text = this.currentText.Replace("\r", " \r ");
             int position = this.watch;
-            this.measureGraphics = Graphics.FromImage(new Bitmap(1, 1));
+            if (this.measureGraphics == null)
+            {
+                this.measureGraphics = Graphics.FromImage(new Bitmap(1, 1));
+            }
             Point point = new Point(0, 0);
-            // Splits on spaces only; "\r" is already turned into "\n", so a part equals "\r" only
-            // rarely and line breaks mostly stay inside a word.
+            // Splits on spaces only; each "\r" is padded with spaces, so a line break is a part of
+            // its own.
             string[] parts = text.Split(new char[] { ' ' });
             int charIndex = 0;
             int maxWidth = 0;
@@ -469,12 +472,12 @@ namespace TalviMex.Control
             return position;
         }
         /// <summary>
-        /// Converts "\n" to "\r" first, so "\r\n" becomes "\r\r" before the second Replace; that
-        /// Replace then finds no "\r\n" to change.
+        /// Converts "\r\n" to "\r" first, then any remaining "\n" to "\r", so each line break
+        /// becomes one "\r".
         /// </summary>
         public string StringModifier(string value)
         {
-            return value.Replace("\n", "\r").Replace("\r\n", "\r");
+            return value.Replace("\r\n", "\r").Replace("\n", "\r");
         }
         /// <summary>
         /// Handles key commands given as strings; any other value is typed text that replaces the
@@ -489,11 +492,10 @@ namespace TalviMex.Control
                 {
                     if ((this.Text.Length > 0) && (this.watch > 0))
                     {
-                        // The count is one more than the selection width unless that would go past
-                        // the text length.
-                        int count = (this.Text.Length < ((this.lastSelection[1] - this.lastSelection[0]) + 1)) ? (this.lastSelection[1] - this.lastSelection[0]) : ((this.lastSelection[1] - this.lastSelection[0]) + 1);
-                        this.Text = this.Text.Remove(((this.lastSelection[0] - 1) < 0) ? 0 : (this.lastSelection[0] - 1), count);
-                        this.watch -= count;
+                        // The count is the selection width, so exactly [start, end) is removed.
+                        int count = this.lastSelection[1] - this.lastSelection[0];
+                        this.Text = this.Text.Remove((this.lastSelection[0] < 0) ? 0 : this.lastSelection[0], count);
+                        this.watch = this.lastSelection[0];
                     }
                 }
                 else if ((value == "Keys.Back") || (value == "Keys.BackSpace"))

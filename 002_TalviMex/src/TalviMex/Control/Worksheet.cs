@@ -45,6 +45,7 @@ namespace TalviMex.Control
             // the mouse place.
             if (command.StartsWith(s.fq(815956845)))
             {
+                bool regionAdded = false;
                 try
                 {
                     string text = command.Split(new char[] { '|' })[1];
@@ -54,6 +55,7 @@ namespace TalviMex.Control
                     // entry at currentRegionIndex, which relies on AddPluginRegion having made the
                     // new region current.
                     this.AddPluginRegion(region, new Point(MousePlace.X, MousePlace.Y), false, true);
+                    regionAdded = true;
                     region.Terms = terms;
                     // The caret goes to the last term. For a string term it sits on the last
                     // character: a text of "abc" gives index 2. Other term types get 0.
@@ -64,7 +66,10 @@ namespace TalviMex.Control
                 }
                 catch
                 {
-                    this.currentRegionsRC.RemoveAt(this.currentRegionIndex);
+                    if (regionAdded && (this.currentRegionIndex != -1))
+                    {
+                        this.currentRegionsRC.RemoveAt(this.currentRegionIndex);
+                    }
                 }
                 return;
             }

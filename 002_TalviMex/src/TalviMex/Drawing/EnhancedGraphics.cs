@@ -155,7 +155,7 @@ namespace TalviMex.Drawing
                                   int stroke)
         {
             x = x * 3;
-            if (x < 0 || x >= width || y - stroke / 2 < 0 || y * 3 + (int)(0.5 + (float)stroke / 2) >= height)
+            if (x < 0 || x >= width || y - stroke / 2 < 0 || (y + (int)(0.5 + (float)stroke / 2)) * 3 >= height)
                 return;
 
             // starting edge point

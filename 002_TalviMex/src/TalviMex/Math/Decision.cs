@@ -83,9 +83,10 @@ namespace TalviMex.Math
                     throw new RegionException(Errors.VariableExpected, left.Length - 1, left[left.Length - 1]);
                 }
             }
-            // Assigning to El directly is rejected; element assignment is taken only in the matrix
-            // branch below.
-            if (left[left.Length - 1].Text == Functions.El)
+            // Assigning to El is rejected unless it is an element with one or two indices, which
+            // the matrix branch below takes.
+            if (left[left.Length - 1].Text == Functions.El &&
+                !(left[left.Length - 1].Type == TermType.Function && (left[left.Length - 1].ChildCount == 2 || left[left.Length - 1].ChildCount == 3)))
             {
                 throw new RegionException(Errors.CommandExpected, left.Length - 1, left[left.Length - 1]);
             }
@@ -286,7 +287,7 @@ namespace TalviMex.Math
                                     // Negative sizes and fractional indices are rejected. The
                                     // error points at the row or column argument when that index
                                     // is out of range.
-                                    if (x < 0 || y < 0 || num1 != (int)num1 || num2 != (int)num2)
+                                    if (x < 0 || y < 0 || num1 < 0 || num2 < 0 || num1 != (int)num1 || num2 != (int)num2)
                                     {
                                         int errPos = -1;
                                         if (x <= num1) errPos = left.Length - 3;
@@ -739,17 +740,23 @@ namespace TalviMex.Math
 
             Store newStore = isRec ? store.CloneShare() : store;
 
-            if (isRec || newStore.Contains(def.Undefined))
+            try
             {
-                preValue = Preprocessing(def.Answer, ref newStore);
+                if (isRec || newStore.Contains(def.Undefined))
+                {
+                    preValue = Preprocessing(def.Answer, ref newStore);
+                }
+                else
+                {
+                    preValue = def.Answer;
+                }
             }
-            else
+            finally
             {
-                preValue = def.Answer;
+                // Only the terminator at len is removed; this assumes the store has the same
+                // length as before the expansion.
+                store.RemoveAt(len);
             }
-            // Only the terminator at len is removed; this assumes the store has the same length as
-            // before the expansion.
-            store.RemoveAt(len);
         }
 
         public class RuleException : Exception

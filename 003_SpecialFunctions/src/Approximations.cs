@@ -547,7 +547,7 @@ namespace SpecialFunctions
 			}
 			double PrecisionFix = System.Math.Pow(10, -GlobalParams.DecimalPlaces);
 
-			for(i = 0; i < dn; i++)
+			for(i = 0; i <= System.Math.Round(dn); i++)
 			{
 				try
 				{
@@ -591,9 +591,10 @@ namespace SpecialFunctions
 									}
 								}
 								// NaN, or a d that never moved, means the secant found nothing;
-								// the sample is skipped without updating prev.
+								// the sample is skipped, and prev still takes its sign.
 								if(double.IsNaN(d) || d == value - 1.0/precision)
 								{
+									prev = cur;
 									continue;
 								}
 								bool add = true;

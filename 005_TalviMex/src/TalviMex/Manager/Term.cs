@@ -81,7 +81,11 @@ namespace TalviMex.Manager
     }
 
     public override int GetHashCode() {
-      return base.GetHashCode();
+      unchecked {
+        int hash = (text == null) ? 0 : text.GetHashCode();
+        hash = hash * 31 + type.GetHashCode();
+        return hash * 31 + childCount;
+      }
     }
 
     public override string ToString() {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 namespace torronex
 {
@@ -113,9 +114,9 @@ namespace torronex
 		{
 			for ( int i = 0 ; i < count ; i++ )
 			{
-				// Items are matched by reference, so an equal but separate value is not found and
-				// -1 is returned.
-				if ( object.ReferenceEquals( items[i], obj ) )
+				// Reference-type items are matched by reference, so an equal but separate object is
+				// not found and -1 is returned; value-type items are matched by equality.
+				if ( typeof(T).IsValueType ? EqualityComparer<T>.Default.Equals( items[i], obj ) : object.ReferenceEquals( items[i], obj ) )
 				{
 					RemoveRange( i, 1 );
 					return i;

@@ -202,7 +202,7 @@ namespace TalviMex.Math.Numeric
             if (Math.Round(this.D) == this.D && this.D >= 0)
             {
                 double R = 1;
-                for (double i = 1; i <= D; i++)
+                for (double i = 1; i <= D && !double.IsInfinity(R); i++)
                     R *= i;
                 return new TDouble(R);
             }
@@ -232,8 +232,8 @@ namespace TalviMex.Math.Numeric
         }
         public TDouble Trunc()
         {
-            // The cast to int drops the fraction toward zero, so -2.7 becomes -2.
-            return (TDouble)(int)this.D;
+            // Math.Truncate drops the fraction toward zero, so -2.7 becomes -2.
+            return (TDouble)Math.Truncate(this.D);
         }
         public override double ToDouble()
         {

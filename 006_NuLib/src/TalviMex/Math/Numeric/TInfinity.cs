@@ -311,12 +311,16 @@ public class TInfinity : BaseEntry{
                 if(n.inf == InfType.inf){    // ∞
                     if(num.D == 0){
                         return new TNumber((TDouble)0);   //    0^∞ = 0
+                    }else if(Math.Abs(num.D / den.D) < 1){
+                        return new TNumber((TDouble)0);
                     }else if(num.D != 1 || den.D != 1){
                         return new TNumber(InfType.inf);
                     }
                 }else if(n.inf == InfType.mInf){   // -∞
                     if(num.D == 0){
                         return new TNumber(InfType.inf);  //    0^(-∞) = ∞
+                    }else if(Math.Abs(num.D / den.D) < 1){
+                        return new TNumber(InfType.inf);
                     }else{
                         return new TNumber((TDouble)0);
                     }

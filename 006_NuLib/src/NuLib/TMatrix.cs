@@ -104,7 +104,8 @@ namespace NuLib
 			// takes the shape of the other one.
 			TMatrix result = new TMatrix (new TComplex[Math.Max (c1.unit.GetLength (0), c2.unit.GetLength (0)), Math.Max (c1.unit.GetLength (1), c2.unit.GetLength (1))]);
 			if(	(c1.unit.GetLength(0)==c2.unit.GetLength(0)) && (c1.unit.GetLength(1)==c2.unit.GetLength(1)) &&
-				!((c1.unit.GetLength(0)==1) && (c1.unit.GetLength(1)==1))
+				!((c1.unit.GetLength(0)==1) && (c1.unit.GetLength(1)==1)) ||
+				(c1.unit.Length == 1 && c2.unit.Length == 1)
 			  )
 			{
 				for (int j = 0; j < result.unit.GetLength (1); j++)
@@ -288,6 +289,7 @@ namespace NuLib
 				}
 				else if (power.D == 0)
 				{
+					result.unit = new TComplex[this.unit.GetLength (0), this.unit.GetLength (1)];
 					for (int j=0; j < this.unit.GetLength (1); j++)
 						for (int i=0; i < this.unit.GetLength (0); i++)
 							if (j == i)
@@ -389,6 +391,15 @@ namespace NuLib
 			// and rev is the copy that each step reads from.
 			for (int l = 0; l < m; l++)
 			{
+				// For the rank, a column that is zero from row l down is swapped with a later
+				// column, since column swaps do not change the rank.
+				for (int j = l+1; type == "rank" && j < n && ZeroFrom (res, l, l, m); j++)
+					for (int i = 0; i < m; i++)
+					{
+						TComplex t = res[i,l];
+						rev[i,l] = res[i,l] = res[i,j];
+						rev[i,j] = res[i,j] = t;
+					}
 				for (int k = l+1; k < m; k++)
 				{
 					// Zero and one are tested through the text form of TComplex, so a value counts
@@ -491,6 +502,15 @@ namespace NuLib
 			else
 				result = res;
 			return new TMatrix (result);
+		}
+
+		/// <summary>Tells whether column col is zero from row "row" down to row m-1.</summary>
+		private static bool ZeroFrom (TComplex[,] a, int col, int row, int m)
+		{
+			for (int i = row; i < m; i++)
+				if (a[i,col].ToString () != "0")
+					return false;
+			return true;
 		}
 
 		/// <summary>Eliminates an element of the matrix. It is used to calculate the determinant, rank and inverse of a matrix. Performs transformation: (y-th row of the matrix) = (y-th row) * (rev2[z, z]) - (z-th row) * (rev3[y, z])</summary>

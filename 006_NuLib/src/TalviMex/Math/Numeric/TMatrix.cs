@@ -515,7 +515,7 @@ namespace TalviMex.Math.Numeric {
             //Rueckgabe
             TNumber[,] erg = new TNumber[nn / 2, 1];
             for (i = 0; i < nn / 2; i++) {
-                erg[i, 0] = (TNumber)System.Math.Sqrt(data[i * 2] * data[i * 2] + data[i * 2 + 1] * data[i * 2 + 1]);
+                erg[i, 0] = (TNumber)System.Math.Sqrt(data[i * 2 + 1] * data[i * 2 + 1] + data[i * 2 + 2] * data[i * 2 + 2]);
             }
             return new TMatrix(erg);
         }

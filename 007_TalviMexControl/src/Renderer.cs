@@ -85,7 +85,7 @@ namespace TalviMex.Control
         }
 
         /// <summary>
-        /// Copies view settings from another renderer. The point fields are assigned directly, and
+        /// Copies view settings from another renderer. The axis and limit points are copied into new objects, and
         /// surfaces and curves are not copied. Initialize then rebuilds the pens, fonts and
         /// snapshot.
         /// </summary>
@@ -97,9 +97,9 @@ namespace TalviMex.Control
             rotate_x = r.rotate_x; rotate_y = r.rotate_y; rotate_z = r.rotate_z;
             transpose_x = r.transpose_x; transpose_y = r.transpose_y; transpose_z = r.transpose_z;
             PType = r.PType; RType = r.RType; METype = r.METype;
-            axisX = r.axisX; axisY = r.axisY; axisZ = r.axisZ;
+            axisX = new Point3D(r.axisX.X, r.axisX.Y, r.axisX.Z); axisY = new Point3D(r.axisY.X, r.axisY.Y, r.axisY.Z); axisZ = new Point3D(r.axisZ.X, r.axisZ.Y, r.axisZ.Z);
             limits_x = r.limits_x; limits_y = r.limits_y; limits_z = r.limits_z;
-            limitX = r.limitX; limitY = r.limitY; limitZ = r.limitZ;
+            limitX = new Point3D(r.limitX.X, r.limitX.Y, r.limitX.Z); limitY = new Point3D(r.limitY.X, r.limitY.Y, r.limitY.Z); limitZ = new Point3D(r.limitZ.X, r.limitZ.Y, r.limitZ.Z);
             DrawGrid = r.DrawGrid; DrawAxes = r.DrawAxes;
 
             Initialize();

@@ -32,6 +32,7 @@ namespace TalviMex.Math.Symbolic
                 {
                     // check for any inversion of the structure due the operator '/'
                     var local = @this.Inverse ? @this.GetItemWithOptions(false, true) : @this;
+                    if (other.Negative) { local = new MItem(local); local.Negative = !local.Negative; }
 
                     // retrieve the variable for the correlation, return value is negate if the variable is negative
                     if (variables.TryGetValue(other.Text, out var vlocal)) return local == vlocal;

@@ -645,7 +645,7 @@ namespace TalviMex.Math.Symbolic
 
 				if (t3)
 				{
-					MItem ResItem = c1[0] ^ (c1[1] * c2);
+					MItem ResItem = Create(c1[0] ^ (c1[1] * c2));
 					if (c1.Inverse)
 						ResItem.Inverse = !ResItem.Inverse;
 					return ResItem;
@@ -659,11 +659,11 @@ namespace TalviMex.Math.Symbolic
 				if (c1.Negative)
 				{
 					ResultItem.Negative = false;
-					c1[0].Negative = !c1[0].Negative;
+					ResultItem[0].Negative = !ResultItem[0].Negative;
 				}
 				for (int i = 0; i < c1.Items.Length; i++)
 				{
-					ResultItem[i] = c1[i] ^ c2;
+					ResultItem[i] = ResultItem[i] ^ c2;
 				}
 				return ResultItem;
 			}

@@ -64,6 +64,7 @@ namespace TalviMex.Math.Symbolic
 					else
 					{
 						m = (left + right) * ((left ^ Constants.Two) - (left * right) + (right ^ Constants.Two));
+						if (c1.Negative) m = -m;
 					}
 				}
 				else if (max % 2 != 0)
@@ -88,6 +89,7 @@ namespace TalviMex.Math.Symbolic
 					}
 
 					m = (((!d) ? (left + right) : (left - right)) * mi);
+					if (!d && c1.Negative) m = -m;
 				}
 				else
 				{
@@ -344,21 +346,21 @@ namespace TalviMex.Math.Symbolic
 
 					var alist = new List<MItem>();
 					//Alist: Almacena Items Relacionados
-					var lalist1 = new List<int[]>();
-					var lalist2 = new List<int[]>();
+					var lalist1 = new List<List<int[]>>();
+					var lalist2 = new List<List<int[]>>();
 
 					if (result[0].Text == "*")
 					{
 						for (i = 0; i < result[0].Items.Length; i++)
 						{
 							alist.Add(result[0][i].GetItemWithOptions(true, false));
-							lalist2.Add(new[] {0, i});
+							lalist2.Add(new List<int[]> {new[] {0, i}});
 						}
 					}
 					else
 					{
 						alist.Add(result[0].GetItemWithOptions(true, false));
-						lalist2.Add(new[] {0});
+						lalist2.Add(new List<int[]> {new[] {0}});
 					}
 
 					// alist keeps the factors shared by every term seen so far; the search stops
@@ -366,6 +368,7 @@ namespace TalviMex.Math.Symbolic
 					for (i = 1; i < result.Items.Length; i++)
 					{
 						var temp = new List<MItem>();
+						lalist1 = new List<List<int[]>>();
 
 						if (result[i].Text == "*")
 						{
@@ -378,7 +381,7 @@ namespace TalviMex.Math.Symbolic
 									if (z != null)
 									{
 										temp.Add(z);
-										lalist1.Add(new[] {i, k});
+										lalist1.Add(new List<int[]>(lalist2[j]) {new[] {i, k}});
 
 										break;
 									}
@@ -394,12 +397,13 @@ namespace TalviMex.Math.Symbolic
 								if (z != null)
 								{
 									temp.Add(z);
-									lalist1.Add(new[] {i});
+									lalist1.Add(new List<int[]>(lalist2[j]) {new[] {i}});
 								}
 							}
 						}
 
 						alist = temp;
+						lalist2 = lalist1;
 
 						if (alist.Count == 0)
 							break;
@@ -415,20 +419,17 @@ namespace TalviMex.Math.Symbolic
 						// Aplicar factorizacion
 						for (j = 0; j < alist.Count; j++)
 						{
-							// lalist1 and lalist2 record, as {term} or {term, factor}, where each
-							// common factor was found, so that spot is divided by it before the
-							// product is simplified.
-							if (lalist1[j].Length == 1)
-								result[lalist1[j][0]] = result[lalist1[j][0]] / alist[j];
+							// lalist2 records, for each common factor, every spot {term} or
+							// {term, factor} where it was found, so that spot is divided by it
+							// before the product is simplified.
+							foreach (var p in lalist2[j])
+							{
+								if (p.Length == 1)
+									result[p[0]] = result[p[0]] / alist[j];
 
-							if (lalist2[j].Length == 1)
-								result[lalist2[j][0]] = result[lalist2[j][0]] / alist[j];
-
-							if (lalist1[j].Length == 2)
-								result[lalist1[j][0]][lalist1[j][1]] = result[lalist1[j][0]][lalist1[j][1]] / alist[j];
-
-							if (lalist2[j].Length == 2)
-								result[lalist2[j][0]][lalist2[j][1]] = result[lalist2[j][0]][lalist2[j][1]] / alist[j];
+								if (p.Length == 2)
+									result[p[0]][p[1]] = result[p[0]][p[1]] / alist[j];
+							}
 						}
 						result = Expression.Simplify(factor * result, new ActionContext());
 					}
@@ -451,6 +452,7 @@ namespace TalviMex.Math.Symbolic
 			MItem exp;
 			var a = new List<MItem[]>(item.Items.Length);
 			Boolean flag;
+			Boolean negative = false;
 
 			foreach (MItem mi in item.Items)
 			{
@@ -469,7 +471,7 @@ namespace TalviMex.Math.Symbolic
 
 					if (mi.Negative)
 					{
-						baseItem = -baseItem;
+						negative = !negative;
 					}
 
 					// A reciprocal base or a reciprocal power each negates the exponent, and both
@@ -561,6 +563,9 @@ namespace TalviMex.Math.Symbolic
 				                   item.Negative, item.Inverse);
 				result.Items = list.ToArray();
 			}
+
+			if (negative)
+				result = -result;
 
 			return result;
 		}

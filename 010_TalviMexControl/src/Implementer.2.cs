@@ -34,7 +34,7 @@ namespace TalviMex.Control
             get
             {
                 IDataObject data = Clipboard.GetDataObject();
-                return data.GetDataPresent(DataFormats.UnicodeText);
+                return data != null && data.GetDataPresent(DataFormats.UnicodeText);
             }
         }
 

@@ -182,6 +182,8 @@ namespace TalviMex.Control
 													(ctrl.Location.Y - y_changed_height - Ybar.Value) + 4,
 													ctrl.Size.Width,
 													ctrl.Size.Height)));
+							// A region that failed to paint was removed and a full repaint queued.
+							if (i >= controls.Count || controls[i] != ctrl) break;
 
 							if (ctrl.Border)
 								_graphics.DrawRectangle(pen_black,

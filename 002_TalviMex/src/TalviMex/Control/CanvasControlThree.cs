@@ -45,6 +45,7 @@ namespace TalviMex.Control
                 }
                 if (value.StartsWith("insert|"))
                 {
+                    bool created = false;
                     try
                     {
                         // Everything after the first '|' up to the next one is taken as the
@@ -53,8 +54,9 @@ namespace TalviMex.Control
                         Term[] imgs = Converter.ToTerms(val);
                         MathControl tempMath = new MathControl();
                         // The element is created first, so that current points to it. The catch
-                        // below relies on this to remove it when the conversion or setup fails.
+                        // below relies on this to remove it when its setup fails.
                         this.ElementCreater(tempMath, new Point(MousePlace.X, MousePlace.Y), true, true, true, true);
+                        created = true;
                         tempMath.Terms = imgs;
                         // The caret goes to the last item, and inside text to its last character.
                         // For example, a final text item "abc" gives watch = {Length-1, 2}.
@@ -64,7 +66,7 @@ namespace TalviMex.Control
                         // without adding any input.
                         tempMath.Action("");
                     }
-                    catch { controls.RemoveAt(this.current); }
+                    catch { if (created && this.current != -1) controls.RemoveAt(this.current); }
                 }
                 else
                 {

@@ -1618,7 +1618,7 @@ namespace TalviMex.Math.Numeric
                         TComplex MinReal = (TComplex)(0 - P / 2);
                         for (int i = 0; i < 3; i++)
                         {
-                            if ((((TComplex)Y.unit[i, 0]).Re.num.D != MinReal.Re.num.D)&&(((TComplex)Y.unit[i, 0]).Re.den.D != MinReal.Re.den.D)&&(((TComplex)Y.unit[i, 0]).Im.num.D != MinReal.Im.num.D)&&(((TComplex)Y.unit[i, 0]).Im.den.D != MinReal.Im.den.D))
+                            if ((((TComplex)Y.unit[i, 0]).Re.num.D != MinReal.Re.num.D)||(((TComplex)Y.unit[i, 0]).Re.den.D != MinReal.Re.den.D)||(((TComplex)Y.unit[i, 0]).Im.num.D != MinReal.Im.num.D)||(((TComplex)Y.unit[i, 0]).Im.den.D != MinReal.Im.den.D))
                             {
                                 Y2 = Y.unit[i, 0];
                                 break;
@@ -1626,7 +1626,7 @@ namespace TalviMex.Math.Numeric
                         }
                         // No usable resolvent root was found, so the split into two quadratics is
                         // impossible; this is reported as a division by zero.
-                        if (Y2 == null)
+                        if ((object)Y2 == null)
                         {
                             throw new EvaluationException(Errors.DivisionByZero);
                         }

@@ -303,9 +303,10 @@ namespace TalviMex.Math.Numeric
         }
 
         public TNumber ACot() {
-            // acot z = π/2 − atan z. The constant is in radians, while ATan may return grad-scaled
-            // values.
-            return (TNumber)(Math.PI / 2) - this.ATan();
+            // acot z = π/2 − atan z. In grad mode π/2 is scaled by NuLib.Constants.cpr, as ATan's
+            // result is.
+            TComplex res = torronex.LangSelection.corner_ISO == torronex.CornerType.grad ? NuLib.Constants.cpr : (TComplex)1d;
+            return (TNumber)(Math.PI / 2) * (TNumber)res - this.ATan();
         }
 
         public TNumber SinH() {

@@ -31,7 +31,7 @@ namespace TalviMex.Control
             get 
             {
                 IDataObject data = Clipboard.GetDataObject();
-                return data.GetDataPresent(DataFormats.UnicodeText);
+                return data != null && data.GetDataPresent(DataFormats.UnicodeText);
             }
         }
         RegionBase IPluginCustomRegion.CreateNew()

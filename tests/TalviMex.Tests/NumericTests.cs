@@ -41,6 +41,8 @@ namespace TalviMex.Tests
         public void Number()
         {
             Assert.Equal(2.5, Calculate(N("2.5")).obj.ToDouble());
+            // trunc of a number past the int range
+            Assert.Equal(10000000000.0, Calculate(N("10000000000"), F(Functions.Trunc, 1)).obj.ToDouble());
         }
 
         [Fact]

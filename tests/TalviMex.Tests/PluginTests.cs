@@ -88,10 +88,13 @@ namespace TalviMex.Tests
                 Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(20, 20).ToArgb());
             }
 
+            // A duplicate (Ctrl+drag) keeps its own bitmap: strokes on the original stay out of it.
+            RegionBase copy = picture.Clone();
             picture.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
             picture.OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, 60, 10, 0));
             picture.OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, 60, 10, 0));
             Assert.Equal(Color.Black.ToArgb(), Image(picture).GetPixel(30, 10).ToArgb());
+            Assert.Equal(Color.White.ToArgb(), Image(copy).GetPixel(30, 10).ToArgb());
         }
 
         [Fact]

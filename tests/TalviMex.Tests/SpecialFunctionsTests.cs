@@ -85,6 +85,8 @@ namespace TalviMex.Tests
             Assert.Contains(roots, r => System.Math.Abs(r - System.Math.PI / 2) < 1e-4);
             Assert.All(roots, r => Assert.Equal(0.0, System.Math.Cos(r), 4));
             AssertWrongArguments(V("x"), F(Functions.Cos, 1), F(Functions.Solve, 1));
+            // solve(sin(x), x, 2, 3.142)=: pi lies in the last of the sampled steps
+            Assert.Equal(System.Math.PI, Evaluate(V("x"), F(Functions.Sin, 1), V("x"), V("2"), V("3.142"), F(Functions.Solve, 4)).obj.ToDouble(), 4);
         }
 
         [Fact]

@@ -49,6 +49,10 @@ namespace TalviMex.Tests
         {
             MItem item = Math.Symbolic.Expression.DifferentiateEx(Parse("x^3+5*x+7"), Parse("x"), new ActionContext());
             Assert.Equal("3*{x^2}+5", item.ToString());
+
+            // The atan rule squares its argument, which leaves the argument's own sign as it was.
+            item = Math.Symbolic.Expression.DifferentiateEx(Parse("atan(-(a*x))*x"), Parse("x"), new ActionContext());
+            Assert.Equal("{-a*x+atan(-a*x)*{1+{a^2}*{x^2}}}/{1+{a^2}*{x^2}}", item.ToString());
         }
     }
 }

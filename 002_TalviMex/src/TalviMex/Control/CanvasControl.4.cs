@@ -681,7 +681,7 @@ namespace TalviMex.Control
                 calcAssistWidth = staticDynamicAssistanceListItemsWidth;
 
                 Evaluation ev = new Evaluation();
-                ev.Сontrols = controls;
+                ev.Controls = controls;
                 int fromConIndex = current;
                 // With no focus, definitions are gathered from the last control that comes before
                 // the caret in reading order: above it, or to its left on the same row.

@@ -496,7 +496,7 @@ public sealed partial class CanvasControl : Control {
                 return;
             } 
 
-            eval.Сontrols = this.controls;
+            eval.Controls = this.controls;
             eval.StartIndex = startIndex;
             eval.EndIndex = endIndex;
 

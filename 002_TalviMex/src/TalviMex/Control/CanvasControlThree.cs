@@ -580,7 +580,7 @@ namespace TalviMex.Control
                                                                                 try
                                                                                 {
                                                                                     //получение, при необходимости, предназначенных ранее для вычислений переменных:
-                                                                                    eval.Сontrols = this.controls;
+                                                                                    eval.Controls = this.controls;
                                                                                     // Definitions made above the current element are
                                                                                     // collected first, so that names used in the
                                                                                     // selection can be evaluated with their earlier

@@ -33,7 +33,7 @@ namespace TalviMex.Math
         /// Набор элементов управления рабочего листа (the same list as Regions). The evaluation runs
         /// from StartIndex to EndIndex of it.
         /// </summary>
-        public List<CommonControl> Сontrols
+        public List<CommonControl> Controls
         {
             get { return Regions; }
             set { Regions = value; }
@@ -293,11 +293,11 @@ namespace TalviMex.Math
             MathControl v = null;
             // Blocks are evaluated top to bottom, each seeing only definitions above it; a block
             // that is both a definition and an equation is treated as a definition.
-            for (int i = StartIndex; i <= EndIndex && i < Сontrols.Count; i++)
+            for (int i = StartIndex; i <= EndIndex && i < Controls.Count; i++)
             {
-                if( ( Сontrols[i] is MathControl ) && ( (MathControl)Сontrols[i] ).Evaluate == true )
+                if( ( Controls[i] is MathControl ) && ( (MathControl)Controls[i] ).Evaluate == true )
                 {
-                    v = (MathControl)Сontrols[i];
+                    v = (MathControl)Controls[i];
                     if (DoINeedToBeRecalculated(v, EquCheckType.OnlyDefinitions))
                     {
                         v.SetEvaluationState(true);
@@ -320,11 +320,11 @@ namespace TalviMex.Math
                         v.SetEvaluationState(false);
                     }
                 }
-                else if( ( Сontrols[i] is PlotControl ) && ( (PlotControl)Сontrols[i] ).Evaluate )
+                else if( ( Controls[i] is PlotControl ) && ( (PlotControl)Controls[i] ).Evaluate )
                 {
-                    v = ( (PlotControl)Сontrols[i] ).math;
+                    v = ( (PlotControl)Controls[i] ).math;
                     v.SetEvaluationState(true);
-                    CalculationPlot((PlotControl)Сontrols[i], GetPreviouslyDefinedParams(i));
+                    CalculationPlot((PlotControl)Controls[i], GetPreviouslyDefinedParams(i));
                     v.SetEvaluationState(false);
                 }
             }

@@ -6,7 +6,7 @@ namespace TalviMex.Math.Numeric
 		/// <summary>
 		/// Each operation returns a new entry rather than altering this one.
 		/// </summary>
-		public abstract BaseEntry Com(BaseEntry value);
+		public abstract BaseEntry Add(BaseEntry value);
 		/// <summary>
 		/// The other operations go through TNumber's operators, which pick the operation by the
 		/// kinds of both operands; a pair no operator takes throws TypeConversionError.

@@ -67,9 +67,9 @@ namespace TalviMex.Math.Numeric
                     string text;
                     if ((text = value.Text) != null)
                     {
-                        // The table is built on first use and kept in OperatorCodes.af for later
+                        // The table is built on first use and kept in OperatorCodes.UnaryOperators for later
                         // calls.
-                        if (OperatorCodes.af == null)
+                        if (OperatorCodes.UnaryOperators == null)
                         {
                             Dictionary<string, int> dictionary = new Dictionary<string, int>(6);
                             string str = TextTable.ResolveText(-2055780039);
@@ -84,10 +84,10 @@ namespace TalviMex.Math.Numeric
                             dictionary[str] = 4;
                             str = TextTable.ResolveText(-2055779999);
                             dictionary[str] = 5;
-                            OperatorCodes.af = dictionary;
+                            OperatorCodes.UnaryOperators = dictionary;
                         }
                         int num2;
-                        if (OperatorCodes.af.TryGetValue(text, out num2))
+                        if (OperatorCodes.UnaryOperators.TryGetValue(text, out num2))
                         {
                             switch (num2)
                             {
@@ -166,10 +166,10 @@ namespace TalviMex.Math.Numeric
                     string text2;
                     if ((text2 = value.Text) != null)
                     {
-                        // Built once and kept in OperatorCodes.ag. Codes 0, 1, 4 and 5 use the
+                        // Built once and kept in OperatorCodes.BinaryOperators. Codes 0, 1, 4 and 5 use the
                         // same texts as unary codes 0 to 3, so one token acts as unary or binary
                         // depending on ChildCount.
-                        if (OperatorCodes.ag == null)
+                        if (OperatorCodes.BinaryOperators == null)
                         {
                             Dictionary<string, int> dictionary = new Dictionary<string, int>(18);
                             string str = TextTable.ResolveText(-2055780039);
@@ -208,10 +208,10 @@ namespace TalviMex.Math.Numeric
                             dictionary[str] = 16;
                             str = TextTable.ResolveText(-2055779940);
                             dictionary[str] = 17;
-                            OperatorCodes.ag = dictionary;
+                            OperatorCodes.BinaryOperators = dictionary;
                         }
                         int num2;
-                        if (OperatorCodes.ag.TryGetValue(text2, out num2))
+                        if (OperatorCodes.BinaryOperators.TryGetValue(text2, out num2))
                         {
                             switch (num2)
                             {

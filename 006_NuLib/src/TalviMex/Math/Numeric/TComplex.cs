@@ -438,7 +438,7 @@ namespace TalviMex.Math.Numeric
             return Re.ToDouble();
         }
 
-        public override BaseEntry Com(BaseEntry value) {
+        public override BaseEntry Add(BaseEntry value) {
             return (new TNumber(this) + (TNumber)value).obj;
         }
 

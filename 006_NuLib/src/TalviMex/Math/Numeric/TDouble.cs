@@ -240,7 +240,7 @@ namespace TalviMex.Math.Numeric
             return this.D;
         }
 
-        public override BaseEntry Com(BaseEntry value)
+        public override BaseEntry Add(BaseEntry value)
         {
             return (new TNumber(this) + (TNumber)value).obj;
         }

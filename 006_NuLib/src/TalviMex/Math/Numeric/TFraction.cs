@@ -196,7 +196,7 @@ namespace TalviMex.Math.Numeric
             return new TDouble((num.D / den.D)).ToDouble();
         }
 
-        public override BaseEntry Com(BaseEntry value)
+        public override BaseEntry Add(BaseEntry value)
         {
             return (new TNumber(this) + (TNumber)value).obj;
         }

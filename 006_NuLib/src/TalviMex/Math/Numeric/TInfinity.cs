@@ -495,7 +495,7 @@ public class TInfinity : BaseEntry{
         }
     }
 
-    public override BaseEntry Com(BaseEntry value){
+    public override BaseEntry Add(BaseEntry value){
         return (new TNumber(this) + (TNumber)value).obj;
     }
 

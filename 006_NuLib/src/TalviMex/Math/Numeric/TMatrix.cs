@@ -105,9 +105,9 @@ namespace TalviMex.Math.Numeric {
         /// </summary>
         /// <param name="value">Object that implements interface <see cref="BaseEntry"/>.</param>
         /// <returns>The result of an operation passed as <see cref="BaseEntry"/> parameter.</returns>
-        public override BaseEntry Com(BaseEntry value) {
+        public override BaseEntry Add(BaseEntry value) {
             // Scalars are promoted to TComplex and added element-wise. Other types get
-            // value.Com(this), with the operands swapped.
+            // value.Add(this), with the operands swapped.
             if (value is TDouble) {
                 return (this + (TComplex)(TDouble)value).obj;
             } else if (value is TFraction) {
@@ -119,7 +119,7 @@ namespace TalviMex.Math.Numeric {
             } else if (value is TMatrix) {
                 return (this + (TMatrix)value).obj;
             } else {
-                return value.Com(this);
+                return value.Add(this);
             }
         }
 

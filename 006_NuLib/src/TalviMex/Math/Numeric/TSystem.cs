@@ -482,7 +482,7 @@ public class TSystem : BaseEntry{
             return ei;
         }
     }
-    public override BaseEntry Com(BaseEntry value){
+    public override BaseEntry Add(BaseEntry value){
         return (new TNumber(this) + (TNumber)value).obj;
     }
 

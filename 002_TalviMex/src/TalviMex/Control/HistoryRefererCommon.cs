@@ -4,7 +4,7 @@ namespace TalviMex.Control
     public static class HistoryRefererCommon
     {
         /// <summary>The evaluable flag of the region changed.</summary>
-        public const string TipoHistory = "evaluate";
+        public const string Evaluate = "evaluate";
 
         /// <summary>The optimization of the region changed.</summary>
         public const string Optimization = "optimization";

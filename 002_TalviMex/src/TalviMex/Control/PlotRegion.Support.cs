@@ -23,7 +23,7 @@ namespace TalviMex.Control
     internal static class DefaultTexts
     {
         /// <summary>The placeholder term of an empty formula.</summary>
-        public const string TearCash = "#";
+        public const string Placeholder = "#";
     }
 
     /// <summary>The variables that a plot formula is drawn over.</summary>

@@ -1148,7 +1148,7 @@ namespace TalviMex.Control {
             }
 
             // A formula that is only the placeholder term is never recorded.
-            if (this.math.Terms.Length == 1 && this.math.Terms[0].Text == DefaultTexts.TearCash) {
+            if (this.math.Terms.Length == 1 && this.math.Terms[0].Text == DefaultTexts.Placeholder) {
                 return;
             }
 

@@ -237,7 +237,7 @@ namespace TalviMex.Control
 
 					if (IsActivated)
 					{
-						HistoryManager(HistoryRefererCommon.TipoHistory);
+						HistoryManager(HistoryRefererCommon.Evaluate);
 						Invalidate();
 					}
 				}

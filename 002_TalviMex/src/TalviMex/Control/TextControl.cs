@@ -667,9 +667,9 @@ namespace TalviMex.Control
 					LC = a; a = 1;
 					b = 2; c = 3;
 
-					SizeF beef = e.Graphics.MeasureString(" ", this.Font);
-					SizeF size = words[i].Length > 0 ? e.Graphics.MeasureString(words[i], this.Font) : beef;
-					e.Graphics.FillRectangle(brush[b], e.ClipRectangle.X + wor[i].X, e.ClipRectangle.Y + wor[i].Y, (int)size.Width + (int)beef.Width, (int)size.Height);
+					SizeF spaceSize = e.Graphics.MeasureString(" ", this.Font);
+					SizeF size = words[i].Length > 0 ? e.Graphics.MeasureString(words[i], this.Font) : spaceSize;
+					e.Graphics.FillRectangle(brush[b], e.ClipRectangle.X + wor[i].X, e.ClipRectangle.Y + wor[i].Y, (int)size.Width + (int)spaceSize.Width, (int)size.Height);
                 }
 
                 // Draws two underscores just left of each word to fill the gap between words with

@@ -128,7 +128,7 @@ namespace TalviMex.Math.Symbolic
                             result3[w].Items = new MItem[] { result1[i3], result2[i2] };
                             // remove nested multiplications
                             result3[w] = Cicle(result3[w]);
-                            result3[w] = ItemHelper.x(result3[w]);
+                            result3[w] = ItemHelper.ShortenProduct(result3[w]);
                         }
                     result1 = result3;
                 }

@@ -135,7 +135,7 @@ namespace TalviMex.Math.Symbolic
 		/// <summary>
 		/// A product made by expanding brackets, shortened as the products of MItem are.
 		/// </summary>
-		public static MItem x(MItem value)
+		public static MItem ShortenProduct(MItem value)
 		{
 			return RootShortening(value);
 		}

@@ -120,8 +120,8 @@ namespace TalviMex.Manager
         public static string DebugPath = string.Empty;
 		
 		static string curLangUnits = null;
-		static Dictionary<string, UnitDefinition> dic1;
-		static Dictionary<string, UnitDefinition> dic2;
+		static Dictionary<string, UnitDefinition> linearUnits;
+		static Dictionary<string, UnitDefinition> nonLinearUnits;
 		static UnitSections ToUnitSection(string s)
 		{
 			// Matching ignores case. An unknown section name throws ArgumentException and aborts
@@ -287,12 +287,12 @@ namespace TalviMex.Manager
         /// <summary>
         /// Nonlinear, nonadditive units
         /// </summary>
-        public static System.Collections.Generic.Dictionary<string, UnitDefinition> BuiltInUnitsNonLinear { get { return dic2; } set { dic2 = value; } }
+        public static System.Collections.Generic.Dictionary<string, UnitDefinition> BuiltInUnitsNonLinear { get { return nonLinearUnits; } set { nonLinearUnits = value; } }
 		
         /// <summary>
         /// Linear, additive units
         /// </summary>
-        public static System.Collections.Generic.Dictionary<string, UnitDefinition> BuiltInUnitsLinear { get { return dic1; } set { dic1 = value; } }
+        public static System.Collections.Generic.Dictionary<string, UnitDefinition> BuiltInUnitsLinear { get { return linearUnits; } set { linearUnits = value; } }
         /// <summary>
         /// Built-in variables
         /// </summary>

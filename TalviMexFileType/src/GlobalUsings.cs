@@ -1,5 +1,6 @@
 // Name joins (PLAN.md decision 2): this plugin calls the program's classes by their later names;
-// each name points at the class that builds in 002 (as in 002_TalviMex/src/GlobalUsings.cs).
+// each name points at the class that builds in 002 (as in TalviMex/src/GlobalUsings.cs).
 global using RegionBase = TalviMex.Control.CommonControl;
 global using Worksheet = TalviMex.Control.CanvasControl;
-global using TextRegion = TalviMex.Control.TextControl;
+global using AreaRegion = TalviMex.Control.AreaControl;
+global using WorksheetInfo = TalviMex.Control.CanvasInfo;

@@ -1,2 +1,2 @@
-// Function names are torronex's (PLAN.md decision 2).
+// Function names are torronex's.
 global using Functions = torronex.Function;

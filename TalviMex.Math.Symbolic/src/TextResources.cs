@@ -1,7 +1,7 @@
 namespace TalviMex.Math.Symbolic
 {
     /// <summary>
-    /// STAND-IN: the real class returns strings the code hides (PLAN.md decision 6). This one
+    /// STAND-IN: the real class returns strings the code hides. This one
     /// decodes nothing and returns an empty string, so the rules that rest on those strings do not
     /// fire.
     /// </summary>

@@ -1,4 +1,4 @@
-// Name joins (PLAN.md decision 2): later files call these classes by other names; each name points
+// Name joins: later files call these classes by other names; each name points
 // at the class that builds.
 global using RegionBase = TalviMex.Control.CommonControl;
 global using Worksheet = TalviMex.Control.CanvasControl;

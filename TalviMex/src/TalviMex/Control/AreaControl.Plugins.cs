@@ -5,7 +5,7 @@ namespace TalviMex.Control
 {
     /// <summary>
     /// The members that the worksheet file plugin (008) calls on the area bar under its later name
-    /// AreaRegion (PLAN.md decision 2): the area's name and its title in each language.
+    /// AreaRegion: the area's name and its title in each language.
     /// </summary>
     public partial class AreaControl
     {

@@ -1,8 +1,7 @@
 namespace TalviMex.Control
 {
     /// <summary>
-    /// The members that the region classes call on the area bar under its later name AreaRegion
-    /// (PLAN.md decision 2).
+    /// The members that the region classes call on the area bar under its later name AreaRegion.
     /// </summary>
     public partial class AreaControl
     {

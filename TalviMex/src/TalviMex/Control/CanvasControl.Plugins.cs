@@ -7,7 +7,7 @@ namespace TalviMex.Control
 {
     /// <summary>
     /// The members that the region plugins (001, 010) and the worksheet file plugin (008) call on
-    /// the canvas under its later name Worksheet (PLAN.md decision 2).
+    /// the canvas under its later name Worksheet.
     /// </summary>
     public sealed partial class CanvasControl
     {

@@ -3,8 +3,7 @@ using TalviMex.Manager;
 namespace TalviMex.Control
 {
     /// <summary>
-    /// The members that the region classes call on the canvas under its later name Worksheet
-    /// (PLAN.md decision 2).
+    /// The members that the region classes call on the canvas under its later name Worksheet.
     /// </summary>
     public sealed partial class CanvasControl
     {

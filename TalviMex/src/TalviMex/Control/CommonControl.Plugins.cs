@@ -6,7 +6,7 @@ namespace TalviMex.Control
 {
     /// <summary>
     /// The members that the plugins (001 picture, 004 image export, 008 worksheet files) call on
-    /// the region base under its later name RegionBase (PLAN.md decision 2).
+    /// the region base under its later name RegionBase.
     /// </summary>
     public partial class CommonControl
     {

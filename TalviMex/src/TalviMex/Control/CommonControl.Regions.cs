@@ -5,8 +5,8 @@ namespace TalviMex.Control
 {
     /// <summary>
     /// The members that the region classes (RegionEvaluable, RegionTranslatable, RegionsList,
-    /// RegionsEnumerator, PlotRegion) call on their base under its later name RegionBase
-    /// (PLAN.md decision 2). Each maps onto the CommonControl member that does the same job.
+    /// RegionsEnumerator, PlotRegion) call on their base under its later name RegionBase.
+    /// Each maps onto the CommonControl member that does the same job.
     /// </summary>
     public partial class CommonControl
     {

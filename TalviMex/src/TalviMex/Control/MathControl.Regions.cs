@@ -4,7 +4,7 @@ namespace TalviMex.Control
 {
     /// <summary>
     /// The members that MathImpl and PlotRegion call on the math region under its later name
-    /// MathRegion (PLAN.md decision 2).
+    /// MathRegion.
     /// </summary>
     public partial class MathControl
     {

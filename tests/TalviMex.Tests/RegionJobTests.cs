@@ -76,6 +76,14 @@ namespace TalviMex.Tests
             Type("UNDO");
             Assert.False(first.Underline || second.Underline);
             Assert.True(first.Bold);
+
+            // A drag over the first word selects it with its space; Delete takes just those.
+            int y = second.Size.Height / 2;
+            second.OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 2, y, 0));
+            second.OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, 6, y, 0));
+            second.OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, 6, y, 0));
+            second.InsertManager("DELETE");
+            Assert.Equal("2", second.Text);
         }
 
         [Fact]

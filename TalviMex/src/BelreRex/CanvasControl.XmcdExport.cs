@@ -628,13 +628,6 @@ namespace BelreRex
 		#endregion
 		#region ExportHTML
 		/// <summary>
-		/// Replaces the characters that HTML treats as markup with their entities.
-		/// </summary>
-		private static string HtmlText(string value)
-		{
-			return value.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
-		}
-		/// <summary>
 		/// Writes an HTML page plus a folder named after the file, holding one PNG per formula,
 		/// plot or picture, all positioned absolutely. A failure is shown to the user, not thrown.
 		/// </summary>
@@ -682,7 +675,7 @@ namespace BelreRex
 						else if (controls[i] is TextControl)
 						{
 							// Carriage returns become line breaks in the text's HTML.
-							writer.WriteLine("<div style=\"position:absolute;left:"+Convert.ToString(controls[i].Location.X+4) + ";top:" + Convert.ToString(controls[i].Location.Y + 4) + ";width:" + controls[i].Size.Width + "\">" + "<font face=\"Courier New,Courier,mono\" style=\"font-size:" + controls[i].FontHeight + "pt;background-color:" + Color2String(controls[i].BackColor.ToArgb()) +";font-family:\"Courier New\",Courier,mono;\" " + "color=\"" + Color2String(controls[i].TextColor.ToArgb()) + "\">" + HtmlText((controls[i] as TextControl).Text).Replace("\r"," <BR>") + "</font></div>");
+							writer.WriteLine("<div style=\"position:absolute;left:"+Convert.ToString(controls[i].Location.X+4) + ";top:" + Convert.ToString(controls[i].Location.Y + 4) + ";width:" + controls[i].Size.Width + "\">" + "<font face=\"Courier New,Courier,mono\" style=\"font-size:" + controls[i].FontHeight + "pt;background-color:" + Color2String(controls[i].BackColor.ToArgb()) +";font-family:\"Courier New\",Courier,mono;\" " + "color=\"" + Color2String(controls[i].TextColor.ToArgb()) + "\">" + System.Net.WebUtility.HtmlEncode((controls[i] as TextControl).Text).Replace("\r"," <BR>") + "</font></div>");
 						}
 					}
 					writer.WriteLine("</body></html>");

@@ -554,9 +554,8 @@ namespace BelreRex
 		/// <returns>TNumber</returns>
 		public TNumber ACosH()
 		{
-			// This takes the root with a minus sign, so its value can differ from the common acosh
-			// z = ln(z + √(z²-1)).
-			TComplex a = (TComplex)(this - new TComplex((TComplex)(this*this-(TNumber)1)).Power((TNumber)new TDrob(1,2)));
+			// acosh z = ln(z + √(z+1)·√(z-1)), the principal value on both sides of zero.
+			TComplex a = (TComplex)(this + new TComplex((TComplex)(this+1)).Power((TNumber)new TDrob(1,2))*new TComplex((TComplex)(this-1)).Power((TNumber)new TDrob(1,2)));
 			TComplex cp = (LangSelection.corner_ISO == CornerType.Gradus)?Decision.cpr : 1;
 			return  ((TNumber)a.Ln()*(TNumber)cp);
 		}

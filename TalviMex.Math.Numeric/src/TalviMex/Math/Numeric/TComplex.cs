@@ -351,7 +351,8 @@ namespace TalviMex.Math.Numeric
         }
 
         public TNumber ACosH() {
-            TComplex value = (TComplex)((TNumber)this - new TComplex((TComplex)(this * this - (TNumber)1)).Power((TNumber)new TFraction(1d, 2d)));
+            // acosh z = ln(z + √(z + 1)·√(z − 1)), the principal value on both sides of zero.
+            TComplex value = (TComplex)((TNumber)this + new TComplex(this + (TComplex)1d).Power((TNumber)new TFraction(1d, 2d)) * new TComplex(this - (TComplex)1d).Power((TNumber)new TFraction(1d, 2d)));
             TComplex res = torronex.LangSelection.corner_ISO == torronex.CornerType.grad ? NuLib.Constants.cpr : (TComplex)1d;
             return (TNumber)value.Ln() * (TNumber)res;
         }

@@ -43,6 +43,11 @@ namespace TalviMex.Tests
             Assert.Equal(2.5, Calculate(N("2.5")).obj.ToDouble());
             // trunc of a number past the int range
             Assert.Equal(10000000000.0, Calculate(N("10000000000"), F(Functions.Trunc, 1)).obj.ToDouble());
+            // acosh of a real value past one is the positive principal value
+            Assert.Equal(1.3169578969248166, Calculate(N("2"), F(Functions.Arch, 1)).obj.ToDouble(), 12);
+            // (−∞)² is +∞, (−∞)³ is −∞
+            Assert.Equal(InfType.inf, ((TInfinity)new TNumber(InfType._inf).Power(2).obj).inf);
+            Assert.Equal(InfType._inf, ((TInfinity)new TNumber(InfType._inf).Power(3).obj).inf);
         }
 
         [Fact]

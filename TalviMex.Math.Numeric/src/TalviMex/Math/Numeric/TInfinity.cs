@@ -297,12 +297,12 @@ public class TInfinity : BaseEntry{
                 }else if(n.inf == InfType.mInf){   // -∞
                     return new TNumber((TDouble)0);
                 }else if(n.inf == InfType.val){    // 0, спец. 0.0 и все др.вещ.
-                    // (−∞)^n with a positive n always gives −∞ here, whatever the parity of n. For
-                    // example, (−∞)^2 gives −∞.
+                    // (−∞)^n with a positive n gives +∞ for an even whole n (or an even
+                    // numerator over an odd denominator) and −∞ otherwise. For example, (−∞)^2 gives +∞.
                     if(n.num.D == 0){
                         return (TNumber)1;
                     }else if(n.num.D > 0){
-                        return new TNumber(InfType._inf);
+                        return new TNumber(n.num.D % 2 == 0 && n.den.D % 2 == 1 ? InfType.inf : InfType._inf);
                     }else{
                         return new TNumber((TDouble)0);
                     }

@@ -580,10 +580,10 @@ namespace TalviMexFileType {
                                                 if (substituteTerms.voidBeforeTerms.Count > 0) {
                                                     afterEvalTerms.AddRange(substituteTerms.voidBeforeTerms);
                                                     afterEvalTerms.Add(new Term(";", TermType.Operator, 2));
-                                                    if (substituteTerms.voidAfterTerms.Count > 0) {
-                                                        afterEvalTerms.AddRange(substituteTerms.voidAfterTerms);
-                                                        afterEvalTerms.Add(new Term(",", TermType.Operator, 2));
-                                                    }
+                                                }
+                                                if (substituteTerms.voidAfterTerms.Count > 0) {
+                                                    afterEvalTerms.AddRange(substituteTerms.voidAfterTerms);
+                                                    afterEvalTerms.Add(new Term(",", TermType.Operator, 2));
                                                 }
                                             }
 
@@ -703,13 +703,13 @@ namespace TalviMexFileType {
                     wasAlignmentTerm = xtr.GetAttribute("unicode") == "text";
                     wasNumberTerm = xtr.GetAttribute("unicode") == "right";
 
-                    // Empty term elements stand for an empty string ('"'), an empty right-hand
+                    // Empty term elements stand for an empty string ('""'), an empty right-hand
                     // marker (";") or an empty undefined term, matching the way WriteTerms writes
                     // the "unicode" attribute.
                     if (xtr.IsEmptyElement)
                     {
                         if (wasAlignmentTerm)
-                            terms.Add(new Term("\"", TermType.Undefined, 0));
+                            terms.Add(new Term("\"\"", TermType.Undefined, 0));
                         else if (wasNumberTerm)
                             terms.Add(new Term(";", TermType.Undefined, 0));
                         else
@@ -801,7 +801,7 @@ namespace TalviMexFileType {
                             terms.Add(tempLink);
                             break;
                         case "describe":
-                            terms.Add(new Term("$Describe", TermType.Function, 1));
+                            terms.Add(new Term(xtr.Value, TermType.Function, stateTermChild));
                             break;
                     }
 
@@ -1227,6 +1227,7 @@ namespace TalviMexFileType {
                         break;
                     case TermType.Function:
                         writer.WriteAttributeString("type", "describe");
+                        writer.WriteAttributeString("cntn", terms[i].ChildCount.ToString());
                         break;
                 }
 

@@ -180,6 +180,11 @@ namespace TalviMex.Tests
         public void WorksheetRoundTripsThroughTheFilePlugin(string fileName)
         {
             CanvasControl canvas = Worksheet();
+            // A plot of sin(x) and an empty string: a function, and an after-evaluation part (after
+            // a "," with two children) holding an empty string.
+            RegionEvaluable plot = (RegionEvaluable)Click(RegionPlugin("Plot.dll").MenuItems[0].Children[0]);
+            plot.Terms = new[] { new Term("x", TermType.Operand, 0), new Term(torronex.Function.Sin, TermType.Function, 1), new Term("\"\"", TermType.Undefined, 0), new Term(",", TermType.Operator, 2) };
+            canvas.AddPluginRegion(plot, new Point(18, 300), false, false);
             List<RegionBase> regions = RoundTrip(canvas, fileName);
 
             Assert.Equal(canvas.CanvasControls.Select(r => r.GetType()), regions.Select(r => r.GetType()));
@@ -187,6 +192,7 @@ namespace TalviMex.Tests
             for (int i = 0; i < 2; i++)
                 Assert.Equal(((MathControl)canvas.CanvasControls[i]).Terms.Select(t => t.Text + t.Type + t.ChildCount),
                     ((MathControl)regions[i]).Terms.Select(t => t.Text + t.Type + t.ChildCount));
+            Assert.Equal(plot.Terms.Select(t => t.Text + t.Type + t.ChildCount), ((RegionEvaluable)regions[4]).Terms.Select(t => t.Text + t.Type + t.ChildCount));
             Assert.Equal("hello", ((TextControl)regions[2]).Text);
             Assert.Equal(Image(canvas.CanvasControls[3]).Size, Image(regions[3]).Size);
 
@@ -194,7 +200,7 @@ namespace TalviMex.Tests
             CanvasControl opened = new CanvasControl();
             foreach (RegionBase region in regions)
                 opened.AddPluginRegion(region, region.Location, false, false);
-            Assert.Equal(4, opened.CanvasControls.Count);
+            Assert.Equal(5, opened.CanvasControls.Count);
         }
 
         [Fact]

@@ -150,6 +150,8 @@ namespace TalviMex.Control
 
             rad = (double)0.017453292519943295d;
 
+            referenceA = new Point2D(0, 0);
+            referenceB = new Point2D(0, 0);
             origin2D = new Point2D(0, 0);
             origin3D = new Point3D(0, 0, 0);
 

@@ -255,6 +255,7 @@ namespace TalviMex.Control
 
             // Degrees to radians, that is pi / 180.
             rad = 0.017453292519943295;
+            axis2DX = new P2D(0, 0); axis2DY = new P2D(0, 0);
             origin2D = new P2D(0, 0);
             origin3D = new P3D(0, 0, 0);
             lastMousePosition = new Point();

@@ -124,8 +124,9 @@ namespace TalviMex.Math.Symbolic
                         {
                             w--;
                             result3[w] = new MItem(new MItem[] { }, TextResources.ai(801197044), Manager.TermType.Operator, Manager.TermOrigin.Predefined, false, false);
-                            // expand bracket with multiplication
-                            result3[w].Items = new MItem[] { result1[i3], result2[i2] };
+                            // expand bracket with multiplication; each product takes its own copies,
+                            // since Cicle changes the flags of the factors it lifts
+                            result3[w].Items = new MItem[] { MItem.Create(result1[i3]), MItem.Create(result2[i2]) };
                             // remove nested multiplications
                             result3[w] = Cicle(result3[w]);
                             result3[w] = ItemHelper.ShortenProduct(result3[w]);

@@ -66,16 +66,13 @@ namespace TalviMex.Manager
 
     public Size Size {
       get {return size;}
-      // Assigning Size clears the cached canvas size, so the next CanvasSize read recomputes it.
       set { size = value; canvasSize = Size.Empty; } } Size size;
 
     public Size CanvasSize {
       get {
-        // Computed lazily and cached. Only assigning Size clears the cache; changing Margins does
-        // not. For the defaults: 850-39-39 by 1100-39-39 gives 772 by 1022.
-        if (canvasSize.IsEmpty) {
-          canvasSize = new Size(Size.Width - Margins.Left - Margins.Right, Size.Height - Margins.Top - Margins.Bottom);
-        }
+        // Computed on every read from Size and Margins, so a changed margin counts at once. For
+        // the defaults: 850-39-39 by 1100-39-39 gives 772 by 1022.
+        canvasSize = new Size(Size.Width - Margins.Left - Margins.Right, Size.Height - Margins.Top - Margins.Bottom);
         return canvasSize;
       }
     } Size canvasSize;

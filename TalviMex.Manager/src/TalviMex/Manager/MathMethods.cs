@@ -401,7 +401,7 @@ namespace TalviMex.Manager
                 {
                     // Dependencies whose PublicGuid equals the application's own are checked
                     // against the running program's version; any other GUID is looked up among the
-                    // plugins found in this same file only.
+                    // plugins found in this same file, then among the other DLLs of its folder.
                     if (dependency.PublicGuid == GlobalParams.Info.PublicGuid) // dependency to app itself
                     {
                         if (dependency.Version > GlobalParams.Info.Version)
@@ -415,9 +415,6 @@ namespace TalviMex.Manager
                     {
                         // find matching plugin
                         bool found = false;
-                        // Plugins is the list built from this one file, so a dependency on a
-                        // plugin in another DLL is reported as missing here even if that DLL loads
-                        // too.
                         foreach (var existingPlugin in Plugins)
                         {
                             // A plugin never satisfies its own dependency, even when its
@@ -435,6 +432,34 @@ namespace TalviMex.Manager
                                         pluginInfo.Info.Title, dependency.Title, dependency.Version.ToString()));
                                 }
                                 break;
+                            }
+                        }
+                        // Plugins is the list built from this one file: a plugin of another DLL in
+                        // the same folder is found by its assembly's GUID and version, which its
+                        // PluginInfo takes as above.
+                        if (!found)
+                        {
+                            foreach (String other in Directory.GetFiles(Path.GetDirectoryName(fileName), "*.dll"))
+                            {
+                                try
+                                {
+                                    System.Reflection.Assembly otherAssembly = System.Reflection.Assembly.LoadFrom(other);
+                                    Object[] guids = otherAssembly.GetCustomAttributes(typeof(System.Runtime.InteropServices.GuidAttribute), false);
+                                    if (Path.GetFileName(other) == Path.GetFileName(fileName) || guids.Length == 0 || new Guid(((System.Runtime.InteropServices.GuidAttribute)guids[0]).Value) != dependency.PublicGuid)
+                                        continue;
+                                    found = true;
+                                    if (dependency.Version > otherAssembly.GetName().Version)
+                                    {
+                                        warnings.Add(String.Format(
+                                            EvaluationException.GetErrorText(Errors.PluginRequiresNewerPlugin),
+                                            pluginInfo.Info.Title, dependency.Title, dependency.Version.ToString()));
+                                    }
+                                    break;
+                                }
+                                catch (BadImageFormatException)
+                                {
+                                    // not an assembly: it holds no plugin
+                                }
                             }
                         }
                         // A missing dependency only adds a warning; the plugin stays in the

@@ -66,16 +66,15 @@ namespace TalviMex.Manager
 
     public Size Size {
       get {return size;}
-      set { size = value; canvasSize = Size.Empty; } } Size size;
+      set { size = value; } } Size size;
 
     public Size CanvasSize {
       get {
         // Computed on every read from Size and Margins, so a changed margin counts at once. For
         // the defaults: 850-39-39 by 1100-39-39 gives 772 by 1022.
-        canvasSize = new Size(Size.Width - Margins.Left - Margins.Right, Size.Height - Margins.Top - Margins.Bottom);
-        return canvasSize;
+        return new Size(Size.Width - Margins.Left - Margins.Right, Size.Height - Margins.Top - Margins.Bottom);
       }
-    } Size canvasSize;
+    }
 
     public PageMargins Margins {
       get { return margins; } set { margins = value; } } PageMargins margins;
